@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace BraneNix.MobileApp.Views
+{
+    public partial class ConfirmNewUser : ContentPage
+    {
+        public ConfirmNewUser()
+        {
+        }
+    }
+}
