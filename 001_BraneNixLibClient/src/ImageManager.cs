@@ -51,7 +51,7 @@ namespace BraneNix.Lib.Client
         {
             var info = new PhotoInfo(PhotoId);
             // First throws if PhotoInfo lists no Original entry; the file itself need not exist.
-            return new FileInfo(Path.Combine(PhotoDirPath, info.Files.First(a => a.PhotoSize == PhotoSize.Original).FileName));
+            return new FileInfo(Path.Combine(PhotoDirPath, info.Files.First(a => a.PhotoSize == PhotoSize.Raw).FileName));
         }
 
         public FileInfo PhotoFileInfo(Guid PhotoId, PhotoSize Size)

@@ -1,3 +1,4 @@
+using BraneNix.Lib.Client.Model;
 using BraneNix.Lib.Core;
 using System;
 using System.Collections.Generic;

@@ -369,7 +369,7 @@ namespace BraneNix.Lib.Client.Model
                 QRCode = "",
                 Serial = "",
                 IndividualNumber = "",
-                CatchIntent = CatchIntent.Mine,
+                CatchIntent = CatchIntent.Hunt,
                 CreatedTime = DateTime.UtcNow,
                 DataTimestamp = DateTime.UtcNow,
                 DeletedTime = DateTime.UtcNow,

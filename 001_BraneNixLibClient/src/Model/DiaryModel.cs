@@ -4,9 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using BraneNix.Lib.Client.BLL;
 using BraneNix.Lib.Core;
-using BraneNix.Lib.Core.Module;
 using BraneNix.Lib.Core.Util;
 
 #endregion

@@ -122,17 +122,17 @@ namespace BraneNix.Lib.Client.Model
                     },
                     new PhotoFileName
                     {
-                        PhotoSize = PhotoSize.Large,
+                        PhotoSize = PhotoSize.L,
                         FileName = PhotoId.ToString().ToLower() + ".l.jpg"
                     },
                     new PhotoFileName
                     {
-                        PhotoSize = PhotoSize.Medium,
+                        PhotoSize = PhotoSize.M,
                         FileName = PhotoId.ToString().ToLower() + ".m.jpg"
                     },
                     new PhotoFileName
                     {
-                        PhotoSize = PhotoSize.Small,
+                        PhotoSize = PhotoSize.S,
                         FileName = PhotoId.ToString().ToLower() + ".s.jpg"
                     },
                 };

@@ -95,7 +95,7 @@ namespace BraneNix.Lib.Client.WebApi
         /// Lists the requests of one user within one team. A 200 body of JSON null deserializes to
         /// null rather than to an empty sequence.
         /// </summary>
-        public async Task<IEnumerable<BonusRequestModel>> MyList(Guid UserId, Guid TeamId)
+        public async Task<IEnumerable<RequestModel>> MyList(Guid UserId, Guid TeamId)
         {
             if (UserId == Guid.Empty || TeamId == Guid.Empty)
             {
@@ -116,7 +116,7 @@ namespace BraneNix.Lib.Client.WebApi
             if (responseMessage.StatusCode == HttpStatusCode.OK)
             {
                 var result = await responseMessage.Content.ReadAsStringAsync();
-                return JsonConvert.DeserializeObject<IEnumerable<BonusRequestModel>>(result);
+                return JsonConvert.DeserializeObject<IEnumerable<RequestModel>>(result);
             }
             else
             {
@@ -128,7 +128,7 @@ namespace BraneNix.Lib.Client.WebApi
         /// From and To are serialized with Json.NET's default date handling, so their Kind decides
         /// whether an offset or Z is written.
         /// </summary>
-        public async Task<IEnumerable<BonusRequestModel>> TeamList(Guid UserId, Guid TeamId, DateTime From, DateTime To)
+        public async Task<IEnumerable<RequestModel>> TeamList(Guid UserId, Guid TeamId, DateTime From, DateTime To)
         {
             if (UserId == Guid.Empty || TeamId == Guid.Empty)
             {
@@ -151,7 +151,7 @@ namespace BraneNix.Lib.Client.WebApi
             if (responseMessage.StatusCode == HttpStatusCode.OK)
             {
                 var result = await responseMessage.Content.ReadAsStringAsync();
-                return JsonConvert.DeserializeObject<IEnumerable<BonusRequestModel>>(result);
+                return JsonConvert.DeserializeObject<IEnumerable<RequestModel>>(result);
             }
             else
             {

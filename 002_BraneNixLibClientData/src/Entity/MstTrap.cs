@@ -53,7 +53,7 @@ namespace BraneNix.Lib.Client.Data.Entity
         /// Any exception during conversion is swallowed, and the caller then gets a default
         /// TrapModel instead of an error.
         /// </summary>
-        public static explicit operator Model.TrapModel(MstTrap Src) {
+        public static implicit operator Model.TrapModel(MstTrap Src) {
             try {
                 Core.TrapType? trapEnum = null;
                 // TrapEnum is converted only when the stored value is present. Otherwise the

@@ -40,7 +40,7 @@ namespace BraneNix.Lib.Client.Data.Entity
         public virtual TblDiaryTrap TblDiaryTrap { get; set; }
         public virtual ICollection<TblDiaryHistory> TblDiaryHistory { get; set; }
         public virtual ICollection<TblRequestserial> TblRequestserial { get; set; }
-        public static explicit operator Model.DiaryModel(TblDiary Src) {
+        public static implicit operator Model.DiaryModel(TblDiary Src) {
             // A missing weather or animal value falls back to 0 before the enum conversion, so the
             // model always holds a non-null enum.
             var weatherType = Src.WeatherTypeEnum.GetValueOrDefault();

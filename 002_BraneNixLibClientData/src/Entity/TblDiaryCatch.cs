@@ -33,7 +33,7 @@ namespace BraneNix.Lib.Client.Data.Entity
         /// AnimalTypeEnum, CatchIntentEnum and ToolTypeEnum are non-nullable and are converted as
         /// stored. Only Gender keeps null when absent.
         /// </summary>
-        public static explicit operator Model.DiaryCatchModel(TblDiaryCatch Src) {
+        public static implicit operator Model.DiaryCatchModel(TblDiaryCatch Src) {
             var diaryCatch = new Model.DiaryCatchModel() {
                 UserId = Src.UserId,
                 DiaryId = Src.DiaryId,

@@ -21,7 +21,7 @@ namespace BraneNix.Lib.Client.Data.Entity
         /// <summary>
         /// Copies every field straight across, with no defaults applied.
         /// </summary>
-        public static explicit operator Model.DiaryHistoryModel(TblDiaryHistory Src) {
+        public static implicit operator Model.DiaryHistoryModel(TblDiaryHistory Src) {
 
             var his = new Model.DiaryHistoryModel() {
                 UserId = Src.UserId,

@@ -43,7 +43,7 @@ namespace BraneNix.Lib.Client.Data.Entity
         public System.DateTime DataTimestamp { get; set; }
 
 
-        public static explicit operator Model.DiarySetTrapModel(TblDiarySetTrap Src) {
+        public static implicit operator Model.DiarySetTrapModel(TblDiarySetTrap Src) {
             var weatherType = Src.WeatherType.GetValueOrDefault();
             // A missing trap type or animal type defaults to 2000, while weather defaults to 0.
             // For example, a null TrapType becomes (TrapType)2000.

@@ -15,7 +15,7 @@ namespace BraneNix.Lib.Client.Data.Entity
         public Nullable<System.DateTime> DeletedTime { get; set; }
         public System.DateTime DataTimestamp { get; set; }
         public virtual TblDiary TblDiary { get; set; }
-        public static explicit operator Model.DiaryTrapModel(TblDiaryTrap Src) {
+        public static implicit operator Model.DiaryTrapModel(TblDiaryTrap Src) {
             Model.DiaryTrapModel dt = new Model.DiaryTrapModel() {
                 UserId = Src.UserId,
                 DiaryId = Src.DiaryId,

@@ -22,7 +22,7 @@ namespace BraneNix.Lib.Client.Data.Entity
         /// <summary>
         /// Maps IsAssigned onto the model member spelled IsAssinged.
         /// </summary>
-        public static explicit operator Model.PhotoModel(TblPhoto Src) {
+        public static implicit operator Model.PhotoModel(TblPhoto Src) {
             Model.PhotoModel res = new Model.PhotoModel() {
                 UserId = Src.UserId,
                 CreatedTime = Src.CreatedTime,

@@ -31,7 +31,7 @@ namespace BraneNix.Lib.Client.Data.Entity
         /// <summary>
         /// The model's IsVisibled is filled from IsLatest, not from the stored IsVisibled.
         /// </summary>
-        public static explicit operator Lib.Client.Model.TrapHistoryModel(TblTrapHistory Src) {
+        public static implicit operator Lib.Client.Model.TrapHistoryModel(TblTrapHistory Src) {
             var item = new Model.TrapHistoryModel() {
                 CreatedTime = Src.CreatedTime,
                 DataTimestamp = Src.DataTimestamp,

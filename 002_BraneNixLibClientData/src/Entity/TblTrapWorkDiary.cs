@@ -38,7 +38,7 @@ namespace BraneNix.Lib.Client.Data.Entity
         public System.DateTime LastUpdatedTime { get; set; }
         public Nullable<System.DateTime> DeletedTime { get; set; }
         public System.DateTime DataTimestamp { get; set; }
-        public static explicit operator TrapWorkDiaryModel(TblTrapWorkDiary Src) {
+        public static implicit operator TrapWorkDiaryModel(TblTrapWorkDiary Src) {
             // Weather defaults to 0, while animal type, trap status and trap type default to 2000
             // when missing. For example, a null TrapStatus becomes (TrapStatusType)2000.
             var weatherType = Src.WeatherType.GetValueOrDefault();

@@ -458,6 +458,96 @@ namespace BraneNix.Lib.Client.Data.Extension
         }
 
         /// <summary>
+        /// 登録・更新: the entry with its catch and trap rows, and its state kept as the latest
+        /// history line.
+        /// </summary>
+        public static void AddOrUpdate(this DiaryModel Model, DateTime NowTime, string ConnectionString)
+        {
+            using (var context = new HgContext(ConnectionString))
+            using (var tran = context.Database.BeginTransaction())
+            {
+                var diary = context.TblDiary.FirstOrDefault(_ => _.UserId == Model.UserId && _.DiaryId == Model.DiaryId);
+                if (diary == null)
+                {
+                    diary = new TblDiary { UserId = Model.UserId, DiaryId = Model.DiaryId, CreatedTime = NowTime };
+                    context.TblDiary.Add(diary);
+                }
+                diary.ActionTypeEnum = (int)Model.ActionTypeEnum;
+                diary.PhotoIdList = JsonConvert.SerializeObject(Model.PhotoIdList ?? new List<Guid>());
+                diary.Lat = Model.Lat;
+                diary.Lng = Model.Lng;
+                diary.LatOriginal = Model.LatOriginal;
+                diary.LngOriginal = Model.LngOriginal;
+                diary.EntryDate = Model.EntryDate;
+                diary.Memo = Model.Memo;
+                diary.WeatherTypeEnum = (int?)Model.WeatherTypeEnum;
+                diary.AnimalTypeEnum = (int?)Model.AnimalTypeEnum;
+                diary.AnimalTypeDescription = Model.AnimalTypeDescription;
+                diary.DeletedTime = null;
+                diary.LastUpdatedTime = NowTime;
+                diary.DataTimestamp = NowTime;
+
+                if (Model.Catch != null)
+                {
+                    var c = context.TblDiaryCatch.FirstOrDefault(_ => _.UserId == Model.UserId && _.DiaryId == Model.DiaryId);
+                    if (c == null)
+                    {
+                        c = new TblDiaryCatch { UserId = Model.UserId, DiaryId = Model.DiaryId, CreatedTime = NowTime };
+                        context.TblDiaryCatch.Add(c);
+                    }
+                    c.CatchIntentEnum = (int)Model.Catch.CatchIntent;
+                    c.ToolTypeEnum = (int)Model.Catch.ToolType;
+                    c.TrapId = Model.Catch.TrapId;
+                    c.TrapTimestamp = Model.Catch.TrapTimestamp;
+                    c.AnimalTypeEnum = (int)Model.Catch.AnimalType;
+                    c.AnimalTypeDescription = Model.Catch.AnimalTypeDescription;
+                    c.IsChild = Model.Catch.IsChild;
+                    c.Gender = (int?)Model.Catch.Gender;
+                    c.HasBaby = Model.Catch.HasBaby;
+                    c.Height = Model.Catch.Height;
+                    c.Weight = Model.Catch.Weight;
+                    c.QRCode = Model.Catch.QRCode;
+                    c.CatchDisposalEnum = Model.Catch.CatchDisposalEnum;
+                    c.IndividualNumber = Model.Catch.IndividualNumber;
+                    c.Serial = Model.Catch.Serial;
+                    c.DeletedTime = null;
+                    c.LastUpdatedTime = NowTime;
+                    c.DataTimestamp = NowTime;
+                }
+
+                if (Model.Trap != null)
+                {
+                    var t = context.TblDiaryTrap.FirstOrDefault(_ => _.UserId == Model.UserId && _.DiaryId == Model.DiaryId);
+                    if (t == null)
+                    {
+                        t = new TblDiaryTrap { UserId = Model.UserId, DiaryId = Model.DiaryId, CreatedTime = NowTime };
+                        context.TblDiaryTrap.Add(t);
+                    }
+                    t.TrapId = Model.Trap.TrapId;
+                    t.DeletedTime = null;
+                    t.LastUpdatedTime = NowTime;
+                    t.DataTimestamp = NowTime;
+                }
+
+                context.TblDiaryHistory.Where(_ => _.UserId == Model.UserId && _.DiaryId == Model.DiaryId && _.IsLatest)
+                    .ToList().ForEach(_ => { _.IsLatest = false; _.LastUpdatedTime = NowTime; _.DataTimestamp = NowTime; });
+                context.TblDiaryHistory.Add(new TblDiaryHistory
+                {
+                    UserId = Model.UserId,
+                    DiaryId = Model.DiaryId,
+                    Timestamp = NowTime,
+                    Log = JsonConvert.SerializeObject(new { Model.ActionTypeEnum, Model.EntryDate, Model.Lat, Model.Lng, Model.Memo, Model.PhotoIdList, Model.Catch }),
+                    IsLatest = true,
+                    CreatedTime = NowTime,
+                    LastUpdatedTime = NowTime,
+                    DataTimestamp = NowTime
+                });
+                context.SaveChanges();
+                tran.Commit();
+            }
+        }
+
+        /// <summary>
         /// 削除
         /// </summary>
         /// <param name="Model"></param>

@@ -27,7 +27,7 @@ namespace BraneNix.Lib.Client.Data.Extension
             using (var dataBase = new HgContext(ConnectionString))
             {            
                 //記録のみ
-                if (Type == GalleryModel.SearchRecordType.Record || Type == GalleryModel.SearchRecordType.Both)
+                if (Type == GalleryModel.SearchRecordType.Diary || Type == GalleryModel.SearchRecordType.All)
                 {                
                     // Diary entries are filtered by EntryDate, while daily photos below are
                     // filtered by CreatedTime.
@@ -39,7 +39,7 @@ namespace BraneNix.Lib.Client.Data.Extension
                 }
 
                 //毎日の写真
-                if (Type == GalleryModel.SearchRecordType.Photo || Type == GalleryModel.SearchRecordType.Both)
+                if (Type == GalleryModel.SearchRecordType.Photo || Type == GalleryModel.SearchRecordType.All)
                 {         
                     var nowTotal = await dataBase.TblPhoto.CountAsync(_ => _.UserId == UserId 
                         && _.CreatedTime >= Start && _.CreatedTime < End
@@ -63,7 +63,7 @@ namespace BraneNix.Lib.Client.Data.Extension
             using (var dataBase = new HgContext(ConnectionString))
             {
                 //記録検索
-                if (Type == GalleryModel.SearchRecordType.Record || Type == GalleryModel.SearchRecordType.Both)
+                if (Type == GalleryModel.SearchRecordType.Diary || Type == GalleryModel.SearchRecordType.All)
                 {
                     try
                     {
@@ -139,7 +139,7 @@ namespace BraneNix.Lib.Client.Data.Extension
                                   // entry, so an entry with three photos gets three ids.
                                   var list = new List<ComplexPhotoId>();
                                   model.PhotoIdList?.ToList().ForEach(
-                                      photoId => list.Add(new ComplexPhotoId(model.UserId, photoId, PhotoSize.M112)));
+                                      photoId => list.Add(new ComplexPhotoId(model.UserId, photoId, PhotoSize.M)));
 
                                   model.ComplexPhotoIdList = list;
                                   result.Add(model);
@@ -155,7 +155,7 @@ namespace BraneNix.Lib.Client.Data.Extension
                 }
 
                 //撮影のみ
-                if (Type == GalleryModel.SearchRecordType.Photo || Type == GalleryModel.SearchRecordType.Both)
+                if (Type == GalleryModel.SearchRecordType.Photo || Type == GalleryModel.SearchRecordType.All)
                 {
                     var record = dataBase.TblPhoto
                                     .Where(_ => _.UserId == UserId
@@ -171,7 +171,7 @@ namespace BraneNix.Lib.Client.Data.Extension
 
                              var model = new GalleryModel
                              {
-                                 Type = GalleryModel.RecordType.PhotoForDaily,
+                                 Type = GalleryModel.RecordType.Photo,
                                  Files = filesname,
                                  Timestamp = item.CreatedTime,
                                  PhotoTimestamp = item.CreatedTime,
@@ -189,7 +189,7 @@ namespace BraneNix.Lib.Client.Data.Extension
 
                              var list = new List<ComplexPhotoId>();
                              model.PhotoIdList?.ToList().ForEach(
-                                 photoId => list.Add(new ComplexPhotoId(model.UserId, photoId, PhotoSize.M112)));
+                                 photoId => list.Add(new ComplexPhotoId(model.UserId, photoId, PhotoSize.M)));
 
                              model.ComplexPhotoIdList = list;
                              result.Add(model);
