@@ -1,4 +1,3 @@
-using BraneNix.Lib.Client.Model;
 using BraneNix.Lib.Core;
 using System;
 using System.Collections.Generic;

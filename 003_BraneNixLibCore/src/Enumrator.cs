@@ -103,6 +103,17 @@ namespace BraneNix.Lib.Core
         PaidUp = 16,
         Return = 64,
         Cancel = 128,
+
+        // The screens name the same stages in other words.
+        FirstPhaseRequested = FirstWaiting,
+        Approvaled = FirstPassed,
+        Requested = FinelWating,
+        AllApproved = FinalPassed,
+        Paid = PaidUp,
+        Returned = Return,
+        差戻申請 = Return,
+        Rejected = Cancel,
+        申請棄却 = Cancel,
     }
     /// <summary>
     /// 不明 is 0, so an unset field reads as 不明, not as 未設定.
@@ -137,6 +148,21 @@ namespace BraneNix.Lib.Core
         M = 2,
         S = 3,
         Reload = 4,
+
+        // The screens name the same sizes in other words.
+        Original = Raw,
+        Origin = Raw,
+        Large = L,
+        XXL = L,
+        XL = L,
+        Medium = M,
+        Middle = M,
+        Normal = M,
+        Small = S,
+        Thumbnail = S,
+        ExtraSmall = S,
+        W320xH320 = S,
+        Clip = S,
     }
     public enum RequestTaskType
     {

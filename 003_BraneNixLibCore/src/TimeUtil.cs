@@ -11,5 +11,10 @@ namespace BraneNix.Lib.Core
         {
             return DateTime.SpecifyKind(DateTime.UtcNow.AddHours(9), DateTimeKind.Unspecified);
         }
+
+        public static DateTime ToUtcTime(DateTime Src)
+        {
+            return Src.ToUniversalTime();
+        }
     }
 }

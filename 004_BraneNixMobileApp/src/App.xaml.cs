@@ -5,16 +5,12 @@ using Prism.Unity;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using BraneNix.MobileApp.Services;
-using BraneNix.MobileApp.Views;
-using BraneNix.MobileApp.ViewModel.Base;
 using Plugin.Iconize;
 using Plugin.Iconize.Fonts;
 using BraneNix.Lib.Client.Data;
 using Unity;
 using System;
 using System.Threading.Tasks;
-using Prism.Navigation.Xaml;
 using BraneNix.Lib.Client.Auth;
 using System.Linq;
 using System.Collections.Generic;
@@ -342,6 +338,16 @@ namespace BraneNix.MobileApp
             catch
             {
             }
+        }
+
+        protected override void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            containerRegistry.RegisterInstance<Acr.UserDialogs.IUserDialogs>(Acr.UserDialogs.UserDialogs.Instance);
+            containerRegistry.RegisterInstance<AiForms.Dialogs.Abstractions.IDialog>(AiForms.Dialogs.Dialog.Instance);
+            containerRegistry.RegisterInstance<AiForms.Dialogs.Abstractions.ILoading>(AiForms.Dialogs.Loading.Instance);
+            containerRegistry.RegisterInstance<FFImageLoading.IImageService>(FFImageLoading.ImageService.Instance);
+
+            containerRegistry.RegisterForNavigation<NavigationPage>();
         }
 
         public async Task DirectView(DirectViewRequest Request)

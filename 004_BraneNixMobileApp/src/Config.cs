@@ -5,7 +5,7 @@ namespace BraneNix.MobileApp
 {
     public static class Config
     {
-        public const string WebApiBaseUrl = "https://webapi-debug.example/api";
+        public static string WebApiBaseUrl => Environment.GetEnvironmentVariable("BRANENIX_WEBAPI") ?? "https://webapi-debug.example/api";
 
         // APIキー
         public const string ApiKey = "YOUR_API_KEY";

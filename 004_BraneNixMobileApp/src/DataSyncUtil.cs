@@ -286,11 +286,11 @@ namespace BraneNix.MobileApp
                 var fi = new System.IO.FileInfo(Config.DatabaseFilePath);
                 // The server stamp is read before this upload so the later sync call can compare
                 // against the state before it.
-                var remoteTimestamp = await new DataSyncApi(DataUtil.ApiUrl, DataUtil.AccessKey).DataLastUploaded(UserId);
+                var remoteTimestamp = await new DataSyncApi(Config.WebApiBaseUrl, Config.ApiKey).DataLastUploaded(UserId);
 
                 var editableList = RoleInInfo.WorkDiaryUnsentList;
                 var diaryRawList = new TrapWorkDiaryModel().GetByDiaryIDList(editableList, dataUtil.ConnectionString, imgMan.PhotoDirPath);
-                var linkDiaryStatus = await new DataSyncApi(DataUtil.ApiUrl, DataUtil.AccessKey).LinkWorkDiaryUploadList(diaryRawList);
+                var linkDiaryStatus = await new DataSyncApi(Config.WebApiBaseUrl, Config.ApiKey).LinkWorkDiaryUploadList(diaryRawList);
                 // The diary upload must answer the literal text "true"; anything else jumps to the
                 // failure path and keeps the unsent diary list.
                 if (linkDiaryStatus != "true")
@@ -393,7 +393,7 @@ namespace BraneNix.MobileApp
 					{
 						using (var content = new StringContent("", Encoding.UTF8, "application/json"))
 						{
-							content.Headers.Add(DataUtil.PersonalAccessTokenKey, DataUtil.AccessKey);
+							content.Headers.Add(App.Header, Config.ApiKey);
 							content.Headers.ContentType.MediaType = "application/json";
 
 							// Three-second limit; a timeout surfaces as TaskCanceledException and
@@ -403,7 +403,7 @@ namespace BraneNix.MobileApp
 							HttpResponseMessage response = null;
 
 							// POSTでjsonを送信
-							response = await client.PostAsync(DataUtil.ApiUrl + "/Account/InfoList", content).ConfigureAwait(false);
+							response = await client.PostAsync(Config.WebApiBaseUrl + "/Account/InfoList", content).ConfigureAwait(false);
 
 							if (response.StatusCode == HttpStatusCode.OK)
 							{
@@ -469,12 +469,12 @@ namespace BraneNix.MobileApp
 					{
 						using (var content = new StringContent(JsonConvert.SerializeObject(new { UserId }), Encoding.UTF8, "application/json"))
 						{
-							content.Headers.Add(DataUtil.PersonalAccessTokenKey, DataUtil.AccessKey);
+							content.Headers.Add(App.Header, Config.ApiKey);
 							UserLinkModel userLinkInfo = new UserLinkModel();
 							HttpResponseMessage response = null;
 
 							// POSTでjsonを送信
-							response = await client.PostAsync(DataUtil.ApiUrl + "/Organization/UserRoleInfo", content).ConfigureAwait(false);
+							response = await client.PostAsync(Config.WebApiBaseUrl + "/Organization/UserRoleInfo", content).ConfigureAwait(false);
 
 							if (response.StatusCode == HttpStatusCode.OK)
 							{
@@ -593,7 +593,7 @@ namespace BraneNix.MobileApp
 		private static async Task<Dictionary<PhotoSize, IEnumerable<FileInfo>>> GetUploadPhotoList(Guid UserId)
         {
             var result = new Dictionary<PhotoSize, IEnumerable<FileInfo>>();
-            DataSyncApi webApi = new DataSyncApi(DataUtil.ApiUrl, DataUtil.AccessKey);
+            DataSyncApi webApi = new DataSyncApi(Config.WebApiBaseUrl, Config.ApiKey);
 
             // The Raw entry must be filled first because the other sizes are filtered against it.
             result.Add(PhotoSize.Raw, new List<FileInfo>());
@@ -683,20 +683,20 @@ namespace BraneNix.MobileApp
 
         private static async Task<bool> UploadPhoto(Guid UserId, PhotoSize Size, FileInfo SrcFile)
         {
-            var webApi = new DataSyncApi(DataUtil.ApiUrl, DataUtil.AccessKey);
+            var webApi = new DataSyncApi(Config.WebApiBaseUrl, Config.ApiKey);
 
             return await webApi.UploadPhoto(UserId, Size, SrcFile);
         }
 
         private static async Task<bool> UploadDatabase(Guid UserId, DateTime DataTimestamp, FileInfo SrcFile)
         {
-            var webApi = new DataSyncApi(DataUtil.ApiUrl, DataUtil.AccessKey);
+            var webApi = new DataSyncApi(Config.WebApiBaseUrl, Config.ApiKey);
             return await webApi.UploadDatabase(UserId, DataTimestamp, SrcFile);
         }
 
         private static async Task<bool> SyncToServer(Guid UserId, DateTime LastUpDate)
         {
-            var webApi = new DataSyncApi(DataUtil.ApiUrl, DataUtil.AccessKey);
+            var webApi = new DataSyncApi(Config.WebApiBaseUrl, Config.ApiKey);
             var response = await webApi.SyncClientToServer(UserId, LastUpDate);
 
             return response.StatusCode == HttpStatusCode.OK;
@@ -707,7 +707,7 @@ namespace BraneNix.MobileApp
         {
             try
             {
-                var webApi = new DataSyncApi(DataUtil.ApiUrl, DataUtil.AccessKey);
+                var webApi = new DataSyncApi(Config.WebApiBaseUrl, Config.ApiKey);
                 new DataUtil(Config.DatabaseFilePath);
 
                 using (var stream = await webApi.DownloadLatestDatabase(UserId))

@@ -415,12 +415,12 @@ namespace BraneNix.MobileApp
 
                     // WebAPI稼働する場合、端末使用可能性を問い合わせし、判定結果を設定する
                     // 開発時の接続用URL
-                    var StrUrl = "https://deviceapi-debug.example/api/Auth/DeviceUsageConfirm";
+                    var StrUrl = Config.WebApiBaseUrl + "/Auth/DeviceUsageConfirm";
 
                     using (client = new HttpClient())
                     using (var content = new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(MyDeviceInfo), Encoding.UTF8, "application/json"))
                     {
-                        content.Headers.Add("BRANENIX-ACCESS-KEY", "YOUR_WEBAPI_ACCESS_KEY");
+                        content.Headers.Add("BRANENIX-ACCESS-KEY", Config.ApiKey);
                         content.Headers.ContentType.MediaType = "application/json";
                         // The 3 second timeout fits inside the caller's polling window of 15 × 200
                         // ms = 3 s, so a timed-out request usually reports "NG" before the caller

@@ -414,7 +414,7 @@ namespace BraneNix.MobileApp
                             // Waits half a second before copying the camera file into the user
                             // folder.
                             System.Threading.Thread.Sleep(500);
-                            var rawFileInfo = imageMan.WritePhoto(new System.IO.FileInfo(file.Path));
+                            var rawFileInfo = imageMan.WritePhoto(new System.IO.FileInfo(file.Path), false, PhotoId);
 
                             // Time and position come from the saved file's EXIF data, not from the
                             // device, so a photo without GPS tags ends with (0, 0) at this point.

@@ -63,7 +63,7 @@ namespace BraneNix.MobileApp.Control
 
             try
             {
-                var _api = new RequestApi(AppConst.BaseUrl, AppConst.AccessToken);
+                var _api = new RequestApi(Config.WebApiBaseUrl, Config.ApiKey);
                 result = await _api.GetEnqueteList(sitem.OrganizationId, sitem.RoutePatternId);
                 if (result != null)
                 {

@@ -3,7 +3,6 @@ using System;
 using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using BraneNix.Lib.Client.Api;
 
 namespace BraneNix.MobileApp.Control
 {

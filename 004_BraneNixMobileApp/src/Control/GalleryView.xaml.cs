@@ -1,6 +1,5 @@
 using BraneNix.Lib.Client.Data;
 using BraneNix.Lib.Core;
-using BraneNix.MobileApp.Services;
 using BraneNix.MobileApp.ViewModels;
 using System;
 using System.IO;

@@ -97,7 +97,7 @@ namespace BraneNix.MobileApp.Control
             var resultSchema = new RequestExtentionScheme();
             // The fetch runs before the try block, so only building the fields below is covered by
             // the catch.
-            resultSchema = await new RequestApi("https://app-api.example/api", "YOUR_MASTER_KEY").GetEnqueteList(da.OrganizationId, da.RoutePatternId);
+            resultSchema = await new RequestApi(Config.WebApiBaseUrl, Config.ApiKey).GetEnqueteList(da.OrganizationId, da.RoutePatternId);
 
             try
             {

@@ -1,12 +1,10 @@
 using AiForms.Layouts;
-using BraneNix.MobileApp.RefreshView;
 using BraneNix.Lib.Core;
 using Prism.Mvvm;
 using System;
 using System.Windows.Input;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static BraneNix.Lib.Client.Resources;
 
 namespace BraneNix.MobileApp.Control
 {

@@ -6,7 +6,6 @@ using BraneNix.Lib.Client.Model;
 using BraneNix.MobileApp.Control;
 using Microsoft.EntityFrameworkCore.Metadata.Internal;
 using Prism.Commands;
-using Prism.Common;
 using Prism.Mvvm;
 using Prism.Navigation;
 using Prism.Services;

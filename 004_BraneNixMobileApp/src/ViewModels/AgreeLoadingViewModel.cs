@@ -5,10 +5,7 @@ using BraneNix.Lib.Client.Data;
 using BraneNix.Lib.Client.Model;
 using BraneNix.Lib.Client.WebApi;
 using BraneNix.MobileApp.Control;
-using BraneNix.MobileApp.Control.SpecialOperation;
-using Prism.AppModel;
 using Prism.Commands;
-using Prism.Common;
 using Prism.Mvvm;
 using Prism.Navigation;
 using Prism.Services;
@@ -218,7 +215,7 @@ namespace BraneNix.MobileApp.ViewModels
             {
                 //利用規約及び個人情報保護方針を取得
                 var Result = new AgreeInfoModel();
-                var InfoList = await new AccountApi("https://webapi.example/api", "YOUR_APP_SECRET").LoadInfoList();
+                var InfoList = await new AccountApi(Config.WebApiBaseUrl, Config.ApiKey).LoadInfoList();
                 // Items are visited newest first, so in practice the first item of each type fills
                 // the slot. The date comparisons still keep the newest value regardless of order.
                 // For the message types, the last item visited wins, which is the oldest.

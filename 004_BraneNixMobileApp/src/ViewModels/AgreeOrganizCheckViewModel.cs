@@ -6,7 +6,6 @@ using BraneNix.Lib.Client.WebApi;
 using BraneNix.MobileApp.Control;
 using Newtonsoft.Json;
 using Prism.Commands;
-using Prism.Common;
 using Prism.Navigation;
 using Prism.Services;
 using System;
@@ -67,7 +66,7 @@ namespace BraneNix.MobileApp.ViewModels
 				// The acceptance time stored is the newest of the terms' info dates, not the
 				// current clock time.
 				UserInInfo.AgreeOrganizDateTime = InfoDateTimeWork;
-				await new AccountApi(Config.WebApiUrl, Config.WebApiSubscriptionKey).PolicyAgreeUpdate(UserInInfo);
+				await new AccountApi(Config.WebApiBaseUrl, Config.ApiKey).PolicyAgreeUpdate(UserInInfo);
 				dataUtil.CurrentUserInInfo = UserInInfo;
 			}
 			catch
@@ -168,7 +167,7 @@ namespace BraneNix.MobileApp.ViewModels
 				// version are ignored.
 				var AgreeInfoDataWork = new AgreeInfoModel();
 
-				(await new AccountApi(Config.WebApiUrl, Config.WebApiSubscriptionKey).LoadInfoList())
+				(await new AccountApi(Config.WebApiBaseUrl, Config.ApiKey).LoadInfoList())
 					.OrderByDescending(d => d.InfoDateTime).ToList().ForEach(item =>
 					{
 						// Items arrive newest first, and each match overwrites its slot, so the

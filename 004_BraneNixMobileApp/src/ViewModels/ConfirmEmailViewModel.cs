@@ -4,7 +4,6 @@ using BraneNix.Lib.Client.Data;
 using BraneNix.Lib.Client.Model;
 using BraneNix.Lib.Client.WebApi;
 using Prism.Commands;
-using Prism.Common;
 using Prism.Navigation;
 using Prism.Services;
 using System;
@@ -120,7 +119,7 @@ namespace BraneNix.MobileApp.ViewModels
                     {
                         using (AcrDialog.Loading("通信中...", null, null, true, MaskType.Black))
                         {
-                            AccountApi api = new AccountApi(Config.WebApiUrl, Config.WebApiSubscriptionKey);
+                            AccountApi api = new AccountApi(Config.WebApiBaseUrl, Config.ApiKey);
                             DataUtil dataUtil = new DataUtil(Config.DatabaseFilePath);
                             // The user is captured before LoggedOut so that the Logoff payload
                             // below can still use its id and e-mail.

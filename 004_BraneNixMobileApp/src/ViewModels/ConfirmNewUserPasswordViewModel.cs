@@ -19,7 +19,6 @@ using Xamarin.Forms;
 using System.Linq;
 using System.IO;
 using System.Reflection;
-using BraneNix.Lib.Client.WebApi.Model.Auth;
 using System.Text.RegularExpressions;
 using System.Text;
 using System.ComponentModel.DataAnnotations;
@@ -145,7 +144,7 @@ namespace BraneNix.MobileApp.ViewModels
                 {
                     return false;
                 }
-                var accountApi = new AccountApi("https://registration.example/service", "<ACCOUNT_SERVICE_KEY>");
+                var accountApi = new AccountApi(Config.WebApiBaseUrl, Config.ApiKey);
                 var result = await accountApi.ConfirmRegister(Form.RegKey, Form.Password);
 
                 if (result == "OK")
@@ -241,7 +240,7 @@ namespace BraneNix.MobileApp.ViewModels
                 
                 using (AcrDialog.Loading("通信中...", null, null, true, MaskType.None))
                 {
-                    var api = new AccountApi("https://registration.example/service", "<ACCOUNT_SERVICE_KEY>");
+                    var api = new AccountApi(Config.WebApiBaseUrl, Config.ApiKey);
                     var data = await api.GetRegUser(regKey);
                     Form.RegKey = regKey;
                     Form.Email = data.Email;

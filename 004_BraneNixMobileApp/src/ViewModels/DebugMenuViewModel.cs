@@ -5,9 +5,6 @@ using System.Linq;
 using Prism.Navigation;
 using Prism.Services;
 using Prism.Commands;
-using BraneNix.Lib.Core.Entity;
-using BraneNix.Lib.Client.DataStore.DbEntity;
-using BraneNix.Lib.Client.Entity;
 
 namespace BraneNix.MobileApp.ViewModels
 {

@@ -1449,9 +1449,7 @@ namespace BraneNix.MobileApp.ViewModels
                                                 dataUtil.ConnectionString,
                                                 imageManager.PhotoDirPath)
                                                 ;
-                                            var retData = await new DataSyncApi(
-                                                "https://diary-sync.example/api",
-                                                "YOUR_API_KEY")
+                                            var retData = await new DataSyncApi(Config.WebApiBaseUrl, Config.ApiKey)
                                                 .LinkWorkDiaryUploadList(workDiaryModel);
 
                                             // The server reply counts as success only when it is
@@ -1499,9 +1497,7 @@ namespace BraneNix.MobileApp.ViewModels
                                                 dataUtil.ConnectionString,
                                                 imageManager.PhotoDirPath)
                                                 ;
-                                            var retData = await new DataSyncApi(
-                                                "https://diary-sync.example/api",
-                                                "YOUR_API_KEY")
+                                            var retData = await new DataSyncApi(Config.WebApiBaseUrl, Config.ApiKey)
                                                 .LinkWorkDiaryUploadList(workDiaryModel);
 
                                             if (retData != "true")
@@ -1555,9 +1551,7 @@ namespace BraneNix.MobileApp.ViewModels
                                         var workDiaryModel = DiarySetTrapData.GetByDiaryID(DiarySetTrapData.DiaryId, dataUtil.ConnectionString, imageManager.PhotoDirPath, false)
                                         ;
 
-                                        var retData = await new DataSyncApi(
-                                            "https://diary-sync.example/api",
-                                            "YOUR_API_KEY")
+                                        var retData = await new DataSyncApi(Config.WebApiBaseUrl, Config.ApiKey)
                                             .LinkSetTrapUpload(workDiaryModel);
 
                                         // Unlike the trap-check upload, this comparison ignores

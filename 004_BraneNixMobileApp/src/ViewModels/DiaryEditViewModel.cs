@@ -1340,7 +1340,7 @@ namespace BraneNix.MobileApp.ViewModels
                                                                      if (DeviceUtil.CheckConnectingNetwork())
                                                                      {
                                                                          var WorkDiaryData = new TrapWorkDiaryModel().GetByDiaryID(DiaryData.DiaryId, dataUtil.ConnectionString, imgMan.PhotoDirPath);
-                                                                         var uploadResult = await new DataSyncApi("https://api.example/api", "YOUR_API_KEY").LinkWorkDiaryUpload(WorkDiaryData);
+                                                                         var uploadResult = await new DataSyncApi(Config.WebApiBaseUrl, Config.ApiKey).LinkWorkDiaryUpload(WorkDiaryData);
                                                                          if (uploadResult != "true")
                                                                          {
                                                                              throw new Exception();
@@ -2051,7 +2051,7 @@ namespace BraneNix.MobileApp.ViewModels
                                         // The upload sends every pending work diary, not just this
                                         // one. However, only this entry's id is removed on
                                         // success.
-                                        var uploadResult = await new DataSyncApi("https://api.example/api", "YOUR_API_KEY").LinkWorkDiaryUploadList(UploadlList);
+                                        var uploadResult = await new DataSyncApi(Config.WebApiBaseUrl, Config.ApiKey).LinkWorkDiaryUploadList(UploadlList);
                                         if (uploadResult != "true")
                                         {
                                             throw new Exception();
@@ -2093,7 +2093,7 @@ namespace BraneNix.MobileApp.ViewModels
                                 if (DeviceUtil.CheckConnectingNetwork())
                                 {
                                     var Sendlist = DiarySetTrapData.GetByDiaryID(this.DiarySetTrapData.DiaryId, scopeDb.ConnectionString, imgMan.PhotoDirPath, false);
-                                    var uploadResult = await new DataSyncApi("https://api.example/api", "YOUR_API_KEY").LinkSetTrapUpload(Sendlist);
+                                    var uploadResult = await new DataSyncApi(Config.WebApiBaseUrl, Config.ApiKey).LinkSetTrapUpload(Sendlist);
                                     // The set-trap reply is compared without case, unlike the work
                                     // diary reply.
                                     if (uploadResult.ToLower() != "true")

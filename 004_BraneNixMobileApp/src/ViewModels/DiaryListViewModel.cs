@@ -11,10 +11,7 @@ using BraneNix.Lib.Client.Model;
 using BraneNix.Lib.Client.WebApi;
 using BraneNix.Lib.Core;
 using BraneNix.MobileApp.Control;
-using BraneNix.MobileApp.Control.BusyIndicator;
 using Xamarin.Essentials;
-using BraneNix.MobileApp.Extensions;
-using BraneNix.MobileApp.Extentions;
 using BraneNix.MobileApp.Views;
 
 using System;
@@ -88,7 +85,7 @@ namespace BraneNix.MobileApp.ViewModels
                             // is reported as a connection alert and ends the command.
                             try
                             {
-                                var api = new OrganizationApi("https://service.example/api", "YOUR_ACCESS_KEY");
+                                var api = new OrganizationApi(Config.WebApiBaseUrl, Config.ApiKey);
 
                                 var list = await api.UserRoleFlg(CurrentUserId);
 
@@ -176,7 +173,7 @@ namespace BraneNix.MobileApp.ViewModels
                                 }
                                 
                                 //WebAPIデータ作成要求
-                                var api = new AccountApi("https://service.example/api", "YOUR_ACCESS_KEY");
+                                var api = new AccountApi(Config.WebApiBaseUrl, Config.ApiKey);
                                 // The CSV goes to the other address when one was entered, and
                                 // otherwise to the account email. The account email is always
                                 // passed as the requesting user.

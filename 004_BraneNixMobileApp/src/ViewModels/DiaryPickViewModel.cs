@@ -314,7 +314,7 @@ namespace BraneNix.MobileApp.ViewModels
             {
                 try
                 {
-                    var CatchRoute = await new RequestApi("https://api.service.example/api", "YOUR_API_KEY").GetRequestRoutes(CurrentUserId);
+                    var CatchRoute = await new RequestApi(Config.WebApiBaseUrl, Config.ApiKey).GetRequestRoutes(CurrentUserId);
 
                     // Without at least one route no request can be made, so the page is left
                     // immediately.
@@ -413,7 +413,7 @@ namespace BraneNix.MobileApp.ViewModels
             {
                 var result = new List<BonusExtendModel>();
 
-                (await new RequestApi("https://api.service.example/api", "YOUR_API_KEY").MyList(CurrentUserId, Guid.Empty, TimeUtil.JstNow().AddYears(-1), TimeUtil.JstNow().AddDays(1)))
+                (await new RequestApi(Config.WebApiBaseUrl, Config.ApiKey).MyList(CurrentUserId, Guid.Empty, TimeUtil.JstNow().AddYears(-1), TimeUtil.JstNow().AddDays(1)))
                     .ToList().ForEach(item => result.Add(new BonusExtendModel(item)));
 
                 return result;

@@ -20,7 +20,6 @@ using BraneNix.Lib.Client.Model;
 using BraneNix.Lib.Client.WebApi;
 using BraneNix.Lib.Core;
 using BraneNix.MobileApp.Control;
-using Prism.Events;
 
 namespace BraneNix.MobileApp.ViewModels
 {
@@ -660,7 +659,7 @@ namespace BraneNix.MobileApp.ViewModels
 
                         // The trap upload reply is compared case-insensitively with "true". The
                         // work diary reply at the next call is compared exactly.
-                        if ((await new DataSyncApi(Config.ApiEndPoint, Config.ApiKey).LinkSetTrapUpload(DiarySetTrapData)).ToLower() != "true")
+                        if ((await new DataSyncApi(Config.WebApiBaseUrl, Config.ApiKey).LinkSetTrapUpload(DiarySetTrapData)).ToLower() != "true")
                         {
                             throw new Exception();
                         }
@@ -685,7 +684,7 @@ namespace BraneNix.MobileApp.ViewModels
 
                             var TrapWorkDiaryList = TrapWorkDiaryModelExtensions.GetByDiaryIDList(new TrapWorkDiaryModel(), DiaryIdList, dataUtil.ConnectionString, imgMan.PhotoDirPath);
 
-                            if ((await new DataSyncApi(Config.ApiEndPoint, Config.ApiKey).LinkWorkDiaryUploadList(TrapWorkDiaryList)) != "true")
+                            if ((await new DataSyncApi(Config.WebApiBaseUrl, Config.ApiKey).LinkWorkDiaryUploadList(TrapWorkDiaryList)) != "true")
                             {
                                 throw new Exception();
                             }
@@ -1760,7 +1759,7 @@ namespace BraneNix.MobileApp.ViewModels
         {
             try
             {
-                var api = new OrganizationApi(Config.ApiEndPoint, Config.ApiKey);
+                var api = new OrganizationApi(Config.WebApiBaseUrl, Config.ApiKey);
                 var me = new DataUtil(Config.DatabaseFilePath).CurrentLoggedInInfo;
 
                 return (await api.LoadLinkOrganizationList(me.UserId)).ToList();

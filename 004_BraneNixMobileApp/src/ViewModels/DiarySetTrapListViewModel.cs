@@ -13,14 +13,12 @@ using Xamarin.Essentials;
 
 using Prism.Commands;
 using BraneNix.Lib.Client;
-using BraneNix.Lib.Client.Cache;
 using BraneNix.Lib.Client.Data;
 using BraneNix.Lib.Client.Data.Extension;
 using AiForms.Dialogs.Abstractions;
 using Xamarin.Forms;
 using Acr.UserDialogs;
 using BraneNix.Lib.Client.Model;
-using BraneNix.Lib.Core.Message;
 using Plugin.Iconize;
 using BraneNix.Lib.Core;
 using BraneNix.Lib.Client.WebApi;
@@ -474,7 +472,7 @@ namespace BraneNix.MobileApp.ViewModels
                                     DateTime lastUpDate = new SetTrapGalleryModel().GetLinkLastDate(dataUtil.ConnectionString);
                                     List<Guid> userList = UserAccountExtensions.GetAllUseID(dataUtil.ConnectionString);
 
-                                    SetTrapApi Api = new SetTrapApi("https://trap-diary-webapp.example/api", "YOUR_API_KEY");
+                                    SetTrapApi Api = new SetTrapApi(Config.WebApiBaseUrl, Config.ApiKey);
                                     LinkUserList = await Api.GetLinkUsersList(myUserId);
                                     // The linked user list is saved to the role info, because
                                     // SearchAll reads GroupUserIDList from there to choose whose

@@ -574,7 +574,7 @@ namespace BraneNix.MobileApp.ViewModels
                                     //更新処理
                                     DateTime lastUpDate = new SetTrapGalleryModel().GetLinkLastDate(dataUtil.ConnectionString);
                                     var userList = dataUtil.ConnectionString.GetAllUseID();
-                                    var Api = new SetTrapApi("https://api.trap-diary.example/api", "YOUR-API-KEY");
+                                    var Api = new SetTrapApi(Config.WebApiBaseUrl, Config.ApiKey);
 
                                     LinkUserList = await Api.GetLinkUsersList(userId);//API
                                     RoleInInfo.GroupUserIDList = LinkUserList;

@@ -6,9 +6,7 @@ using System.Runtime.InteropServices.ComTypes;
 using Acr.UserDialogs;
 using BraneNix.Lib.Client.Data;
 using BraneNix.Lib.Client.Model;
-using BraneNix.Lib.Client.View;
 using BraneNix.Lib.Client.WebApi;
-using BraneNix.MobileApp.Resources;
 using Prism.Commands;
 using Prism.Navigation;
 using Prism.Services;
@@ -127,7 +125,7 @@ namespace BraneNix.MobileApp.ViewModels
                     // Re-read from the database on each visit rather than using the field set in
                     // the constructor.
                     var CurrentUserId = dataUtil.CurrentLoggedInInfo.UserId;
-                    RequestApi requestApi = new RequestApi("https://webapp.example/api", "YOUR_APP_ID");
+                    RequestApi requestApi = new RequestApi(Config.WebApiBaseUrl, Config.ApiKey);
 
                     var requestList = await requestApi.GetRequestRoutes(CurrentUserId);
 

@@ -7,7 +7,6 @@ using Prism.Services;
 using BraneNix.Lib.Client.Data;
 using System.Collections.Generic;
 using BraneNix.Lib.Client.WebApi;
-using BraneNix.Lib.Client.WebApi.ErrorResponse;
 
 using System.Reflection;
 using Xamarin.Forms;
@@ -15,14 +14,11 @@ using System.IO;
 using Xamarin.Essentials;
 using System.Drawing;
 using System.Linq;
-using Prism.Common;
 using BraneNix.Lib.Client.Auth;
 using Acr.UserDialogs;
 using BraneNix.Lib.Core;
 using BraneNix.Lib.Client;
 using BraneNix.Lib.Client.Model;
-using BraneNix.Lib.Client.Model.API;
-using BraneNix.MobileApp.Services;
 using Newtonsoft.Json;
 using Color = System.Drawing.Color;
 
@@ -180,8 +176,8 @@ namespace BraneNix.MobileApp.ViewModels
             {
                 if(Form.IsValid && await DeviceUtil.CheckConnectingNetwork(Dialog, false))
                 {
-                    var webApi = new AccountApi(Config.WebApiUrl, Config.WebApiPmsKey);
-                    var organizApi = new OrganizationApi(Config.WebApiUrl, Config.WebApiPmsKey);
+                    var webApi = new AccountApi(Config.WebApiBaseUrl, Config.ApiKey);
+                    var organizApi = new OrganizationApi(Config.WebApiBaseUrl, Config.ApiKey);
                     var deviceInfo = DependencyService.Get<DeviceInfoDic.IDeviceInfoDic>().GetDeviceInfo();
                     deviceInfo["email"] = Form.Email;
                     deviceInfo["appVersion"] = DeviceUtil.GetAppVersion();

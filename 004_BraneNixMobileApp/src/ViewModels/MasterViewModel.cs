@@ -3,9 +3,8 @@ using BraneNix.Lib.Client.Auth;
 using BraneNix.Lib.Client.Data;
 using BraneNix.Lib.Client.Model;
 using BraneNix.Lib.Client.WebApi;
-using BraneNix.Lib.Client.WebApi.OrganizationApi;
-using BraneNix.Lib.Client.WebApi.OrganizationNotificationApi;
-using BraneNix.MobileApp.Resources;
+using static BraneNix.Lib.Client.WebApi.OrganizationApi;
+using static BraneNix.Lib.Client.WebApi.OrganizationNotificationApi;
 using BraneNix.MobileApp.Views;
 using Prism.Commands;
 using Prism.Navigation;
@@ -22,9 +21,6 @@ using Xamarin.Forms.Internals;
 using Acr.UserDialogs;
 using DeviceInfoDic;
 using Xamarin.Forms.GoogleMaps;
-using BraneNix.Lib.Client.WebApi.TeamApi;
-using BraneNix.Lib.Client.WebApi.RequestApi;
-using BraneNix.MobileApp.Resources.Value;
 
 namespace BraneNix.MobileApp.ViewModels
 {
@@ -633,7 +629,7 @@ namespace BraneNix.MobileApp.ViewModels
                                 // throws, the user is still logged out on this device and the
                                 // send-error alert is shown.
                                 data.LoggedOut(account.UserId);
-                                await (new AccountApi(Config.WebApiServerURL, Config.WebApiKeyString)).Logoff(deviceInfoDic);
+                                await (new AccountApi(Config.WebApiBaseUrl, Config.ApiKey)).Logoff(deviceInfoDic);
 
                                 await Nav.NavigateAsync("/NavigationPage/Dummy");
                                 await Nav.NavigateAsync("/NavigationPage/Login");
@@ -660,7 +656,7 @@ namespace BraneNix.MobileApp.ViewModels
             {
                 AgreeInfoModel infoResult = new AgreeInfoModel();
 
-                var list = await new AccountApi(Config.WebApiServerURL, Config.WebApiKeyString).LoadInfoList();
+                var list = await new AccountApi(Config.WebApiBaseUrl, Config.ApiKey).LoadInfoList();
                 list.OrderByDescending(d => d.InfoDateTime).ToList().ForEach(item => 
                 {
                     if (item.InfoType == "Link" && item.Version == "Link01")
@@ -733,7 +729,7 @@ namespace BraneNix.MobileApp.ViewModels
             try
             {
                 AgreeInfoModel infoResult = new AgreeInfoModel();
-                var list = await new AccountApi(Config.WebApiServerURL, Config.WebApiKeyString).LoadInfoList();
+                var list = await new AccountApi(Config.WebApiBaseUrl, Config.ApiKey).LoadInfoList();
                 list.OrderByDescending(d => d.InfoDateTime).ToList().ForEach(item =>
                 {
                     if(item.InfoType == "New_OrganizRegistration") infoResult.FirstMessage = item.Message;
@@ -850,7 +846,7 @@ namespace BraneNix.MobileApp.ViewModels
             {
                 if (App.IsConnectingUrl)
                 {
-                    var UserData = await (new OrganizationApi(Config.WebApiServerURL, Config.WebApiKeyString)).UserRoleFlg(CurrentUserId);
+                    var UserData = await (new OrganizationApi(Config.WebApiBaseUrl, Config.ApiKey)).UserRoleFlg(CurrentUserId);
                     // Starts at 0, so an empty list from the server stores role 0, and the user is
                     // shown as a guest.
                     byte UserRole = 0;
@@ -904,7 +900,7 @@ namespace BraneNix.MobileApp.ViewModels
             {
                 if (App.IsConnectingUrl)
                 {
-                    var UserData = await (new OrganizationApi(Config.WebApiServerURL, Config.WebApiKeyString)).UserRoleFlg(CurrentUserId);
+                    var UserData = await (new OrganizationApi(Config.WebApiBaseUrl, Config.ApiKey)).UserRoleFlg(CurrentUserId);
                     byte UserRole = 0;
                     UserData.ForEach(UserData =>
                     {
@@ -957,14 +953,14 @@ namespace BraneNix.MobileApp.ViewModels
                 if (App.IsConnectingUrl)
                 {
                     //新着情報
-                    TeamApi teamapi = new TeamApi(Config.WebApiServerURL, Config.WebApiKeyString);
+                    TeamApi teamapi = new TeamApi(Config.WebApiBaseUrl, Config.ApiKey);
                     try
                     {
-                        OrganizationNotificationApi organizationNotificationApi = new OrganizationNotificationApi(Config.WebApiServerURL, Config.WebApiKeyString);
+                        OrganizationNotificationApi organizationNotificationApi = new OrganizationNotificationApi(Config.WebApiBaseUrl, Config.ApiKey);
                         var HasNewWhithAdminValue = await organizationNotificationApi.HasNewWhithAdmin(UserId);
                         HasNewInfo = HasNewWhithAdminValue;
 
-                        RequestApi requestApi = new RequestApi(Config.WebApiServerURL, Config.WebApiKeyString);
+                        RequestApi requestApi = new RequestApi(Config.WebApiBaseUrl, Config.ApiKey);
                         var requestList = await requestApi.GetRequestRoutes(UserId);
                         if (requestList.Any())
                         {

@@ -1,5 +1,4 @@
 using Acr.UserDialogs;
-using ExifLib.Standard;
 using BraneNix.Lib.Client;
 using BraneNix.Lib.Client.Data;
 using BraneNix.Lib.Client.Data.Extension;
@@ -217,7 +216,7 @@ namespace BraneNix.MobileApp.ViewModels
                 // discarded.
                 RequestRouteData = null;
                 // 申請ルート詳細をサーバーから取得してDBのデータを同期する
-                var req = new RequestApi("https://requests.example/api", "<subscription-key>");
+                var req = new RequestApi(Config.WebApiBaseUrl, Config.ApiKey);
                 try
                 {
                     IEnumerable<RequestRouteModel> data;
@@ -295,7 +294,7 @@ namespace BraneNix.MobileApp.ViewModels
             var act = RequestRouteData.RoutePatternId;
             using (AcrDialog.Loading("通信中...", null, null, true, MaskType.Black))
             {
-                var result2 = await new RequestApi("https://requests.example/api", "<subscription-key>")
+                var result2 = await new RequestApi(Config.WebApiBaseUrl, Config.ApiKey)
                 .SendRequestCheck(
                     userId,
                     org,

@@ -350,7 +350,7 @@ namespace BraneNix.MobileApp.ViewModels
             {
                 try
                 {
-                    var apiClient = new RequestApi("https://webapi.example/api", "YOUR_API_KEY");
+                    var apiClient = new RequestApi(Config.WebApiBaseUrl, Config.ApiKey);
                     // The window covers one year back up to one day ahead, both in JST. The end is
                     // one day later so that requests made today are included.
                     var lisst = (await apiClient.MyList(UserId, Guid.Empty, TimeUtil.JstNow().AddYears(-1), TimeUtil.JstNow().AddDays(+1))).ToList();

@@ -11,7 +11,6 @@ using BraneNix.Lib.Client.Model;
 using BraneNix.Lib.Client.Data;
 using BraneNix.Lib.Client.Data.Extension;
 using BraneNix.Lib.Client.WebApi;
-using BraneNix.Lib.Client.WebApi.DataModel;
 using Plugin.Media;
 using Plugin.Permissions;
 using Prism.Navigation;
@@ -22,7 +21,6 @@ using System.IO;
 using System.Reflection;
 using AiForms.Dialogs.Abstractions;
 using BraneNix.Lib.Core;
-using BraneNix.Lib.Client.WebApi.ResponseModels;
 using ExifLib;
 
 namespace BraneNix.MobileApp.ViewModels
@@ -314,7 +312,7 @@ namespace BraneNix.MobileApp.ViewModels
                     EnqueteAnserList = new ResendEnqueteList();
                     try
                     {
-                        var ApiTemp = new RequestApi("https://requests-api.example/api", "YOUR_API_KEY");
+                        var ApiTemp = new RequestApi(Config.WebApiBaseUrl, Config.ApiKey);
                         EnqueteAnserList = await ApiTemp.ResendGetEnqueteList(userId, MyRequestData.RequestId, true);  //エンケートの回答状況を取得
                     }
                     catch { }
@@ -390,7 +388,7 @@ namespace BraneNix.MobileApp.ViewModels
                 }
                 GetPhotoFileList(MyRequestData);  //写真一覧を取得
 
-                RequestApi api = new RequestApi("https://requests-api.example/api", "YOUR_API_KEY");
+                RequestApi api = new RequestApi(Config.WebApiBaseUrl, Config.ApiKey);
                 List<Lib.Client.WebApi.RequestApi.MarkReadArg> args = new List<Lib.Client.WebApi.RequestApi.MarkReadArg>();
                 args.Add(new Lib.Client.WebApi.RequestApi.MarkReadArg
                 {

@@ -5,15 +5,8 @@ using System.Linq;
 using BraneNix.Lib.Client.Auth;
 using BraneNix.Lib.Client.Data;
 using BraneNix.Lib.Client.Model;
-using BraneNix.Lib.Client.WebApi.EventCertificationApi;
-using BraneNix.Lib.Client.WebApi.EventUserCertificationApi;
-using BraneNix.Lib.Client.WebApi.MessageGroupApi;
-using BraneNix.Lib.Client.WebApi.MessageGroupUserApi;
-using BraneNix.Lib.Client.WebApi.NotificationApi;
-using BraneNix.Lib.Client.WebApi.OrganizationNotificationApi;
-using BraneNix.Lib.Client.WebApi.OrganizationUserApi;
-using BraneNix.MobileApp.Resources;
-using BraneNix.MobileApp.Views.DialogPages;
+using static BraneNix.Lib.Client.WebApi.NotificationApi;
+using static BraneNix.Lib.Client.WebApi.OrganizationNotificationApi;
 using Prism.Commands;
 using Prism.Navigation;
 using Prism.Services;
@@ -117,7 +110,7 @@ namespace BraneNix.MobileApp.ViewModels
                         {
                             using (AcrDialog.Loading("通信中...", null, null, true, MaskType.Black))
                             { 
-                                var api = new NotificationApi("https://api.example/api", "YOUR_API_KEY");
+                                var api = new NotificationApi(Config.WebApiBaseUrl, Config.ApiKey);
 
                                 // Reuses the timestamp's ticks but marks them as UTC before
                                 // sending.

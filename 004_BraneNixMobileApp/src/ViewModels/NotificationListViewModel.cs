@@ -215,7 +215,7 @@ namespace BraneNix.MobileApp.ViewModels
         private async Task loadNotification(Guid OrganizationId)
         {
             var UserInfo = new DataUtil(Config.DatabaseFilePath).CurrentLoggedInInfo;
-            var Api = new BraneNix.Lib.Client.WebApi.OrganizationNotificationApi("https://webapp.example/api", "YOUR_WEB_API_KEY");
+            var Api = new BraneNix.Lib.Client.WebApi.OrganizationNotificationApi(Config.WebApiBaseUrl, Config.ApiKey);
 
             var res = await Api.List(UserInfo.UserId, OrganizationId);
 
@@ -261,7 +261,7 @@ namespace BraneNix.MobileApp.ViewModels
 		/// <summary>組織リスト(テスト用)</summary>
 		private async Task<List<OrganizationModel>> loadOrganizationList()
 		{
-			var OrganizationAPI = new OrganizationApi("https://webapp.example/api", "YOUR_WEB_API_KEY");
+			var OrganizationAPI = new OrganizationApi(Config.WebApiBaseUrl, Config.ApiKey);
 			var UserInfo = new DataUtil(Config.DatabaseFilePath).CurrentLoggedInInfo;
 
 			var res = await OrganizationAPI.LoadOrganizationList(UserInfo.UserId);

@@ -93,7 +93,7 @@ namespace BraneNix.MobileApp.ViewModels
                                 {
                                     // The notice is identified by organization and timestamp
                                     // together.
-                                    await new NotificationApi("https://webapp.example/api", "YOUR_WEB_API_KEY").MarkRead(UserInfo.UserId, Form.OrganizationId, Form.Timestamp);
+                                    await new NotificationApi(Config.WebApiBaseUrl, Config.ApiKey).MarkRead(UserInfo.UserId, Form.OrganizationId, Form.Timestamp);
                                 }
                                                                                                                 
                             }

@@ -185,7 +185,7 @@ namespace BraneNix.MobileApp.ViewModels
                     {
                         var DU = new DataUtil(Config.DatabaseFilePath);
                         var userInfo = DU.CurrentLoggedInInfo;
-                        var api = new NotificationApi("https://webapp.example/api", "YOUR_WEB_API_KEY");
+                        var api = new NotificationApi(Config.WebApiBaseUrl, Config.ApiKey);
                         // When offline the check shows nothing further here, and the flag is reset
                         // so the user can try again.
                         if (await DeviceUtil.CheckConnectingNetwork(Dialog,false))

@@ -13,7 +13,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Prism.Commands;
-using Prism.Common;
 using Prism.Mvvm;
 using Prism.Navigation;
 using Prism.Services;
@@ -127,7 +126,7 @@ namespace BraneNix.MobileApp.ViewModels
                             {
                                 // "N" formats the key as 32 hex digits without hyphens, which is
                                 // the form sent to the server.
-                                success = await new AccountApi(Config.BaseAPIUri, Config.aeskey).PasswordReminderConfirm(Resetkey.ToString("N"), Form.Password, DeviceInfoDic);
+                                success = await new AccountApi(Config.WebApiBaseUrl, Config.ApiKey).PasswordReminderConfirm(Resetkey.ToString("N"), Form.Password, DeviceInfoDic);
                             }
                             catch (System.Net.Http.HttpRequestException e)
                             {

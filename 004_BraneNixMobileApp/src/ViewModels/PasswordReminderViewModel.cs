@@ -121,7 +121,7 @@ namespace BraneNix.MobileApp.ViewModels
                                 // App.ReminderEmail even when the call throws.
                                 App.ReminderEmail = Form.Email;
 
-                                isAlert = await new AccountApi("https://webapp.example/api", "YOUR_API_KEY").PasswordReminder(Form.Email);
+                                isAlert = await new AccountApi(Config.WebApiBaseUrl, Config.ApiKey).PasswordReminder(Form.Email);
                             }
                             catch (HttpRequestException ex)
                             {

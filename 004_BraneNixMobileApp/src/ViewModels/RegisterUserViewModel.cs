@@ -74,7 +74,7 @@ namespace BraneNix.MobileApp.ViewModels
                                 // throws, so the error toast is not hidden behind it.
                                 using (AcrDialog.Loading("通信中...", null, null, true, MaskType.Clear))
                                 {
-                                    await new AccountApi("https://registration.example/api", "YOUR_ACCESS_KEY").Register(Form.Nickname,
+                                    await new AccountApi(Config.WebApiBaseUrl, Config.ApiKey).Register(Form.Nickname,
                                 Form.Email);
                                 }
 

@@ -96,7 +96,7 @@ namespace BraneNix.MobileApp.ViewModels
         }
         private async Task SendRequestExec(Guid userId)
         {
-            BraneNix.Lib.Client.WebApi.RequestApi client = new BraneNix.Lib.Client.WebApi.RequestApi("https://webapp.example/api", "YOUR_API_KEY");
+            BraneNix.Lib.Client.WebApi.RequestApi client = new BraneNix.Lib.Client.WebApi.RequestApi(Config.WebApiBaseUrl, Config.ApiKey);
 
 
             var OrganizationId = this.SelectedRequestRoute.ResponsibleOrganization;
@@ -204,7 +204,7 @@ namespace BraneNix.MobileApp.ViewModels
             CatchErrText = "";
             CatchErr = false;
 
-            BraneNix.Lib.Client.WebApi.RequestApi client = new BraneNix.Lib.Client.WebApi.RequestApi("https://webapp.example/api", "YOUR_API_KEY");
+            BraneNix.Lib.Client.WebApi.RequestApi client = new BraneNix.Lib.Client.WebApi.RequestApi(Config.WebApiBaseUrl, Config.ApiKey);
             var rslt = await client.SendRequestCheck(userId, OrganizationId
                 , this._DiaryData.DiaryId
                 , RoutePatternId
@@ -275,7 +275,7 @@ namespace BraneNix.MobileApp.ViewModels
                 AnserTotalling?.Invoke(this, new EventArgs { });
                 try
                 {
-                    BraneNix.Lib.Client.WebApi.RequestApi client = new BraneNix.Lib.Client.WebApi.RequestApi("https://webapp.example/api", "YOUR_API_KEY");
+                    BraneNix.Lib.Client.WebApi.RequestApi client = new BraneNix.Lib.Client.WebApi.RequestApi(Config.WebApiBaseUrl, Config.ApiKey);
                     var msg = "";
                     bool isOK = false;
                     using (AcrDialog.Loading("通信中...", null, null, true, Acr.UserDialogs.MaskType.Gradient))
@@ -426,7 +426,7 @@ namespace BraneNix.MobileApp.ViewModels
                 , RootOrganization
             ))
             {
-                BraneNix.Lib.Client.WebApi.RequestApi client = new BraneNix.Lib.Client.WebApi.RequestApi("https://webapp.example/api", "YOUR_API_KEY");
+                BraneNix.Lib.Client.WebApi.RequestApi client = new BraneNix.Lib.Client.WebApi.RequestApi(Config.WebApiBaseUrl, Config.ApiKey);
                 // Questionnaires are fetched by root organization and route pattern. The
                 // responsible organization and branch number are used only by the pre-check.
                 EnqueteData = await client.GetEnqueteList(RootOrganization, RoutePatternId);
@@ -696,7 +696,7 @@ namespace BraneNix.MobileApp.ViewModels
                         Serial = "";
                         try
                         {
-                            BraneNix.Lib.Client.WebApi.RequestApi client = new BraneNix.Lib.Client.WebApi.RequestApi("https://webapp.example/api", "YOUR_API_KEY");
+                            BraneNix.Lib.Client.WebApi.RequestApi client = new BraneNix.Lib.Client.WebApi.RequestApi(Config.WebApiBaseUrl, Config.ApiKey);
 
                             ResendSectionList = await client.ResendGetEnqueteList(UserId, RequestId,false);
                             // Throws if the server returned null data. The inner catch swallows

@@ -1,21 +1,15 @@
 using BraneNix.Lib.Client;
 using BraneNix.Lib.Client.Data;
-using BraneNix.Lib.Client.Dto;
-using BraneNix.Lib.Client.Dto.Account;
-using BraneNix.Lib.Client.Dto.DiaryImage;
-using BraneNix.Lib.Client.Dto.RequestTask;
 using BraneNix.Lib.Client.Model;
 using BraneNix.Lib.Client.Data.Extension;
 using BraneNix.Lib.Client.WebApi;
 using BraneNix.Lib.Core;
 using AiForms.Dialogs.Abstractions;
 using Acr.UserDialogs;
-using BraneNix.MobileApp.Models;
 using Prism.Commands;
 using Prism.Navigation;
 using Prism.Services;
 using Prism.Mvvm;
-using Prism.Common;
 using System;
 using System.Linq;
 using System.Collections.Generic;
@@ -29,6 +23,8 @@ using Xamarin.Forms.GoogleMaps;
 using System.Diagnostics;
 using ExifLib;
 using Exif = ExifLib.ExifReader;
+
+using static BraneNix.MobileApp.ViewModels.MyRequestListViewModel;
 
 namespace BraneNix.MobileApp.ViewModels
 {
@@ -61,7 +57,7 @@ namespace BraneNix.MobileApp.ViewModels
 
         public FontSizeModel FontSize { get { return new FontSizeModel(DeviceUtil.GetPlatform()); } }
 
-        public SideMenuMasterModel SideMenu { get; set; }
+        public MasterViewModel SideMenu { get; set; }
 
         public bool isDataloading
         {
@@ -298,7 +294,7 @@ namespace BraneNix.MobileApp.ViewModels
                     // rows with no diary are dropped.
                     if (RequestStatus == 1)
                     { 
-                        (await new RequestApi("https://requests-webapp.example/api", "YOUR_APP_ID").OrganizationList(CurrentUserId, TimeUtil.JstNow().AddYears(-1), TimeUtil.JstNow().AddDays(1), 10000, 0, RequestStatus))
+                        (await new RequestApi(Config.WebApiBaseUrl, Config.ApiKey).OrganizationList(CurrentUserId, TimeUtil.JstNow().AddYears(-1), TimeUtil.JstNow().AddDays(1), 10000, 0, RequestStatus))
                                 .ToList().Where(d => d.Diary != null).ToList().ForEach(d =>
                         {
                             result.Add(new BonusExtendModel(d));
@@ -306,7 +302,7 @@ namespace BraneNix.MobileApp.ViewModels
                     }
                     else
                     {
-                        (await new RequestApi("https://requests-webapp.example/api", "YOUR_APP_ID").OrganizationList(CurrentUserId, TimeUtil.JstNow().AddYears(-1), TimeUtil.JstNow().AddDays(1), 500, 0, RequestStatus))
+                        (await new RequestApi(Config.WebApiBaseUrl, Config.ApiKey).OrganizationList(CurrentUserId, TimeUtil.JstNow().AddYears(-1), TimeUtil.JstNow().AddDays(1), 500, 0, RequestStatus))
                                 .ToList().Where(d => d.Diary != null).ToList().ForEach(d =>
                                 {
                                     result.Add(new BonusExtendModel(d));
@@ -336,7 +332,7 @@ namespace BraneNix.MobileApp.ViewModels
             }
         }
 
-        private async Task<List<DiaryModel>> SearchTimeCatch(List<BonusRequestModel> LeaderList)
+        private async Task<List<DiaryModel>> SearchTimeCatch(List<RequestModel> LeaderList)
         {
             var Database = new DataUtil(Config.DatabaseFilePath);
             var CurrentLoggedInUserId = Database.CurrentLoggedInInfo.UserId;

@@ -7,7 +7,6 @@ using BraneNix.Lib.Client.Model;
 using BraneNix.Lib.Client.WebApi;
 using BraneNix.MobileApp.Views;
 using Prism.Commands;
-using Prism.Common;
 using Prism.Mvvm;
 using Prism.Navigation;
 using Prism.Services;
@@ -179,7 +178,7 @@ namespace BraneNix.MobileApp.ViewModels
             Form.HasNewForMember = false;
             try
             {
-                var api = new RequestApi("https://requests-webapp.example/api", "YOUR_APP_ID");
+                var api = new RequestApi(Config.WebApiBaseUrl, Config.ApiKey);
                 var ss = (await api.GetRequestRoutes(UserId));
 
                 Form.HasNewForMember = false;

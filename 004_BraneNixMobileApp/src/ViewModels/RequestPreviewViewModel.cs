@@ -9,7 +9,6 @@ using BraneNix.Lib.Client.WebApi;
 using BraneNix.Lib.Core;
 using BraneNix.MobileApp.Control;
 using Prism.Commands;
-using Prism.Common;
 using Prism.Navigation;
 using Prism.Services;
 using System;
@@ -23,6 +22,8 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.GoogleMaps;
 using Position = Xamarin.Forms.GoogleMaps.Position;
+
+using static BraneNix.MobileApp.ViewModels.MyRequestListViewModel;
 
 namespace BraneNix.MobileApp.ViewModels
 {
@@ -384,7 +385,7 @@ namespace BraneNix.MobileApp.ViewModels
                 });
                 // The request is marked read once per fresh navigation (NavigationMode.New).
                 // Returning from another page does not send it again.
-                await new RequestApi("https://api.example/api", "YOUR_API_KEY").MarkReadForLeader(markReadList);
+                await new RequestApi(Config.WebApiBaseUrl, Config.ApiKey).MarkReadForLeader(markReadList);
 
                 QRCode = RequestData.Diary.Catch.QRCode ?? "";
                 IndividualNumber = RequestData.Diary.Catch.IndividualNumber ?? "";
@@ -472,7 +473,7 @@ namespace BraneNix.MobileApp.ViewModels
                 Photo.Lat = DeviceUtil.regionInit.Center.Latitude;
                 Photo.Lng = DeviceUtil.regionInit.Center.Longitude;
 
-                var api = new PhotoApi("https://api.example/api", "YOUR_API_KEY");
+                var api = new PhotoApi(Config.WebApiBaseUrl, Config.ApiKey);
                 //写真情報を取得
                 if (PhotoIdList.Any())
                 {

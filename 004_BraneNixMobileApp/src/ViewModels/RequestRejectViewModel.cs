@@ -3,7 +3,6 @@ using BraneNix.Lib.Client.Data;
 using BraneNix.Lib.Client.Model;
 using BraneNix.Lib.Client.WebApi;
 using BraneNix.Lib.Core;
-using BraneNix.Lib.Core.Model;
 using BraneNix.Lib.Core.Util;
 using Prism.Commands;
 using Prism.Navigation;
@@ -260,7 +259,7 @@ namespace BraneNix.MobileApp.ViewModels
                     // is not covered by the mask.
                     using (AcrDialog.Loading("通信中...", null, null, true, MaskType.Clear))
                     {
-                        response = await new RequestApi("https://api-host.example/api", "YOUR_API_KEY").CheckSample(userId, RequestId);
+                        response = await new RequestApi(Config.WebApiBaseUrl, Config.ApiKey).CheckSample(userId, RequestId);
                     }
 
                     if (response.StatusCode == HttpStatusCode.OK)
@@ -268,7 +267,7 @@ namespace BraneNix.MobileApp.ViewModels
                         var response2 = new HttpResponseMessage();
                         using (AcrDialog.Loading("通信中...", null, null, true, MaskType.Clear))
                         {
-                            response2 = await new RequestApi("https://api-host.example/api", "YOUR_API_KEY").PassRequest(userId, RequestId, RequestMessage);
+                            response2 = await new RequestApi(Config.WebApiBaseUrl, Config.ApiKey).PassRequest(userId, RequestId, RequestMessage);
                         }
                         if (response2.StatusCode == HttpStatusCode.OK)
                         {
@@ -328,11 +327,11 @@ namespace BraneNix.MobileApp.ViewModels
                     // TypeUtil.ParseRequestStatusLabel so the labels match.
                     if (SelectedRequestStatus == TypeUtil.ParseRequestStatusLabel(BonusRequestStatus.差戻申請))
                     {
-                        response = await new RequestApi("https://api-host.example/api", "YOUR_API_KEY").ReturnRequest(userId, RequestId, Message);
+                        response = await new RequestApi(Config.WebApiBaseUrl, Config.ApiKey).ReturnRequest(userId, RequestId, Message);
                     }
                     else
                     {
-                        response = await new RequestApi("https://api-host.example/api", "YOUR_API_KEY").CancelRequest(userId, RequestId, Message);
+                        response = await new RequestApi(Config.WebApiBaseUrl, Config.ApiKey).CancelRequest(userId, RequestId, Message);
                     }
                 }
 

@@ -191,7 +191,7 @@ namespace BraneNix.MobileApp.ViewModels
                         // early return after success and the catch.
                         using (var loding = AcrDialog.Loading("通信中..."))
                         {
-                            var WebApi = new OrganizationApi("https://webapp.example/api", "YOUR_API_KEY");
+                            var WebApi = new OrganizationApi(Config.WebApiBaseUrl, Config.ApiKey);
                             DataUtil dataUtil = new DataUtil(Config.DatabaseFilePath);
                             LoginSettings userInfo = dataUtil.CurrentLoggedInInfo;
                             try
@@ -240,7 +240,7 @@ namespace BraneNix.MobileApp.ViewModels
                 {
                     DataUtil dataUtil = new DataUtil(Config.DatabaseFilePath);
                     LoginSettings userInfo = dataUtil.CurrentLoggedInInfo;
-                    var WebApi = new AccountApi("https://webapp.example/api", "YOUR_API_KEY");
+                    var WebApi = new AccountApi(Config.WebApiBaseUrl, Config.ApiKey);
                     try
                     {
                         using (var loding = AcrDialog.Loading("通信中..."))

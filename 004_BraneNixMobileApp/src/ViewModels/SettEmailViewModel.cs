@@ -81,7 +81,7 @@ namespace BraneNix.MobileApp.ViewModels
                                 // catch branch shows its alert.
                                 using (var loadingDialog = AcrDialog.Loading("通信中...", null, null, true, MaskType.None))
                                 {
-                                    var accountApi = new AccountApi("https://api.example/api", "YOUR_APP_KEY");
+                                    var accountApi = new AccountApi(Config.WebApiBaseUrl, Config.ApiKey);
                                     var dataUtil = new DataUtil(Config.DatabaseFilePath);
                                     var logineUser = dataUtil.CurrentLoggedInInfo;
                                     if (await accountApi.ChangeEmail(logineUser.UserId, Form.Email))

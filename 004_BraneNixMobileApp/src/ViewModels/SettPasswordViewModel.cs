@@ -111,7 +111,7 @@ namespace BraneNix.MobileApp.ViewModels
                         using (progressDialog)
                         {
                             //API用インスタンス生成
-                            var api = new AccountApi("https://webapi.example/api", "YOUR_API_KEY");
+                            var api = new AccountApi(Config.WebApiBaseUrl, Config.ApiKey);
 
                             //データベース用クラスをインスタンス化
                             DataUtil data = new DataUtil(Config.DatabaseFilePath);

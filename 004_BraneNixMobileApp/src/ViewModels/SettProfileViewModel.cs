@@ -10,7 +10,6 @@ using BraneNix.Lib.Client.WebApi;
 using BraneNix.Lib.Client.Data;
 using BraneNix.Lib.Client.Data.Entity;
 using BraneNix.Lib.Client.Data.Extension;
-using BraneNix.Lib.Client.Data.ViewModel;
 using Prism.Commands;
 using Prism.Mvvm;
 using Prism.Navigation;
@@ -77,7 +76,7 @@ namespace BraneNix.MobileApp.ViewModels
             {
                 using (var acrDialog = AcrDialog.Loading("通信中...", maskType: MaskType.None))
                 {
-                    var api = new AccountApi("https://webapi.example/api", "YOUR_PUBLIC_KEY");
+                    var api = new AccountApi(Config.WebApiBaseUrl, Config.ApiKey);
 
                     DataUtil du = new DataUtil(Config.DatabaseFilePath);
                     var loggedInInfo = du.CurrentLoggedInInfo;
@@ -122,7 +121,7 @@ namespace BraneNix.MobileApp.ViewModels
         /// </summary>
         public override async void OnNavigatedTo(INavigationParameters parameters)
         {
-            var api = new AccountApi("https://webapi.example/api", "YOUR_PUBLIC_KEY");
+            var api = new AccountApi(Config.WebApiBaseUrl, Config.ApiKey);
             var du = new DataUtil(Config.DatabaseFilePath);
             var ls = du.CurrentLoggedInInfo;
             try

@@ -87,7 +87,7 @@ namespace BraneNix.MobileApp.ViewModels
                             // exception, so it is gone before the result or error alert appears.
                             using (AcrDialog.Loading("通信中..."))
                             {
-                                var accountApi = new AccountApi("https://api.example/api", "YOUR_API_ACCESS_TOKEN");
+                                var accountApi = new AccountApi(Config.WebApiBaseUrl, Config.ApiKey);
                                 // The server withdrawal runs first. If it throws, the logout and
                                 // database reset below are skipped and local data stays as it was.
                                 await accountApi.WithdrawUser(userInfo.UserId);

@@ -8,11 +8,8 @@ using Prism.Mvvm;
 using Prism.Navigation;
 
 using BraneNix.Lib.Client;
-using BraneNix.Lib.Model;
 using BraneNix.Lib.Client.Data;
-using BraneNix.Lib.Client.Flatbuffer;
 
-using BraneNix.Lib.Resource;
 
 
 namespace BraneNix.MobileApp.Views

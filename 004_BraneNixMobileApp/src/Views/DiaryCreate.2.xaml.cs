@@ -1,7 +1,4 @@
 using BraneNix.MobileApp.UIHelper;
-using BraneNix.MobileApp.UIHelper.Plans;
-using BraneNix.MobileApp.UIHelper.Tools;
-using PanCardView.EventArgs;
 using Plugin.ImageEdit.Abstractions;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
@@ -13,7 +10,6 @@ using Xamarin.Forms.GoogleMaps;
 using Xamarin.Forms.Xaml;
 using Map = Xamarin.Forms.GoogleMaps.Map;
 using Position = Xamarin.Forms.GoogleMaps.Position;
-using BraneNix.Lib.Core.Utility;
 using PanCardView;
 using Color = Xamarin.Forms.Color;
 using ExifLib;

@@ -4,7 +4,6 @@ using XamEffects;
 using Xamarin.Forms.Xaml;
 using Prism.Unity;
 using BraneNix.MobileApp.ViewModels;
-using CollectionView.Model;
 using System.Linq;
 using Xamarin.Forms.GoogleMaps;
 namespace BraneNix.MobileApp.Views

@@ -5,7 +5,6 @@ using BraneNix.MobileApp.UIHelper;
 using Plugin.Iconize;
 using Plugin.InputKit.Shared.Controls;
 using Prism.Navigation;
-using Rg.Plugins.Popup.Events;
 using Rg.Plugins.Popup.Pages;
 using XamEffects;
 using Xamarin.Essentials;

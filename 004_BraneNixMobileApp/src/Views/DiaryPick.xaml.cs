@@ -2,7 +2,6 @@ using Prism.Navigation;
 using Prism.Services;
 using Xamarin.Forms.GoogleMaps;
 using Xamarin.Forms.Xaml;
-using BraneNix.MobileApp.IF.Service;
 using System.Linq;
 using BraneNix.MobileApp.ViewModels;
 using System;

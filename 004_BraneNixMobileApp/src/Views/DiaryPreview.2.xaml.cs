@@ -1,6 +1,5 @@
 using FFImageLoading.Forms;
 using BraneNix.MobileApp.ViewModels;
-using Prism.Events;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;
@@ -12,10 +11,6 @@ namespace BraneNix.MobileApp.Views
 {
     public partial class DiaryPreview : ContentPage
     {
-		public DiaryPreview () {
-			InitializeComponent();
-		}
-
 		private async void OnImageTaped(object sender, EventArgs e)
 		{
 			await Task.Delay(10);

@@ -33,13 +33,5 @@ namespace BraneNix.MobileApp.Views
                 data.PinList.ToList().ForEach(item => DPMap.Pins.Add(item));
             };
         }
-        private void OnImageTaped(object sender, EventArgs e)
-        {
-            try
-            {
-                (BindingContext as DiaryPreviewViewModel).ImagePreview();
-            }
-            catch { }
-        }
     }
 }

@@ -1,6 +1,5 @@
 using AiForms.Effects;
 using FFImageLoading.Forms;
-using BraneNix.MobileApp.Services;
 using BraneNix.MobileApp.ViewModels;
 using Plugin.Iconize;
 using Prism.Navigation;

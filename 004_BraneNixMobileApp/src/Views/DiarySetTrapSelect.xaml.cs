@@ -5,7 +5,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.GoogleMaps;
 using Xamarin.Forms.GoogleMaps.Bindings;
 using Xamarin.Forms.Xaml;
-using static BraneNix.MobileApp.ViewModels.CommonModel;
+//CM
 using Xamarin.Essentials;
 using Prism.Navigation;
 using Xamarin.Forms.PlatformConfiguration.TizenSpecific;

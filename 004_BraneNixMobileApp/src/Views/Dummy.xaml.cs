@@ -1,4 +1,3 @@
-using BraneNix.MobileApp.Resources;
 using Prism.Mvvm;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,7 +1,5 @@
 using FFImageLoading;
-using FFImageLoading.Config;
 using FFImageLoading.Forms;
-using FFImageLoading.Work;
 using System.ComponentModel.DataAnnotations;
 using System.Runtime.CompilerServices;
 using Plugin.InputKit.Shared.Controls;

@@ -1,4 +1,3 @@
-using BraneNix.MobileApp.CustomViews;
 using BraneNix.MobileApp.ViewModels;
 using Xamarin.Forms;
 

@@ -12,11 +12,6 @@ namespace BraneNix.MobileApp.Views
 {
 	public partial class MyRequestEdit : Xamarin.Forms.ContentPage
 	{
-        public MyRequestEdit()
-		{
-			InitializeComponent();
-		}
-
 		/// <summary>
 		/// Builds the whole page in code: a header row, the scrolling catch details and a
 		/// two-button bar.

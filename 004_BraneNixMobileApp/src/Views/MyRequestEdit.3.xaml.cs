@@ -5,15 +5,8 @@ using FFImageLoading.Forms;
 
 namespace BraneNix.MobileApp.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MyRequestEdit : ContentPage
     {
-        public MyRequestEdit()
-        {
-            InitializeComponent();
-            // Set after InitializeComponent, since cv exists only once the XAML has been loaded.
-            cv.ItemTemplate = CreatePhotoTemplate();
-        }
 
         private DataTemplate CreatePhotoTemplate()
         {

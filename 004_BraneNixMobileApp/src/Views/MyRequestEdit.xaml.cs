@@ -12,6 +12,8 @@ namespace BraneNix.MobileApp.Views
         public MyRequestEdit()
         {
             InitializeComponent ();
+            // Set after InitializeComponent, since cv exists only once the XAML has been loaded.
+            cv.ItemTemplate = CreatePhotoTemplate();
             if(DeviceUtil.GetPlatform().ToLower() == "ios")
             {
                 // iOS gets 20 bottom padding, other platforms 5.

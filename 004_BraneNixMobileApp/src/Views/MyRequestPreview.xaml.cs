@@ -9,8 +9,6 @@ using Xamarin.Forms.Xaml;
 using BraneNix.MobileApp.Control;
 using PanCardView;
 using BraneNix.Lib.Client.Data;
-using BraneNix.Lib.Client.Model.Location;
-using BraneNix.Lib.Core.Model;
 using ExifLib;
 using Plugin.Media.Abstractions;
 using Plugin.Media;

@@ -1,14 +1,9 @@
-using BraneNix.MobileApp.Server.Data.Db;
 using Prism.Mvvm;
 using Prism.Unity;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using XamEffects;
-using BraneNix.MobileApp.Service;
-using BraneNix.MobileApp.Server.Data;
-using BraneNix.MobileApp.Event;
-using BraneNix.MobileApp.Server.Data.Model.Response;
 
 namespace BraneNix.MobileApp.Views
 {

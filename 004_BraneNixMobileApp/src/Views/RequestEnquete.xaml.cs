@@ -1,6 +1,5 @@
 using BraneNix.Lib.Client.Model;
 using BraneNix.MobileApp.Control;
-using BraneNix.MobileApp.Models;
 using BraneNix.MobileApp.ViewModels;
 using Rg.Plugins.Popup.Extensions;
 using System;

@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using AiForms.Dialogs.Abstractions;
 using BraneNix.Lib.Client.Data;
-using BraneNix.Lib.Core.Service;
-using BraneNix.MobileApp.Resources;
 using BraneNix.MobileApp.ViewModels;
 using Plugin.Iconize;
 using Rg.Plugins.Popup.Extensions;

@@ -1,4 +1,3 @@
-using BraneNix.MobileApp.Utils;
 using BraneNix.MobileApp.ViewModels;
 using Prism.Navigation;
 using System;

@@ -13,7 +13,6 @@ namespace BraneNix.MobileApp.Views
     /// <summary>
     /// 設置圖
     /// </summary>
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SetTrapPreview : ContentPage
     {
         /// <summary>

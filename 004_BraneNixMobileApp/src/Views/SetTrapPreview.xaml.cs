@@ -3,7 +3,6 @@ using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms.GoogleMaps;
-using BraneNix.MobileApp.Models;
 using BraneNix.MobileApp.ViewModels;
 
 namespace BraneNix.MobileApp.Views

@@ -1,5 +1,4 @@
 using System;
-using xEnum = BraneNix.Lib.Client.Common.Enum;
 using BraneNix.Lib.Client;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

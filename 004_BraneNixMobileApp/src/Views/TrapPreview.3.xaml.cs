@@ -5,7 +5,6 @@ using FFImageLoading.Forms;
 using PanCardView.Controls;
 using FFImageLoading;
 
-using BraneNix.Lib.Core.Model;
 using BraneNix.Lib.Client;
 
 namespace BraneNix.MobileApp.Views

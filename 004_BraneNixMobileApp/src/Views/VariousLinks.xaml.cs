@@ -1,7 +1,4 @@
-using BraneNix.Lib.Client.Const;
-using BraneNix.Lib.Client.Data.ProjectConst;
 using BraneNix.Lib.Client.Model;
-using BraneNix.MobileApp.Models;
 using Rg.Plugins.Popup.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

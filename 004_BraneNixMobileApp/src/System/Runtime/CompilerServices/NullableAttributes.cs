@@ -15,6 +15,8 @@ namespace System.Runtime.CompilerServices
     Inherited = false)]
     internal sealed partial class NullableAttribute : Attribute
     {
+        public readonly byte[] NullableFlags;
+
         // Attribute instances require public ctors with parameters corresponding to attribute parameters.
         public NullableAttribute(byte d)
         {
@@ -41,6 +43,8 @@ namespace System.Runtime.CompilerServices
         Inherited = false)]
     internal sealed partial class NullableContextAttribute : Attribute
     {
+        public readonly byte Flag;
+
         // Attribute instances require public ctors with parameters corresponding to attribute parameters.
         public NullableContextAttribute(byte d)
         {

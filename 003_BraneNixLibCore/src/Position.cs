@@ -1,7 +1,7 @@
 using BraneNix.Lib.Core.Util;
 using System;
 
-namespace BraneNix.Lib.Client.Model
+namespace BraneNix.Lib.Core
 {
     /// <summary>
     /// Serializable lets binary and similar serializers copy this type, as Clone may require.

@@ -1,4 +1,4 @@
-namespace BraneNix.Lib.Client.Model
+namespace BraneNix.Lib.Core
 {
     /// <summary>
     /// A rectangular area given by its four corners.
