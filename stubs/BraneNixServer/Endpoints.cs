@@ -17,7 +17,7 @@ using Newtonsoft.Json.Linq;
 
 namespace BraneNixServer
 {
-    public static class Endpoints
+    public static partial class Endpoints
     {
         static readonly JsonSerializerSettings Raw = new JsonSerializerSettings { DateParseHandling = DateParseHandling.None };
 
@@ -288,7 +288,8 @@ namespace BraneNixServer
         static RequestModel ToModel(ServerStore s, BonusRequest r, Guid viewer)
         {
             var org = s.Org(r.TeamId);
-            var route = s.Seed.RequestRoutes.FirstOrDefault(x => x.ResponsibleOrganization == r.TeamId && !x.IsDisabled);
+            var route = s.Seed.RequestRoutes.FirstOrDefault(x => x.RoutePatternId == r.RoutePatternId && x.TaskBranchNo == r.TaskBranchNo)
+                ?? s.Seed.RequestRoutes.FirstOrDefault(x => x.ResponsibleOrganization == r.TeamId && !x.IsDisabled);
             var user = s.Find(r.UserId);
             return new RequestModel
             {
@@ -301,6 +302,26 @@ namespace BraneNixServer
                 IsNew = !r.ReadBy.Contains(viewer),
                 RequestUser = user == null ? null : new UserModel { UserId = user.UserId, Nickname = user.Nickname, RealName = user.RealName, Email = user.Email }
             };
+        }
+
+        /// <summary>A state change by a leader of the request's team (Resend: by its requester).</summary>
+        static IResult MoveRequest(ServerStore s, JObject j, string action, string idName)
+        {
+            var userId = j.G("UserId");
+            var req = s.Requests.FirstOrDefault(r => r.RequestId == j.G(idName));
+            if (req == null) return Text("申請が見つかりません", 404);
+            var allowed = action == "Resend" ? req.UserId == userId : s.IsLeader(userId, req.TeamId);
+            if (!allowed) return Text("権限がありません", 403);
+            var next = ServerStore.Next(req.Status, action);
+            if (next == null) return Text($"この申請は {req.Status} のため {action} できません", 409);
+            req.Status = next.Value;
+            if (action == "CheckSample") req.SampleCheckedDate = Now;
+            if (!string.IsNullOrEmpty(j.S("Message"))) req.Message = j.S("Message");
+            req.UpdateUserId = userId;
+            req.LastUpdatedTime = Now;
+            req.ReadBy.Clear();
+            req.ReadBy.Add(userId);
+            return Ok();
         }
 
         static void MapBonus(WebApplication app, ServerStore s)
@@ -340,25 +361,7 @@ namespace BraneNixServer
                     .OrderByDescending(r => r.CreatedTime).Select(r => ToModel(s, r, userId)).ToList());
             });
 
-            // A state change by a leader of the request's team (Resend: by its requester).
-            IResult Move(JObject j, string action, string idName)
-            {
-                var userId = j.G("UserId");
-                var req = s.Requests.FirstOrDefault(r => r.RequestId == j.G(idName));
-                if (req == null) return Text("申請が見つかりません", 404);
-                var allowed = action == "Resend" ? req.UserId == userId : s.IsLeader(userId, req.TeamId);
-                if (!allowed) return Text("権限がありません", 403);
-                var next = ServerStore.Next(req.Status, action);
-                if (next == null) return Text($"この申請は {req.Status} のため {action} できません", 409);
-                req.Status = next.Value;
-                if (action == "CheckSample") req.SampleCheckedDate = Now;
-                if (!string.IsNullOrEmpty(j.S("Message"))) req.Message = j.S("Message");
-                req.UpdateUserId = userId;
-                req.LastUpdatedTime = Now;
-                req.ReadBy.Clear();
-                req.ReadBy.Add(userId);
-                return Ok();
-            }
+            IResult Move(JObject j, string action, string idName) => MoveRequest(s, j, action, idName);
 
             Post(app, s, "/Bonus/ResendRequest", j => Move(j, "Resend", "RequestId"));
             Post(app, s, "/Bonus/PassRequest", j => Move(j, "Pass", "RequestSerialNumberId"));

@@ -70,6 +70,7 @@ namespace BraneNixServer
                 await next();
             });
             Endpoints.Map(app, store);
+            Endpoints.MapRequest(app, store);
             app.Lifetime.ApplicationStarted.Register(() => Console.WriteLine($"[server] listening on {string.Join(", ", app.Urls)}"));
             return app;
         }

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
+using BraneNix.Lib.Client.Model;
 using BraneNix.Lib.Core;
 using Newtonsoft.Json.Linq;
 
@@ -76,6 +77,16 @@ namespace BraneNixServer
         public DateTime CreatedTime { get; set; }
         public DateTime LastUpdatedTime { get; set; }
         public DateTime? SampleCheckedDate { get; set; }
+        /// <summary>The route it was sent on (TeamId is the route's responsible organization); empty for /Bonus/SendRequest.</summary>
+        public Guid RoutePatternId { get; set; }
+        public int TaskBranchNo { get; set; }
+        public Guid RootOrganization { get; set; }
+        public string QRCode { get; set; }
+        /// <summary>The questionnaire answers sent with it.</summary>
+        public List<RequestExtentionScheme.Section> Answers { get; set; } = new List<RequestExtentionScheme.Section>();
+        /// <summary>The diary as it was in the user's uploaded data when sent.</summary>
+        public DiaryModel Diary { get; set; }
+        public bool ReapplyState { get; set; }
         /// <summary>Users who have seen the latest change.</summary>
         public HashSet<Guid> ReadBy { get; } = new HashSet<Guid>();
     }

@@ -16,15 +16,15 @@ namespace BraneNix.Lib.Client.WebApi
     /// </summary>
     public class BonusApi
     {
-        const string Header = "BRANENIX-ACCESS-KEY";
-        string BaseUrl;
-        string ApiKey;
+        protected const string Header = "BRANENIX-ACCESS-KEY";
+        protected string BaseUrl;
+        protected string ApiKey;
         /// <summary>
         /// Shared by every BonusApi instance, but each instance keeps its own BaseUrl and ApiKey.
         /// Only the first constructor call creates it, and the check is not locked, so two threads
         /// constructing at once can each create a client.
         /// </summary>
-        static HttpClient client;
+        protected static HttpClient client;
 
 
         public BonusApi(string BaseUrl, string ApiKey)
@@ -352,6 +352,7 @@ namespace BraneNix.Lib.Client.WebApi
         {
             public Guid UserId { get; set; }
             public Guid TeamId { get; set; }
+            public Guid OrganizationId { get; set; }
             public Guid ReqestId { get; set; }
         }
 

@@ -61,7 +61,7 @@ namespace BraneNix.Lib.Client.WebApi
             }
         }
         //是否有新通知 WihtAdmin
-        public async Task<bool> HasNewWhithAdmin(Guid UserId, DateTime? RequestFrom)
+        public async Task<bool> HasNewWhithAdmin(Guid UserId, DateTime? RequestFrom = null)
         {
             // Same body as HasNew, but posted to a different endpoint path. The path string must
             // stay spelled exactly as the server expects.
@@ -80,7 +80,7 @@ namespace BraneNix.Lib.Client.WebApi
                 throw new HttpRequestException("status=" + response.StatusCode.ToString());
             }
         }
-        public async Task<IEnumerable<OrganizationNotification>> List(Guid UserId, Guid OrganizationId, DateTime? RequestFrom)
+        public async Task<IEnumerable<OrganizationNotification>> List(Guid UserId, Guid OrganizationId, DateTime? RequestFrom = null)
         {
             // OrganizationId is required. UserId is not checked.
             if (OrganizationId == Guid.Empty)

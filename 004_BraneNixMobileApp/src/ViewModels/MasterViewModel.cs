@@ -953,7 +953,7 @@ namespace BraneNix.MobileApp.ViewModels
                 if (App.IsConnectingUrl)
                 {
                     //新着情報
-                    TeamApi teamapi = new TeamApi(Config.WebApiBaseUrl, Config.ApiKey);
+                    OrganizationApi teamapi = new OrganizationApi(Config.WebApiBaseUrl, Config.ApiKey);
                     try
                     {
                         OrganizationNotificationApi organizationNotificationApi = new OrganizationNotificationApi(Config.WebApiBaseUrl, Config.ApiKey);

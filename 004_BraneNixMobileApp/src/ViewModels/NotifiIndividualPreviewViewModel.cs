@@ -5,6 +5,7 @@ using System.Linq;
 using BraneNix.Lib.Client.Auth;
 using BraneNix.Lib.Client.Data;
 using BraneNix.Lib.Client.Model;
+using BraneNix.Lib.Client.WebApi;
 using static BraneNix.Lib.Client.WebApi.NotificationApi;
 using static BraneNix.Lib.Client.WebApi.OrganizationNotificationApi;
 using Prism.Commands;
