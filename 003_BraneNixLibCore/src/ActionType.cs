@@ -33,12 +33,14 @@ namespace BraneNix.Lib.Core
         Trap = ActionType5_TrapCreate,
         Setofb = ActionType5_TrapCreate,
         Add = ActionType5_TrapCreate,
+        作業日誌 = ActionType5_TrapCreate,
 
         ActionType6_WorkDiary = 6,
         WorkDiary = ActionType6_WorkDiary,
         TrapWork = ActionType6_WorkDiary,
         Fix = ActionType6_WorkDiary,
         Move = ActionType6_WorkDiary,
+        巡回日誌 = ActionType6_WorkDiary,
     }
 
     /// <summary>

@@ -6,8 +6,14 @@ namespace BraneNix.Lib.Core
     {
         Gun = 1,
         Trap = 2,
-        Unknown = 2000
+        Unknown = 2000,
 
+        // The screens name the same tools in other words; there is one kind of gun.
+        ToolTypeGun = Gun,
+        ToolTypeShortGun = Gun,
+        ToolTypeUnKnown = Unknown,
+        UnKnown = Unknown,
+        Other = Unknown,
     }
     /// <summary>
     /// Values are powers of two, so positions can be combined as flags.
@@ -88,8 +94,16 @@ namespace BraneNix.Lib.Core
         BoxKillTrap = 3,
         CorralTrap = 4,
         OtherTrap = 9,
-        Unknown = 2000
+        Unknown = 2000,
 
+        // The screens name the same types in other words. A trap with no type is shown as the
+        // other trap; a failed type conversion falls back to the snare (Nawa, rope).
+        Other = OtherTrap,
+        TrapTypeOther = OtherTrap,
+        TrapTypeRectangularB = OtherTrap,
+        Nawa = SnareTrap,
+        TrapTypeUnknown = Unknown,
+        UnKnown = Unknown,
     }
     /// <summary>
     /// Stages are powers of two, so a set of stages can be tested with one mask; 32 is not used.
@@ -132,7 +146,11 @@ namespace BraneNix.Lib.Core
     {
         Hunt = 1,
         RidVermin = 2,
-        AdjustPopulation = 4
+        AdjustPopulation = 4,
+
+        // No intent recorded; the preview shows it with the vermin (Trm) label.
+        CatchIntentNot = 0,
+        CatchIntentTrm = RidVermin,
     }
     public enum CatchMotive
     {
@@ -195,8 +213,21 @@ namespace BraneNix.Lib.Core
         NoFood = 4,
         Capture = 5,
         Others = 6,
-        Unknown = 2000
+        Unknown = 2000,
 
+        // The screens name the same states in other words; a patrol that found a catch is Capture.
+        Other = Others,
+        Dangrous = Capture,
+    }
+
+    /// <summary>
+    /// Whether a trap is still set or has been removed, as the trap list filters it (see
+    /// TrapGalleryExtentions.SearchRecord, where 2 selects removed traps).
+    /// </summary>
+    public enum TrapStatus
+    {
+        Setting = 1,
+        DeRemoving = 2,
     }
 
 

@@ -36,15 +36,21 @@ namespace BraneNix.Lib.Client.Model
 
         public static readonly Dictionary<int, string> TrapTypeLabel = new Dictionary<int, string>
         {
-            { 2000, "わな" }, { 1, "くくりわな" }, { 2, "箱わな" }, { 3, "箱落としわな" }, { 4, "囲いわな" }, { 9, "その他のわな" },
+            { 0, "未設定" }, { 2000, "わな" }, { 1, "くくりわな" }, { 2, "箱わな" }, { 3, "箱落としわな" }, { 4, "囲いわな" }, { 9, "その他のわな" },
         };
 
-        public static readonly Dictionary<int, string> TrapStatusLabel = new Dictionary<int, string>
+        public static readonly Dictionary<int, string> TrapStatusTypeLabel = new Dictionary<int, string>
         {
             { 2000, "未設定" }, { 1, "異常なし" }, { 2, "痕跡あり" }, { 3, "空はじき" }, { 4, "餌なし" }, { 5, "捕獲" }, { 6, "その他" },
         };
 
-        public static readonly Dictionary<int, string> TrapStatusTypeLabel = TrapStatusLabel;
+        /// <summary>
+        /// Whether a trap is still set (TrapStatus), as the trap lists filter it.
+        /// </summary>
+        public static readonly Dictionary<int, string> TrapStatusLabel = new Dictionary<int, string>
+        {
+            { 0, "未設定" }, { 1, "設置中" }, { 2, "撤去済み" },
+        };
 
         public static readonly Dictionary<int, string> WeatherLabel = new Dictionary<int, string>
         {

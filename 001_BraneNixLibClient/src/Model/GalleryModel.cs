@@ -14,6 +14,7 @@ namespace BraneNix.Lib.Client.Model
         {
             Diary,
             Photo,
+            photo = Photo,
         }
         /// <summary>
         /// Search filter; All has no counterpart in RecordType, so it cannot be stored in Type.
@@ -23,6 +24,13 @@ namespace BraneNix.Lib.Client.Model
             All,
             Diary,
             Photo,
+
+            // The lists name the same filters in other words: every record (diaries and photos)
+            // in date order, or diaries only, filtered by action type afterwards.
+            TimeStamp = All,
+            AllRecords = All,
+            ActionType = Diary,
+            AllDiary = Diary,
         }
 
         /// <summary>

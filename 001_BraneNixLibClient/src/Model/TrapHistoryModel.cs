@@ -289,7 +289,7 @@ namespace BraneNix.Lib.Client.Model
         /// Src.DataTimestamp. A null SenserId becomes "", so converted records never hold null
         /// there. PhotoIdList is assigned exactly as Src returns it and is not copied here.
         /// </summary>
-        public static explicit operator TrapHistoryModel(TrapModel Src)
+        public static implicit operator TrapHistoryModel(TrapModel Src)
         {
             return new TrapHistoryModel
             {

@@ -160,6 +160,54 @@ namespace BraneNix.Lib.Client.Data.Extension
         }
 
         /// <summary>
+        /// 登録・更新: the row of the model's diary is added when missing, otherwise overwritten
+        /// with the model's fields.
+        /// </summary>
+        /// <param name="Model"></param>
+        /// <param name="NowTime"></param>
+        /// <param name="ConnectionString"></param>
+        public static void AddOrUpdate(this DiarySetTrapModel Model, DateTime NowTime, string ConnectionString)
+        {
+            using (var entities = new HgContext(ConnectionString))
+            using (var Trans = entities.Database.BeginTransaction())
+            {
+                var MdlDiarySetTrap = entities.TblDiarySetTrap.FirstOrDefault(_ => _.UserId == Model.UserId && _.DiaryId == Model.DiaryId);
+                if (MdlDiarySetTrap == null)
+                {
+                    MdlDiarySetTrap = new TblDiarySetTrap() { UserId = Model.UserId, DiaryId = Model.DiaryId, CreatedTime = NowTime };
+                    entities.TblDiarySetTrap.Add(MdlDiarySetTrap);
+                }
+                MdlDiarySetTrap.IsRemoved = Model.IsRemoved;
+                MdlDiarySetTrap.IsLink = Model.IsLink;
+                // The day only, as AddLink stores it.
+                MdlDiarySetTrap.EntryDate = Model.EntryDate.Date;
+                MdlDiarySetTrap.ReMoveDate = Model.ReMoveDate;
+                MdlDiarySetTrap.PhotoIdList = JsonConvert.SerializeObject(Model.PhotoIdList ?? new List<Guid>());
+                MdlDiarySetTrap.Lat = Model.Lat;
+                MdlDiarySetTrap.Lng = Model.Lng;
+                MdlDiarySetTrap.LatOriginal = Model.LatOriginal;
+                MdlDiarySetTrap.LngOriginal = Model.LngOriginal;
+                MdlDiarySetTrap.SetupLocationName = Model.SetupLocationName;
+                MdlDiarySetTrap.OwnerName = Model.OwnerName;
+                MdlDiarySetTrap.TrapType = (int?)Model.TrapType;
+                MdlDiarySetTrap.WeatherType = (int?)Model.WeatherType;
+                MdlDiarySetTrap.AnimalType = (int?)Model.AnimalType;
+                MdlDiarySetTrap.AnimalTypeDescription = Model.AnimalTypeDescription;
+                MdlDiarySetTrap.TrapId = Model.TrapId;
+                MdlDiarySetTrap.SenserTime = Model.SenserTime;
+                MdlDiarySetTrap.SenserId = Model.SenserId ?? "";
+                MdlDiarySetTrap.SenserStatus = (int?)Model.SenserStatus;
+                MdlDiarySetTrap.Memo = Model.Memo;
+                MdlDiarySetTrap.Json = Model.Json;
+                MdlDiarySetTrap.DeletedTime = Model.DeletedTime;
+                MdlDiarySetTrap.LastUpdatedTime = NowTime;
+                MdlDiarySetTrap.DataTimestamp = NowTime;
+                entities.SaveChanges();
+                Trans.Commit();
+            }
+        }
+
+        /// <summary>
         /// DBを削除
         /// </summary>
         /// <param name="Model"></param>

@@ -392,6 +392,73 @@ namespace BraneNix.Lib.Client.Data.Extension
         #endregion
 
 
+        #region LinkData
+        /// <summary>
+        /// The newest timestamp of the linked users' placements and their work logs kept here, so
+        /// the server sends only what changed after it. Rows of users who signed in on this device
+        /// (MstUser) are not linked data. DateTime.MinValue when there is none yet.
+        /// </summary>
+        public static DateTime GetLinkLastDate(this SetTrapGalleryModel Model, string ConnectionString)
+        {
+            using (var entity = new HgContext(ConnectionString))
+            {
+                var localUsers = entity.MstUser.Select(x => x.UserId).ToList();
+                var linkTraps = entity.TblDiarySetTrap.Where(x => !localUsers.Contains(x.UserId)).Select(x => new { x.DiaryId, x.DataTimestamp }).ToList();
+                var linkIds = linkTraps.Select(x => x.DiaryId).ToList();
+                var workDates = entity.TblTrapWorkDiary.Where(x => !localUsers.Contains(x.UserId) && linkIds.Contains(x.WorkDiaryId)).Select(x => x.DataTimestamp).ToList();
+                return linkTraps.Select(x => x.DataTimestamp).Concat(workDates).DefaultIfEmpty(DateTime.MinValue).Max();
+            }
+        }
+
+        /// <summary>
+        /// Stores the linked placements and their work logs sent by the server: new rows are
+        /// added, known rows overwritten. Rows of the signed-in user and of the other users in
+        /// UserIdList (those of this device) are kept as they are here. A placement no longer
+        /// shared is marked deleted so the lists drop it. Any failure is thrown to the caller.
+        /// </summary>
+        public static void AddLinkData(this SetTrapGalleryModel Model, List<SetTrapGalleryModel> LinkList, Guid MyUserId, List<Guid> UserIdList, DataUtil dataUtil)
+        {
+            using (var entity = new HgContext(dataUtil.ConnectionString))
+            using (var Trans = entity.Database.BeginTransaction())
+            {
+                foreach (var item in LinkList.Where(x => x.UserId != MyUserId && !UserIdList.Contains(x.UserId)))
+                {
+                    var setTrap = entity.TblDiarySetTrap.FirstOrDefault(x => x.UserId == item.UserId && x.DiaryId == item.DiaryId);
+                    if (setTrap == null)
+                    {
+                        setTrap = SetTrapAddItem(item);
+                        entity.TblDiarySetTrap.Add(setTrap);
+                    }
+                    else
+                    {
+                        SetTrapUpdateItem(setTrap, item);
+                    }
+                    if (item.IsLink != true)
+                    {
+                        setTrap.DeletedTime = setTrap.DeletedTime ?? item.DataTimestamp;
+                    }
+
+                    (item.WorkDiaryList ?? new List<TrapWorkDiaryModel>())
+                        .Where(x => x.UserId != MyUserId && !UserIdList.Contains(x.UserId)).ToList()
+                        .ForEach(work =>
+                        {
+                            var workDiary = entity.TblTrapWorkDiary.FirstOrDefault(x => x.UserId == work.UserId && x.DiaryId == work.DiaryId && x.WorkDiaryId == work.WorkDiaryId);
+                            if (workDiary == null)
+                            {
+                                entity.TblTrapWorkDiary.Add(WorkDiaryAddItem(work));
+                            }
+                            else
+                            {
+                                WorkDiaryUpdateItem(workDiary, work);
+                            }
+                        });
+                }
+                entity.SaveChanges();
+                Trans.Commit();
+            }
+        }
+        #endregion
+
         #region SearchItem
         /// <summary>
         /// Fetches one placement with all of its work logs. There is no group filter here; only the

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace BraneNix.Lib.Core.Auth
 {
@@ -22,6 +23,12 @@ namespace BraneNix.Lib.Core.Auth
         public DateTime LastUpdatedTime { get; set; }
         public DateTime? LastLoginTime { get; set; }
         public DateTime DataTimestamp { get; set; }
+        /// <summary>
+        /// The highest member role flag the user holds in any organization, and the users whose
+        /// shared traps the user sees; the server sends both with the account.
+        /// </summary>
+        public byte UserRole { get; set; }
+        public List<Guid> GroupUserIDList { get; set; }
     }
 
     /// <summary>

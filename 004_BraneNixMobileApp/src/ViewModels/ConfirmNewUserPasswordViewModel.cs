@@ -85,7 +85,7 @@ namespace BraneNix.MobileApp.ViewModels
 		private async Task<bool> PostExec()
 		{
             
-			if (Form.PasswordConfirm.isOneByteChar() && Form.Password.isOneByteChar())
+			if (DeviceUtil.isOneByteChar(Form.PasswordConfirm) && DeviceUtil.isOneByteChar(Form.Password))
 			{
                 //バリデーション
                 var errorMessage = new StringBuilder();
@@ -158,7 +158,7 @@ namespace BraneNix.MobileApp.ViewModels
 
                             var loginData = new LoginSettings() { UserId = user.UserId, Nickname = user.Nickname, Email = user.Email, Password = Form.Password, Realname = user.RealName };
                             var AppData = new DataUtil(Config.DatabaseFilePath);
-                            await AppData.LoggedIn(loginData);
+                            await AppData.InsertOrUpdate(loginData);
                             var tmp = AppData.CurrentUserInInfo;
                             AppData.CurrentUserInInfo = new BraneNix.Lib.Client.Auth.UserSettings() { UserId = user.UserId, Email = user.Email, ResetEmail = "", Password = Form.Password, ResetPassword = "", DeviceID = dic["deviceID"], LoginStatus = true ,isCheck=true, AgreeDateTime=tmp.AgreeDateTime, AgreeOrganizDateTime=tmp.AgreeOrganizDateTime, RoleFlg=tmp.RoleFlg};
                             AppData.CurrentAccessToken = new Token() { AccessToken = signInResult.Token.access_token, RefreshToken = signInResult.Token.refresh_token, TokenExpire = DateTime.UtcNow.AddSeconds(signInResult.Token.expires_in) };
@@ -208,15 +208,15 @@ namespace BraneNix.MobileApp.ViewModels
             else
             {
                 string s = "";
-                if(!Form.PasswordConfirm.isOneByteChar() && !Form.Password.isOneByteChar())
+                if(!DeviceUtil.isOneByteChar(Form.PasswordConfirm) && !DeviceUtil.isOneByteChar(Form.Password))
                 {
                     s = "両方のパスワード";
                 }
-                else if(!Form.Password.isOneByteChar())
+                else if(!DeviceUtil.isOneByteChar(Form.Password))
                 {
                     s = "パスワード";
                 }
-                else if(!Form.PasswordConfirm.isOneByteChar())
+                else if(!DeviceUtil.isOneByteChar(Form.PasswordConfirm))
                 {
                     s = "確認用パスワード";
                 }

@@ -1373,7 +1373,7 @@ namespace BraneNix.MobileApp.ViewModels
                     // ☆☆☆ 登録時、共通で使用されるもの
                     if (actionType == ActionType.WorkDiary)
                     {
-                        TrapWorkDiaryData.AddOrUpdate(nowTime, dataUtil.ConnectionString);
+                        TrapWorkDiaryData.Add(nowTime, dataUtil.ConnectionString);
                     }
                     if(actionType == ActionType.TrapSetting)
                     {
@@ -2362,7 +2362,7 @@ namespace BraneNix.MobileApp.ViewModels
             int TrapTypeNo = (int)TrapType.Other;
             int AnimalNo = (int)AnimalType.Other;
             string AnimalDescription = "";
-            int DisposalNo = (int)CatchDisposalType.Other;
+            int DisposalNo = (int)CatchDisposal.その他;
             int SetTrapTypeNo = (int)TrapType.Other;
             int TrapStatusNo = (int)TrapStatusType.Other;
 

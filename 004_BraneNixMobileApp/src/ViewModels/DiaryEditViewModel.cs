@@ -1964,7 +1964,7 @@ namespace BraneNix.MobileApp.ViewModels
                     }
                     if (actionType == ActionType.WorkDiary)
                     {
-                        WorkDiaryData.AddOrUpdate(nowTime, scopeDb.ConnectionString);
+                        WorkDiaryData.Update(nowTime, scopeDb.ConnectionString);
                     }
 
                     if (actionType == ActionType.WorkDiary || actionType == ActionType.SetTrap)

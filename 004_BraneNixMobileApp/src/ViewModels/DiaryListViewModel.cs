@@ -385,7 +385,7 @@ namespace BraneNix.MobileApp.ViewModels
                     case 2:
                         // The gallery is rebuilt after deletion so the removed photo disappears
                         // from its block.
-                        var PhotoDell = photoModel.Delete(d.ConnectionString);
+                        photoModel.Delete(d.ConnectionString);
                         using (var userDialog = AcrDialog.Loading("データ取得中...", null, null, true, MaskType.Black))
                         {
                             await GetGalleryBlockList();

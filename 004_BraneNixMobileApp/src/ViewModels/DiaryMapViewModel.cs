@@ -613,7 +613,7 @@ namespace BraneNix.MobileApp.ViewModels
                 // An item that has an ActionType but no DiaryId falls back to the empty Guid.
                 Guid DiaryId = item.Gallery.DiaryId ?? Guid.Empty;
 
-                var diary = await new DiaryModel().GetId(userId: UserId, diaryId: DiaryId, dbFilePath: dataUtil.ConnectionString, photoDirPath: imgMan.PhotoDirPath);
+                var diary = await new DiaryModel().GetId(UserId: UserId, DiaryId: DiaryId, ConnectionString: dataUtil.ConnectionString, PhotoDir: imgMan.PhotoDirPath);
 
                 var Parameters = new NavigationParameters();
                 Parameters.Add("DiaryModel", diary);
@@ -667,9 +667,9 @@ namespace BraneNix.MobileApp.ViewModels
                             {
                                 var id = (Guid)parameters["DiaryId"];
                                 var diary = await new DiaryModel().GetId(
-                                    userId: UserId,
-                                    diaryId: id,
-                                    dbFilePath: dataUtil.ConnectionString, photoDirPath: imgMan.PhotoDirPath);
+                                    UserId: UserId,
+                                    DiaryId: id,
+                                    ConnectionString: dataUtil.ConnectionString, PhotoDir: imgMan.PhotoDirPath);
 
                                 var Parameters = new NavigationParameters();
                                 Parameters.Add("DiaryModel", diary);
@@ -788,11 +788,11 @@ namespace BraneNix.MobileApp.ViewModels
             if (intActionType == 0 || intActionType == 99)
             {
                 list = (await new GalleryModel().SearchRecord(
-                    userId: UserId,
-                    recordType: GalleryModel.SearchRecordType.AllRecords,
-                    searchStartDate: Start,
-                    searchEndDate: End,
-                    dbFilePath: dataUtil.ConnectionString, photoDirPath: imgMan.PhotoDirPath)).ToList();
+                    UserId: UserId,
+                    Type: GalleryModel.SearchRecordType.AllRecords,
+                    Start: Start,
+                    End: End,
+                    ConnectionString: dataUtil.ConnectionString, PhotoDir: imgMan.PhotoDirPath)).ToList();
                 if (intActionType == 99)
                 {
                     list = list.Where(d => d.ActionType == null).ToList();
@@ -801,11 +801,11 @@ namespace BraneNix.MobileApp.ViewModels
             else
             {
                 list = (await new GalleryModel().SearchRecord(
-                    userId: UserId,
-                    recordType: GalleryModel.SearchRecordType.AllDiary,
-                    searchStartDate: Start,
-                    searchEndDate: End,
-                    dbFilePath: dataUtil.ConnectionString, photoDirPath: imgMan.PhotoDirPath)).ToList();
+                    UserId: UserId,
+                    Type: GalleryModel.SearchRecordType.AllDiary,
+                    Start: Start,
+                    End: End,
+                    ConnectionString: dataUtil.ConnectionString, PhotoDir: imgMan.PhotoDirPath)).ToList();
 
                 list = list.Where(d => d.ActionType == ActionType).ToList();
             }

@@ -643,7 +643,7 @@ namespace BraneNix.MobileApp.ViewModels
             {
                 // Users below the code4 role skip the server entirely. The result is still true,
                 // so the success dialog appears for a purely local change.
-                if (RoleInInfo.UserRole >= (byte)UserRoleEnum.code4)
+                if (RoleInInfo.UserRole >= (byte)MemberRoleType.Assign)
                 {
                     //わな設置共有が可能な権限の場合
                     //日誌の更新
@@ -717,13 +717,13 @@ namespace BraneNix.MobileApp.ViewModels
 
             // The "data updated" flag is set whatever the upload result, because the local
             // database has changed either way.
-            if (UD.Default.ContainsKey((int)UserDefaultKeyEnum.LastDataUpdateFlg) == true)
+            if (UD.Default.ContainsKey((int)UserDefaultNo.DataEditFlg) == true)
             {
-                UD.Default[(int)UserDefaultKeyEnum.LastDataUpdateFlg] = true;
+                UD.Default[(int)UserDefaultNo.DataEditFlg] = true;
             }
             else
             {
-                UD.Default.Add((int)UserDefaultKeyEnum.LastDataUpdateFlg, true);
+                UD.Default.Add((int)UserDefaultNo.DataEditFlg, true);
             }
             dataUtil.CurrentUserDefault = UD;
 

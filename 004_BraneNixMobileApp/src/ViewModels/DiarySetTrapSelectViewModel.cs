@@ -573,7 +573,7 @@ namespace BraneNix.MobileApp.ViewModels
                                     }
                                     //更新処理
                                     DateTime lastUpDate = new SetTrapGalleryModel().GetLinkLastDate(dataUtil.ConnectionString);
-                                    var userList = dataUtil.ConnectionString.GetAllUseID();
+                                    var userList = UserAccountExtensions.GetAllUseID(dataUtil.ConnectionString);
                                     var Api = new SetTrapApi(Config.WebApiBaseUrl, Config.ApiKey);
 
                                     LinkUserList = await Api.GetLinkUsersList(userId);//API

@@ -204,7 +204,7 @@ namespace BraneNix.MobileApp.ViewModels
                                     Password = Form.Password,
                                     Realname = account.RealName
                                 };
-                                await dataUtil.LoggedIn(settings);
+                                await dataUtil.InsertOrUpdate(settings);
                                 var userSetting = dataUtil.CurrentUserInInfo;
 
                                 dataUtil.CurrentUserInInfo = new UserSettings
@@ -304,7 +304,7 @@ namespace BraneNix.MobileApp.ViewModels
         }
         private void PrepairNoPhoto()
         {
-            var userID = new DataUtil(BraneNix.Lib.Client.Config.DatabaseFilePath).CurrentLoggedInInfo.UserId;
+            var userID = new DataUtil(Config.DatabaseFilePath).CurrentLoggedInInfo.UserId;
             var imgMan = new ImageManager(Config.UserFilePath(userID));
             new List<PhotoSize>() {
                 PhotoSize.Origin

@@ -177,7 +177,7 @@ namespace BraneNix.MobileApp.ViewModels
                             return;
                         }
 
-                        if (!await DeviceUtil.CheckConnectingNetwork(Dialog, isNavi: false))
+                        if (!await DeviceUtil.CheckConnectingNetwork(Dialog, UrlFlg: false))
                         {
                             return;
                         }
@@ -232,7 +232,7 @@ namespace BraneNix.MobileApp.ViewModels
          
 
             var mode = parameters.GetNavigationMode();
-            if (await DeviceUtil.CheckConnectingNetwork(Dialog, isNavi: false))
+            if (await DeviceUtil.CheckConnectingNetwork(Dialog, UrlFlg: false))
             {
 
                 // The name is fetched from the server only on a fresh navigation to this screen.

@@ -339,7 +339,7 @@ namespace BraneNix.MobileApp.ViewModels
                 // The bounds come from the merged and limited point set rather than the raw
                 // positions. Bounds.FromPositions then builds the span that the zoom steps below
                 // adjust.
-                var points = MapUtil.CalcLimits(MapUtil.MergePoints(PosList));
+                var points = MapUtil.CalcLimits(MapUtil.MergePoints(PosList, null));
 
                 var positions = new List<Xamarin.Forms.GoogleMaps.Position>();
                 points.ToList().ForEach(pos =>
