@@ -24,9 +24,13 @@ namespace BraneNix.Lib.Client.Model
             { 0, "不明" }, { 1, "埋設" }, { 2, "焼却" }, { 4, "自家消費" }, { 8, "食肉処理加工施設" }, { 999, "その他" }, { 2000, "未設定" },
         };
 
+        /// <summary>
+        /// CatchIntent is a set of flags; the pickers take an entry by its index, so every number
+        /// up to the largest flag has its entry.
+        /// </summary>
         public static readonly Dictionary<int, string> CatchIntentLabel = new Dictionary<int, string>
         {
-            { 1, "狩猟" }, { 2, "有害鳥獣捕獲" }, { 4, "個体数調整" },
+            { 0, "未設定" }, { 1, "狩猟" }, { 2, "有害鳥獣捕獲" }, { 3, "狩猟・有害鳥獣捕獲" }, { 4, "個体数調整" },
         };
 
         public static readonly Dictionary<int, string> GunTypeLabel = new Dictionary<int, string>

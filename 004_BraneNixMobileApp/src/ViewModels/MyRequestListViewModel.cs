@@ -440,6 +440,11 @@ namespace BraneNix.MobileApp.ViewModels
             public int TaskOrder { get; set; }
             public Guid UpdateUserId { get; set; }
 
+            public BonusExtendModel(BonusExtendModel Src)
+            {
+                typeof(BonusExtendModel).GetProperties().Where(p => p.CanWrite).ToList().ForEach(p => p.SetValue(this, p.GetValue(Src)));
+            }
+
             public BonusExtendModel(RequestTaskModel Src)
             {
                 AutonomyName = Src.AutonomyName;
