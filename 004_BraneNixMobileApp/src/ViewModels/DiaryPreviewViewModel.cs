@@ -825,6 +825,30 @@ namespace BraneNix.MobileApp.ViewModels
             set { SetProperty(ref _mapDispFlg, value); }
         }
 
+        /// <summary>
+        /// What the shown entry has. The page reads it when a photo is enlarged, to swap the map
+        /// for its placeholder only when there is a map.
+        /// </summary>
+        public static class Data
+        {
+            [Flags]
+            public enum States
+            {
+                None = 0,
+                State_Have_Map = 1
+            }
+        }
+
+        public Data.States State => mapDispFlg ? Data.States.State_Have_Map : Data.States.None;
+
+        // Cleared by the page while a photo is enlarged, which hides the buttons bound to it.
+        private bool _VisibleButtons = true;
+        public bool VisibleButtons
+        {
+            get { return this._VisibleButtons; }
+            set { SetProperty(ref _VisibleButtons, value); }
+        }
+
         private bool _noMapLabeltDispFlg;
         public bool noMapLabeltDispFlg
         {

@@ -14,6 +14,7 @@ namespace BraneNix.MobileApp.Views
         public DiaryCreate()
         {
             InitializeComponent();
+            cv.ItemTemplate = new DiaryPhotoSelect(this);
             #region IOSとAndroidでボタンの高さの調整
             // Compared in lower case, so "iOS" in any casing matches.
             if (DeviceUtil.GetPlatform().ToLower() == "ios")

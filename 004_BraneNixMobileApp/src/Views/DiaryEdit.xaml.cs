@@ -1,10 +1,50 @@
+using System;
+using System.Linq;
 using FFImageLoading.Forms;
+using BraneNix.MobileApp.ViewModels;
 using Xamarin.Forms;
+using Xamarin.Forms.GoogleMaps;
 
 namespace BraneNix.MobileApp.Views
 {
     public partial class DiaryEdit : ContentPage
     {
+        public DiaryEdit()
+        {
+            InitializeComponent();
+            cv.ItemTemplate = new DataTemplate(LoadDataTemplate);
+            if (DeviceUtil.GetPlatform().ToLower() == "ios")
+            {
+                BottomButton.Padding = new Thickness(0, 0, 0, 20);
+            }
+            else
+            {
+                BottomButton.Padding = new Thickness(0, 0, 0, 5);
+            }
+            var data = BindingContext as DiaryEditViewModel;
+            data.PinChanged += (sender, e) =>
+            {
+                DEMap.Pins.Clear();
+                data.PinList.ToList().ForEach(item => DEMap.Pins.Add(item));
+            };
+        }
+
+        private void DEMap_MapLongClicked(object sender, MapLongClickedEventArgs e)
+        {
+            (BindingContext as DiaryEditViewModel).TapPos = e.Point;
+        }
+
+        private void OnImageTaped(object sender, EventArgs e)
+        {
+            try
+            {
+                (BindingContext as DiaryEditViewModel).ImagePreview();
+            }
+            catch
+            {
+            }
+        }
+
         object LoadDataTemplate()
         {
             var image = new CachedImage

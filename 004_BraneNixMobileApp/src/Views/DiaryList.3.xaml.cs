@@ -10,6 +10,10 @@ namespace BraneNix.MobileApp.Views {
 
         private sealed partial class bh {
 
+            // The template's ancestors, nearest first, up to the page; resources are looked up in
+            // them.
+            internal object[] parentValues;
+
             /// <summary>
             /// Each call builds a fresh cell with its own views and bindings. Nothing is shared
             /// between cells except the converters and placeholders taken from resources.

@@ -6,6 +6,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using Xamarin.Forms.Xaml;
+using static BraneNix.MobileApp.ViewModels.DiaryPreviewViewModel;
 
 namespace BraneNix.MobileApp.Views
 {
@@ -81,7 +82,7 @@ namespace BraneNix.MobileApp.Views
 		{
 			if (Resources != null && Resources.TryGetValue(key, out var value))
 				return value as IValueConverter;
-			if (Application.Current?.Resources != null && Application.Current.Resources.TryGetValue(key, out value))
+			if (Xamarin.Forms.Application.Current?.Resources != null && Xamarin.Forms.Application.Current.Resources.TryGetValue(key, out value))
 				return value as IValueConverter;
 			return null;
 		}

@@ -12,6 +12,7 @@ namespace BraneNix.MobileApp.Views
         public DiaryPreview()
         {
             InitializeComponent();
+            cv.ItemTemplate = CreatePhotoTemplate();
             // Lowercasing makes the platform match case-insensitive; iOS gets the larger bottom
             // padding.
             if (DeviceUtil.GetPlatform().ToLower() == "ios")

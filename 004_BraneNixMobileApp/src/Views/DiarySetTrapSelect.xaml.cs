@@ -19,6 +19,7 @@ namespace BraneNix.MobileApp.Views
         public DiarySetTrapSelect()
         {
             InitializeComponent();
+            TrapGalleryBlockListView.ItemTemplate = new DataTemplate(new TrapCellTemplate(this).LoadDataTemplate);
             SelectedPin = null;
             var data = (BindingContext as DiarySetTrapSelectViewModel);
             gmap.PinClicked += Map_PinClicked;

@@ -12,6 +12,27 @@ namespace BraneNix.MobileApp.Views
 {
 	public partial class MyRequestEdit : Xamarin.Forms.ContentPage
 	{
+		private PanCardView.CarouselView cv;
+		private AbsoluteLayout MREMapAbs;
+		private CustomMap MREMap;
+		private Plugin.Iconize.IconButton btnMap;
+		private Grid BottomButton;
+
+		/// <summary>
+		/// Loader of the photo carousel's item template. parentValues holds the template and its
+		/// ancestors up to the page; each card is the page's photo template.
+		/// </summary>
+		private sealed class bv
+		{
+			internal object[] parentValues;
+			internal MyRequestEdit root;
+
+			internal object LoadDataTemplate()
+			{
+				return root.CreatePhotoTemplate().CreateContent();
+			}
+		}
+
 		/// <summary>
 		/// Builds the whole page in code: a header row, the scrolling catch details and a
 		/// two-button bar.

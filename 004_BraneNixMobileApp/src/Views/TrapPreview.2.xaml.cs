@@ -142,7 +142,7 @@ namespace BraneNix.MobileApp.Views
             cv.SetBinding(VisualElement.HeightRequestProperty, new Binding("Width", converter: aspect, converterParameter: "0.5625", source: cv));
             cv.SetBinding(VisualElement.MinimumHeightRequestProperty, new Binding("Width", converter: aspect, converterParameter: "0.5625", source: cv));
             cv.SetBinding(PanCardView.CardsView.SelectedItemProperty, "SelectedImage");
-            cv.SetValue(PanCardView.CardsView.ItemTemplateProperty, new DataTemplate(LoadImageTemplate));
+            cv.SetValue(PanCardView.CardsView.ItemTemplateProperty, CreatePhotoTemplate());
             var indicators = new PanCardView.Controls.IndicatorsControl();
             indicators.SetValue(PanCardView.Controls.IndicatorsControl.ToFadeDurationProperty, 1500);
             cv.Children.Add(indicators);
@@ -318,7 +318,7 @@ namespace BraneNix.MobileApp.Views
                     icon.SetValue(IconButton.IconNameProperty, iconName);
                     icon.SetValue(IconButton.IsAddVisibleProperty, false);
                     icon.SetValue(IconButton.TitleProperty, title);
-                    icon.SetValue(Layout.PaddingProperty, new Thickness(0));
+                    icon.SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness(0));
                     button.Content = icon;
                 }
                 return button;
