@@ -724,7 +724,7 @@ namespace BraneNix.MobileApp.ViewModels
         /// any kind. The Information slot keeps the newest item with InformationFlg set, and that
         /// slot drives the consent check. Any failure returns an empty model and does not throw.
         /// </summary>
-        private async Task<AgreeInfoModel> getAgreeOrganizRegistration()
+        internal static async Task<AgreeInfoModel> getAgreeOrganizRegistration()
         {
             try
             {
