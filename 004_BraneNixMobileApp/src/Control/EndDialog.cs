@@ -1,21 +1,20 @@
-using System.Threading.Tasks;
-using Xamarin.Forms;
+using System.Collections.Generic;
 
 namespace BraneNix.MobileApp.Control
 {
     /// <summary>
-    /// 利用できませんダイアログ: tells the user the app can't be used without agreeing to the
-    /// terms, then closes the app.
+    /// Told to a user who declines the terms: the app cannot be used without agreeing. A
+    /// CommonDialog with one OK button and no links; Show completes when it is closed, and the user
+    /// stays on the terms page.
     /// </summary>
-    public class EndDialog
+    public class EndDialog : CommonDialog
     {
-        public async Task Show()
+        public EndDialog()
+            : base("ご利用できません",
+                   new List<string> { "利用規約及び個人情報保護方針に同意いただけない場合、", "本アプリはご利用いただけません。", "" },
+                   new List<string> { "", "" },
+                   "OK")
         {
-            await Device.InvokeOnMainThreadAsync(async () =>
-            {
-                await Application.Current.MainPage.DisplayAlert("確認", "利用規約に同意いただけない場合、本アプリはご利用いただけません。", "OK");
-                Application.Current.Quit();
-            });
         }
     }
 }
