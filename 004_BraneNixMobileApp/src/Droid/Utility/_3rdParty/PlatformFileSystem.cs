@@ -36,4 +36,12 @@ namespace BraneNix.MobileApp.Droid.Utility._3rdParty
             }
         }
     }
+
+    /// <summary>The image edit service Resize asks for: the scale divisor and the rotation to apply.</summary>
+    public interface IImageEdit
+    {
+        double GetScaleFactor(int fromWidth, int fromHeight, int toWidth, int toHeight);
+
+        Android.Graphics.Bitmap RotateBitmap(Android.Graphics.Bitmap bitmap);
+    }
 }
