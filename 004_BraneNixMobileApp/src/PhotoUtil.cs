@@ -511,8 +511,7 @@ namespace BraneNix.MobileApp
                     ret.Timestamp = DateTime.MinValue;
                     return ret;
                 }
-                // Both operands test Lat, so Lng is never looked at here.
-                if (ret.Position.Lat == 0 && ret.Position.Lat == 0)
+                if (ret.Position.Lat == 0 && ret.Position.Lng == 0)
                 {
                     await Dialog.DisplayAlertAsync("アラート", "GPS情報が取得できませんでした。", "OK");
                 }
