@@ -2,9 +2,10 @@ using System;
 using System.Collections.Generic;
 using Xamarin;
 using Android;
-using Android.Telephony;
 using BraneNix.MobileApp;
 using Xamarin.Essentials;
+
+[assembly: Xamarin.Forms.Dependency(typeof(DeviceInfoDic.DeviceInfoDic_Droid))]
 
 namespace DeviceInfoDic
 {

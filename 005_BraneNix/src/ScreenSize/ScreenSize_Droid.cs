@@ -1,5 +1,7 @@
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ScreenSize.ScreenSize_Droid))]
+
 
 namespace ScreenSize
 {

@@ -1,6 +1,8 @@
 using System;
 using WebBrowserService;
 
+[assembly: Xamarin.Forms.Dependency(typeof(WebBrowserService.WebBrowserService_Droid))]
+
 namespace WebBrowserService
 {
     /// <summary>

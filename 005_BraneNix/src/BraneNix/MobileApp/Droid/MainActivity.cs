@@ -3,7 +3,6 @@ using System.Linq;
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
-using Android.Gms.Maps.Model;
 using Android.OS;
 using Android.Runtime;
 using AndroidX.Core.Graphics;
@@ -76,7 +75,7 @@ namespace BraneNix.MobileApp.Droid
             Iconize.Init(FormsAppCompatActivity.ToolbarResource, FormsAppCompatActivity.TabLayoutResource);
 
             //For Xamarin.Forms.Grid
-            Config.Init(this, bundle);
+            Plugin.InputKit.Platforms.Droid.Config.Init(this, bundle);
 
             //For cache the caching
             CachedImageRenderer.Init(true);
@@ -159,7 +158,7 @@ namespace BraneNix.MobileApp.Droid
                             var param1 = directViewParams[1].Split("=");
                             await AppCache.DirectView(new DirectViewRequest
                             {
-                                Action = DirectViewRequest.RequestAction.UserRegister,
+                                Action = DirectViewRequest.RequestAction.ConfirmNewUser,
                                 ParamList = new Dictionary<string, string>() { { param1[0], param1[1] } }
                             });
                             App.reDirectFlg = false;
@@ -168,7 +167,7 @@ namespace BraneNix.MobileApp.Droid
                             var param2 = directViewParams[1].Split("=");
                             await AppCache.DirectView(new DirectViewRequest
                             {
-                                Action = DirectViewRequest.RequestAction.PassWordReset,
+                                Action = DirectViewRequest.RequestAction.ResetPassword,
                                 ParamList = new Dictionary<string, string>() { { param2[0], param2[1] } }
                             });
                             App.reDirectFlg = false;
@@ -177,7 +176,7 @@ namespace BraneNix.MobileApp.Droid
                             var param3 = directViewParams[1].Split("=");
                             await AppCache.DirectView(new DirectViewRequest
                             {
-                                Action = DirectViewRequest.RequestAction.EmailChanged,
+                                Action = DirectViewRequest.RequestAction.ConfirmEmail,
                                 ParamList = new Dictionary<string, string>() { { param3[0], param3[1] } }
                             });
                             App.reDirectFlg = false;

@@ -13,6 +13,13 @@ namespace BraneNix.MobileApp.Droid {
 			global::Android.Runtime.ResourceIdManager.UpdateIdValues();
 		}
 
+		public partial class Layout {
+
+			public const int Tabbar = 2131427328;
+
+			public const int Toolbar = 2131427329;
+		}
+
 
 	}
 }
