@@ -17,6 +17,7 @@ using System.Collections.Generic;
 using BraneNix.Lib.Client.Data.Database;
 using BraneNix.Lib.Client.Model;
 
+[assembly: XamlCompilation(XamlCompilationOptions.Compile)]
 namespace BraneNix.MobileApp
 {
     public partial class App : PrismApplication

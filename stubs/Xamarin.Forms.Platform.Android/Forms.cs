@@ -27,11 +27,13 @@ namespace Xamarin.Forms
 
             // Renderers, effects and the [assembly: Dependency] implementations of the loaded
             // assemblies (DependencyService scans them once), then those of the activity's
-            // assembly in case the scan ran before it was loaded.
+            // assembly and of Forms' XAML assembly (its resource loader) in case the scan ran
+            // before they were loaded.
             Registrar.RegisterAll(Type.EmptyTypes);
             MethodInfo register = typeof(DependencyService).GetMethods()
                 .Single(m => m.Name == nameof(DependencyService.Register) && m.GetGenericArguments().Length == 1);
-            foreach (CustomAttributeData dependency in activity.GetType().Assembly.GetCustomAttributesData()
+            foreach (CustomAttributeData dependency in new[] { activity.GetType().Assembly, typeof(Xamarin.Forms.Xaml.Extensions).Assembly }
+                .SelectMany(a => a.GetCustomAttributesData())
                 .Where(a => a.AttributeType == typeof(DependencyAttribute)))
             {
                 register.MakeGenericMethod((Type)dependency.ConstructorArguments[0].Value).Invoke(null, null);
