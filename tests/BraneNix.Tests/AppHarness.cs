@@ -58,6 +58,13 @@ namespace BraneNix.Tests
             harness.Server = Program.Start("http://127.0.0.1:0");
             harness.Store = Program.StoreOf(harness.Server);
             Environment.SetEnvironmentVariable("BRANENIX_WEBAPI", harness.Server.Urls.First());
+            // The first calls of a process are slow (the code is compiled as it runs); the app's
+            // device check allows three seconds, as on a phone, so the server is warmed up first.
+            new BraneNix.Lib.Client.WebApi.AccountApi(Config.WebApiBaseUrl, Config.ApiKey).LoadInfoList().Wait();
+            using (var client = new System.Net.Http.HttpClient())
+            {
+                client.PostAsync(Config.WebApiBaseUrl + "/Auth/DeviceUsageConfirm", new System.Net.Http.StringContent("{}")).Wait();
+            }
             harness.NewDevice();
             return harness;
         }
