@@ -1,0 +1,153 @@
+using System;
+using System.Linq;
+using BraneNix.MobileApp;
+using BraneNix.MobileApp.ViewModels;
+using BraneNix.MobileApp.Views;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+
+namespace BraneNix.Tests
+{
+    /// <summary>Steps of the account jobs the tests share: reaching Login, logging in, the Master menu.</summary>
+    static class AccountSteps
+    {
+        public static void ToLogin(AppHarness h)
+        {
+            h.StartApp();
+            h.Tap(h.ViewModel<AgreeCheckViewModel>().OKTap);
+            Assert.IsType<Login>(h.Page);
+        }
+
+        public static void LogIn(AppHarness h, string Email, string Password)
+        {
+            var login = h.ViewModel<LoginViewModel>();
+            h.OnMain(() => { login.Form.Email = Email; login.Form.Password = Password; });
+            h.Tap(login.Login);
+        }
+
+        public static MasterViewModel Menu(AppHarness h) => MainLoop.Invoke(() =>
+        {
+            var master = (MasterDetailPage)Application.Current.MainPage;
+            return (master.BindingContext ?? master.Master.BindingContext) as MasterViewModel;
+        });
+    }
+
+    /// <summary>Jobs "Log in and log out", "Register a user", "Password reminder and reset", "Account settings".</summary>
+    [Collection("Device")]
+    public class AccountTests
+    {
+        [Fact]
+        public void LogInThenLogOut()
+        {
+            using var h = AppHarness.StartServer();
+            var account = h.ServerAccount("hunter@example.com", "Passw0rd!", OnThisDevice: false);
+            account.DeviceId = null;
+            AccountSteps.ToLogin(h);
+
+            AccountSteps.LogIn(h, "hunter@example.com", "Passw0rd!");
+            Assert.IsType<DiaryList>(h.Page);
+            Assert.IsType<Master>(MainLoop.Invoke(() => Application.Current.MainPage));
+            Assert.Equal(account.UserId, h.Local.CurrentLoggedInInfo.UserId);
+            Assert.True(h.Local.CurrentUserInInfo.LoginStatus);
+            Assert.Equal(h.DeviceId, account.DeviceId);
+
+            h.Answer("OK");
+            h.Tap(AccountSteps.Menu(h).MenuLogout);
+            Assert.IsType<Login>(h.Page);
+            Assert.Null(h.Local.CurrentLoggedInInfo);
+            Assert.False(h.Local.CurrentUserInInfo.LoginStatus);
+            Assert.Null(account.DeviceId);
+        }
+
+        [Fact]
+        public void WrongPasswordAndSecondDeviceAreRefused()
+        {
+            using var h = AppHarness.StartServer();
+            var account = h.ServerAccount("hunter@example.com", "Passw0rd!", OnThisDevice: false);
+            AccountSteps.ToLogin(h);
+
+            AccountSteps.LogIn(h, "hunter@example.com", "Wrong0rd!");
+            Assert.Contains("[Toast] ログインID 又は パスワードが間違っています", h.Log.ToString());
+            Assert.IsType<Login>(h.Page);
+            Assert.Null(h.Local.CurrentLoggedInInfo);
+
+            h.Answer("OK", "OK");
+            AccountSteps.LogIn(h, "hunter@example.com", "Passw0rd!");
+            Assert.Contains("このユーザーIDは他の端末で使用されています。", h.Log.ToString());
+            Assert.IsType<Login>(h.Page);
+            Assert.Null(h.Local.CurrentLoggedInInfo);
+            Assert.Equal("another-device", account.DeviceId);
+        }
+
+        [Fact]
+        public void RegisterThroughTheMailedLinkToTheDiaryList()
+        {
+            using var h = AppHarness.StartServer();
+            AccountSteps.ToLogin(h);
+            h.Tap(h.ViewModel<LoginViewModel>().RegUser);
+            var register = h.ViewModel<RegisterUserViewModel>();
+            h.OnMain(() => { register.Form.Nickname = "newhunter"; register.Form.Email = "new@example.com"; });
+            h.Answer("OK", "OK");
+            h.Tap(register.Post);
+            Assert.IsType<Login>(h.Page);
+            var mail = h.Store.Mails.Single(m => m.To == "new@example.com");
+            Assert.StartsWith("branenix://reguser/key=", mail.Link);
+
+            h.OpenLink(mail.Link.Substring("branenix:/".Length));
+            Assert.IsType<ConfirmNewUserPassword>(h.Page);
+            var confirm = h.ViewModel<ConfirmNewUserPasswordViewModel>();
+            Assert.Equal("new@example.com", confirm.Form.Email);
+            h.OnMain(() => { confirm.Form.Password = "N3w-hunter"; confirm.Form.PasswordConfirm = "N3w-hunter"; });
+            h.Answer("OK");
+            h.Tap(confirm.Post);
+
+            Assert.IsType<DiaryList>(h.Page);
+            var account = h.Store.Accounts.Single(a => a.Email == "new@example.com");
+            Assert.Equal("newhunter", account.Nickname);
+            Assert.Equal(h.DeviceId, account.DeviceId);
+            Assert.Empty(h.Store.Registrations);
+            Assert.Equal(account.UserId, h.Local.CurrentLoggedInInfo.UserId);
+            Assert.True(h.Local.CurrentUserInInfo.LoginStatus);
+            Assert.Null(h.Local.NewUserInInfo);
+        }
+
+        [Fact]
+        public void ResetThroughTheMailedLinkThenLogInWithTheNewPassword()
+        {
+            using var h = AppHarness.StartServer();
+            var account = h.ServerAccount("hunter@example.com", "Passw0rd!", OnThisDevice: false);
+            AccountSteps.ToLogin(h);
+            h.Tap(h.ViewModel<LoginViewModel>().PasswordReminder);
+            var reminder = h.ViewModel<PasswordReminderViewModel>();
+            h.OnMain(() => reminder.Form.Email = "hunter@example.com");
+            h.Answer("OK");
+            h.Tap(reminder.Post);
+            Assert.IsType<Login>(h.Page);
+            var mail = h.Store.Mails.Single(m => m.To == "hunter@example.com");
+            Assert.StartsWith("branenix://pwdreset/key=", mail.Link);
+
+            h.OpenLink(mail.Link.Substring("branenix:/".Length));
+            Assert.IsType<PasswordReminderRenew>(h.Page);
+            var renew = h.ViewModel<PasswordReminderRenewViewModel>();
+            h.OnMain(() => { renew.Form.Password = "N3w-passw0rd"; renew.Form.PasswordConfirm = "N3w-passw0rd"; });
+            h.Answer("OK", "OK");
+            h.Tap(renew.Post, null);
+
+            // Login takes the new password over and logs in with it.
+            Assert.Contains("[Page] Login", h.Log.ToString().Substring(h.Log.ToString().IndexOf("パスワードの再設定を")));
+            Assert.IsType<DiaryList>(h.Page);
+            Assert.Equal(h.DeviceId, account.DeviceId);
+            Assert.Equal(account.UserId, h.Local.CurrentLoggedInInfo.UserId);
+            Assert.Null(h.Local.PasswordReminderInfo);
+
+            h.Answer("OK");
+            h.Tap(AccountSteps.Menu(h).MenuLogout);
+            AccountSteps.LogIn(h, "hunter@example.com", "Passw0rd!");
+            Assert.IsType<Login>(h.Page);
+            Assert.EndsWith("[Toast] ログインID 又は パスワードが間違っています (5s, Bottom)", h.Log.ToString().TrimEnd());
+            AccountSteps.LogIn(h, "hunter@example.com", "N3w-passw0rd");
+            Assert.IsType<DiaryList>(h.Page);
+        }
+    }
+}
