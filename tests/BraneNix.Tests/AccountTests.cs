@@ -149,5 +149,120 @@ namespace BraneNix.Tests
             AccountSteps.LogIn(h, "hunter@example.com", "N3w-passw0rd");
             Assert.IsType<DiaryList>(h.Page);
         }
+    
+        static BraneNixServer.Account LoggedInAccount(AppHarness h)
+        {
+            var account = h.ServerAccount("hunter@example.com", "Passw0rd!", OnThisDevice: false);
+            account.DeviceId = null;
+            AccountSteps.ToLogin(h);
+            AccountSteps.LogIn(h, "hunter@example.com", "Passw0rd!");
+            Assert.IsType<DiaryList>(h.Page);
+            return account;
+        }
+
+        [Fact]
+        public void ChangeProfilePasswordAndEmailThenLogInAnew()
+        {
+            using var h = AppHarness.StartServer();
+            var account = LoggedInAccount(h);
+            // The profile opens from the team menu.
+            Assert.True(h.Navigate("/Master/NavigationPage/TeamMenu"));
+            h.Tap(h.ViewModel<TeamMenuViewModel>().Profile);
+            var profile = h.ViewModel<SettProfileViewModel>();
+            Assert.Equal("hunter", profile.Form.Nickname);
+            h.OnMain(() => { profile.Form.Nickname = "yamaneko"; profile.Form.Realname = "山田 花子"; });
+            h.Answer("OK", "OK");
+            h.Tap(profile.Post);
+            Assert.Equal(("yamaneko", "山田 花子"), (account.Nickname, account.RealName));
+            Assert.Equal(("yamaneko", "山田 花子"), (h.Local.CurrentLoggedInInfo.Nickname, h.Local.CurrentLoggedInInfo.Realname));
+
+            h.Tap(AccountSteps.Menu(h).MenuSett);
+            Assert.IsType<Sett>(h.Page);
+            h.Tap(h.ViewModel<SettViewModel>().Password);
+            var password = h.ViewModel<SettPasswordViewModel>();
+            h.OnMain(() => { password.Form.OldPassword = "Wrong0rd!"; password.Form.Password = "N3w-passw0rd"; password.Form.PasswordConfirm = "N3w-passw0rd"; });
+            h.Answer("OK", "OK");
+            h.Tap(password.Post);
+            Assert.Contains("現在のパスワードが間違っています。", h.Log.ToString());
+            Assert.True(BraneNixServer.ServerStore.CheckPassword(account, "Passw0rd!"));
+            h.OnMain(() => { password.Form.OldPassword = "Passw0rd!"; password.Form.Password = "N3w-passw0rd"; password.Form.PasswordConfirm = "N3w-passw0rd"; });
+            h.Answer("OK", "OK");
+            h.Tap(password.Post);
+            Assert.Contains("パスワードの変更を", h.Log.ToString());
+            Assert.True(BraneNixServer.ServerStore.CheckPassword(account, "N3w-passw0rd"));
+
+            h.Tap(AccountSteps.Menu(h).MenuSett);
+            h.Tap(h.ViewModel<SettViewModel>().Email);
+            var email = h.ViewModel<SettEmailViewModel>();
+            Assert.Equal("hunter@example.com", email.Form.OldEmail);
+            h.OnMain(() => email.Form.Email = "yamaneko@example.com");
+            h.Answer("OK", "OK");
+            h.Tap(email.Post);
+            Assert.IsType<Sett>(h.Page);
+            var mail = h.Store.Mails.Single(m => m.To == "yamaneko@example.com");
+            Assert.StartsWith("branenix://changeemail/key=", mail.Link);
+
+            h.Answer("OK");
+            h.OpenLink(mail.Link.Substring("branenix:/".Length));
+            Assert.Contains("[Page] ConfirmEmail", h.Log.ToString());
+            Assert.IsType<Login>(h.Page);
+            Assert.Equal("yamaneko@example.com", account.Email);
+            Assert.Null(account.DeviceId);
+            Assert.Null(h.Local.CurrentLoggedInInfo);
+            Assert.Equal("yamaneko@example.com", h.Local.CurrentUserInInfo.Email);
+            Assert.Null(h.Local.ChangeEmailInfo);
+
+            AccountSteps.LogIn(h, "hunter@example.com", "N3w-passw0rd");
+            Assert.IsType<Login>(h.Page);
+            AccountSteps.LogIn(h, "yamaneko@example.com", "Passw0rd!");
+            Assert.IsType<Login>(h.Page);
+            AccountSteps.LogIn(h, "yamaneko@example.com", "N3w-passw0rd");
+            Assert.IsType<DiaryList>(h.Page);
+            Assert.Equal("yamaneko", h.Local.CurrentLoggedInInfo.Nickname);
+        }
+
+        [Fact]
+        public void WithdrawalRemovesTheAccountAndItsLogin()
+        {
+            using var h = AppHarness.StartServer();
+            var account = LoggedInAccount(h);
+            h.Tap(AccountSteps.Menu(h).MenuSett);
+            h.Tap(h.ViewModel<SettViewModel>().Withdrew);
+            var withdrew = h.ViewModel<WithdrewViewModel>();
+            Assert.Equal("hunter@example.com", withdrew.Form.OldEmail);
+            h.Answer("OK", "OK");
+            h.Tap(withdrew.Post);
+
+            Assert.IsType<Login>(h.Page);
+            Assert.DoesNotContain(account, h.Store.Accounts);
+            Assert.Null(h.Local.CurrentLoggedInInfo);
+            AccountSteps.LogIn(h, "hunter@example.com", "Passw0rd!");
+            Assert.IsType<Login>(h.Page);
+            Assert.EndsWith("[Toast] ログインID 又は パスワードが間違っています (5s, Bottom)", h.Log.ToString().TrimEnd());
+        }
+
+        [Fact]
+        public void LinksOpenInTheBrowserAndDebugMenuOpensItsScreens()
+        {
+            using var h = AppHarness.StartServer();
+            LoggedInAccount(h);
+            h.Tap(AccountSteps.Menu(h).MenuLink);
+            Assert.IsType<VariousLinks>(h.Page);
+            var links = h.ViewModel<VariousLinksViewModel>();
+            h.Tap(links.LinkUrl1);
+            Assert.Contains("[Browser] " + new Uri(links.AgreeInfoData.LatestURL[0]).AbsoluteUri, h.Log.ToString());
+
+            h.Tap(AccountSteps.Menu(h).MenuDebug);
+            Assert.IsType<DebugMenu>(h.Page);
+            var errors = h.Log.ToString().Split("[Error]").Length;
+            h.Tap(h.ViewModel<DebugMenuViewModel>().MenuTrapEdit);
+            Assert.IsType<TrapEdit>(h.Page);
+            Assert.Equal(errors, h.Log.ToString().Split("[Error]").Length);
+
+            h.Tap(AccountSteps.Menu(h).MenuSett);
+            MainLoop.Invoke(() => h.ViewModel<SettViewModel>().GoBackDiary());
+            h.Idle();
+            Assert.IsType<DiaryList>(h.Page);
+        }
     }
 }
