@@ -66,6 +66,10 @@ namespace BraneNix.Tests
             using var h = AppHarness.StartServer();
             var account = h.ServerAccount("hunter@example.com", "Passw0rd!", OnThisDevice: false);
             AccountSteps.ToLogin(h);
+            h.Tap(h.ViewModel<LoginViewModel>().Manual);
+            Assert.Contains("[Browser] https://app.example/manual.html", h.Log.ToString());
+            h.Tap(h.ViewModel<LoginViewModel>().Inquiry);
+            Assert.Contains("mailto:info@app.example", h.Log.ToString());
 
             AccountSteps.LogIn(h, "hunter@example.com", "Wrong0rd!");
             Assert.Contains("[Toast] ログインID 又は パスワードが間違っています", h.Log.ToString());
@@ -254,15 +258,14 @@ namespace BraneNix.Tests
 
             h.Tap(AccountSteps.Menu(h).MenuDebug);
             Assert.IsType<DebugMenu>(h.Page);
-            var errors = h.Log.ToString().Split("[Error]").Length;
-            h.Tap(h.ViewModel<DebugMenuViewModel>().MenuTrapEdit);
-            Assert.IsType<TrapEdit>(h.Page);
-            Assert.Equal(errors, h.Log.ToString().Split("[Error]").Length);
+            h.Tap(h.ViewModel<DebugMenuViewModel>().MenuPhotoPick);
+            Assert.IsType<PhotoPick>(h.Page);
 
             h.Tap(AccountSteps.Menu(h).MenuSett);
             MainLoop.Invoke(() => h.ViewModel<SettViewModel>().GoBackDiary());
             h.Idle();
             Assert.IsType<DiaryList>(h.Page);
+            Assert.DoesNotContain("[Error]", h.Log.ToString());
         }
     }
 }
