@@ -33,7 +33,7 @@ namespace BraneNix.Tests
             var conn = db.Database.GetDbConnection();
             conn.Open();
             using var cmd = conn.CreateCommand();
-            cmd.CommandText = "select count(*) from sqlite_master where type='table' and name in ('MST_USER','MST_TRAP','TBL_DIARY','TBL_DIARY_SETTRAP','TBL_TRAP_WORK_DIARY','TBL_PHOTO')";
+            cmd.CommandText = "select count(*) from sqlite_master where type='table' and name in ('MST_USER','MST_TRAP','TBL_DIARY','TBL_DIARY_SETTRAP','TBL_TRAP_WORKDIARY','TBL_PHOTO')";
             Assert.Equal(6L, (long)cmd.ExecuteScalar());
         }
 
