@@ -71,7 +71,7 @@ namespace BraneNix.MobileApp.ViewModels
             try
             {
                 var userId = new DataUtil(Config.DatabaseFilePath).CurrentLoggedInInfo.UserId;
-                var list = await new OrganizationApi(Config.WebApiBaseUrl, Config.ApiKey).LoadOrganizationList(userId);
+                var list = await new OrganizationApi(Config.WebApiBaseUrl, Config.ApiKey).LoadLinkOrganizationList(userId);
                 OrganizationList = new ObservableCollection<OrganizationModel>(list);
                 if (!OrganizationList.Any())
                 {

@@ -1,0 +1,296 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using BraneNix.Lib.Client.Model;
+using BraneNix.Lib.Client.WebApi;
+using BraneNix.Lib.Core;
+using BraneNix.MobileApp;
+using BraneNix.MobileApp.ViewModels;
+using BraneNix.MobileApp.Views;
+using BraneNixServer;
+using SixLabors.ImageSharp;
+using SixLabors.ImageSharp.PixelFormats;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+
+namespace BraneNix.Tests
+{
+    /// <summary>
+    /// Jobs "Team and organization membership", "Team notifications" and "Organization notifications".
+    /// </summary>
+    [Collection("Device")]
+    public class OrganizationTests
+    {
+        static readonly Guid Town = new Guid("0a000000-0000-0000-0000-000000000002");
+        static readonly Guid Admin = new Guid("0a000000-0000-0000-0000-000000000001");
+
+        [Fact]
+        public void UserRegistersAgreesAndFindsHimselfAmongTheMembers()
+        {
+            using var h = AppHarness.StartServer();
+            var leader = h.ServerAccount("leader@example.com", "Passw0rd!", OnThisDevice: false);
+            h.Store.SetMemberRole(Town, leader.UserId, MemberRoleType.Leader);
+            var user = h.ServerAccount("hunter@example.com", "Passw0rd!");
+            h.LoggedInLocally(user);
+            h.StartApp();
+
+            Assert.True(h.Navigate("/Master/NavigationPage/Sett"));
+            h.Tap(h.ViewModel<SettViewModel>().AutonomyRegist);
+            var terms = h.ViewModel<AgreeOrganizCheckViewModel>();
+            Assert.Equal("団体利用規約", terms.AgreeInfoData.LatestLinkMessage[0]);
+            h.Tap(terms.LinkUrl1);
+            Assert.Contains("https://example.com/organization-terms", h.Log.ToString());
+            h.Tap(terms.OKTap);
+            Assert.Equal(new DateTime(2024, 4, 1), h.Local.CurrentUserInInfo.AgreeOrganizDateTime);
+            Assert.Equal(new DateTime(2024, 4, 1), h.Store.Find(user.UserId).AgreeOrganizDateTime);
+
+            var form = h.ViewModel<SettAutonomyRegistViewModel>();
+            Assert.Equal(user.RealName, form.Form.Realname);
+            h.OnMain(() => { form.Form.OrganizaNumber = "1001"; form.Form.PassNumber = "9999"; form.Form.Realname = "山田 一郎"; });
+            h.Answer("OK", "OK");
+            h.Tap(form.Post);
+            Assert.Contains("団体番号又はパスコードが正しくありません", h.Log.ToString());
+            Assert.IsType<SettAutonomyRegist>(h.Page);
+            Assert.DoesNotContain(h.Store.Members, m => m.UserId == user.UserId);
+
+            h.OnMain(() => form.Form.PassNumber = "1234");
+            h.Answer("OK", "OK");
+            h.Tap(form.Post);
+            Assert.IsType<Sett>(h.Page);
+            Assert.Equal((byte)MemberRoleType.Assign, h.Store.Members.Single(m => m.UserId == user.UserId).RoleFlg);
+            Assert.Equal("山田 一郎", h.Store.Find(user.UserId).RealName);
+            Assert.Equal("山田 一郎", h.Local.CurrentLoggedInInfo.Realname);
+
+            // The menu now shows the team entry; it opens TeamMenu without asking for the terms again.
+            Assert.True(h.Navigate("/Master/NavigationPage/DiaryList"));
+            var master = MasterOf(h);
+            h.Tap(master.MenuOpen);
+            Assert.False(master.isGuest);
+            h.Tap(master.MenuTeam);
+            Assert.IsType<TeamMenu>(h.Page);
+            h.Tap(h.ViewModel<TeamMenuViewModel>().TeamMemberList);
+            var members = h.ViewModel<TeamMemberListViewModel>();
+            Assert.Equal("サンプル町猟友会", Assert.Single(members.OrganizationList).Name);
+            Assert.Equal(Town, members.SelectedOrganization.OrganizationId);
+            var me = members.MemberList.Single(m => m.UserId == user.UserId);
+            Assert.Equal("山田 一郎", me.RealName);
+            var leaderRow = members.MemberList.Single(m => m.UserId == leader.UserId);
+            Assert.True((bool)new BraneNix.MobileApp.UIHelper.IsLeaderConverter().Convert(leaderRow.Role, typeof(bool), null, null));
+            Assert.True((bool)new BraneNix.MobileApp.UIHelper.IsMemberConverter().Convert(me.Role, typeof(bool), null, null));
+        }
+
+        [Fact]
+        public void RefusingTheOrganizationTermsExplainsAndOpensTheLinks()
+        {
+            using var h = AppHarness.StartServer();
+            var user = h.ServerAccount("hunter@example.com", "Passw0rd!");
+            h.LoggedInLocally(user);
+            h.StartApp();
+            Assert.True(h.Navigate("/Master/NavigationPage/DiaryList"));
+            h.Tap(MasterOf(h).MenuTeam);
+            var terms = h.ViewModel<AgreeOrganizCheckViewModel>();
+            Assert.Equal("TeamMenu", terms.NextPage);
+
+            MainLoop.Invoke(() => terms.NGTap.Execute());
+            h.Idle();
+            var dialog = Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.OfType<BraneNix.MobileApp.Control.CommonDialog>().Single();
+            h.Tap(dialog.OKTap);
+            Assert.IsType<VariousLinks>(h.Page);
+            Assert.Equal("https://example.com/faq", h.ViewModel<VariousLinksViewModel>().AgreeInfoData.LatestURL[0]);
+            Assert.Equal(new DateTime(2000, 1, 1), h.Local.CurrentUserInInfo.AgreeOrganizDateTime);
+        }
+
+        [Fact]
+        public void ScannedQrCodeReachesTheDiaryBeingWritten()
+        {
+            using var h = AppHarness.StartServer();
+            var user = h.ServerAccount("hunter@example.com", "Passw0rd!");
+            h.LoggedInLocally(user);
+            h.StartApp();
+            Assert.True(h.Navigate("/Master/NavigationPage/DiaryList/DiaryCreate"));
+            var diary = h.ViewModel<DiaryCreateViewModel>();
+            h.OnMain(() => diary.SelectedActionType = diary.ActionTypeList.Single(t => t.Key == (int)ActionType.Catch));
+
+            var wrong = QrImage("NOT-A-HUNTER-CODE");
+            var right = QrImage("HNT123456789012GO");
+            h.Answer(wrong, right, "OK");
+            h.Tap(diary.QRCodeRead);
+            Assert.Contains("[Alert] 通知", h.Log.ToString());
+            Assert.Contains("次の値を読み取りました：123456789012", h.Log.ToString());
+            Assert.IsType<DiaryCreate>(h.Page);
+            Assert.Equal("HNT123456789012GO", diary.DiaryData.Catch.QRCode);
+        }
+
+        [Fact]
+        public void OrganizationRulesOnTheServer()
+        {
+            using var h = AppHarness.StartServer();
+            var user = h.ServerAccount("hunter@example.com", "Passw0rd!");
+            var stranger = h.ServerAccount("stranger@example.com", "Passw0rd!");
+            var api = new OrganizationApi(h.Server.Urls.First(), Program.DefaultApiKey);
+
+            // The administrators' organization does not assign applicants at once.
+            Assert.Equal(HttpStatusCode.OK, api.RegisterMember(user.UserId, "9999", "999999", "猟師 太郎").Result.StatusCode);
+            Assert.Equal(HttpStatusCode.OK, api.RegisterMember(user.UserId, "1001", "1234", "猟師 太郎").Result.StatusCode);
+            Assert.Equal(HttpStatusCode.Conflict, api.RegisterMember(user.UserId, "1001", "1234", "猟師 太郎").Result.StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, api.RegisterMember(user.UserId, "1002", "1234", "猟師 太郎").Result.StatusCode);
+
+            Assert.Equal(new[] { Admin, Town }, api.LoadOrganizationList(user.UserId).Result.Select(o => o.OrganizationId).OrderBy(g => g));
+            Assert.Equal(new[] { Town }, api.LoadLinkOrganizationList(user.UserId).Result.Select(o => o.OrganizationId));
+            Assert.Equal((byte)MemberRoleType.Assign, api.UserRoleFlg(user.UserId).Result.Max(r => r.RoleFlg));
+            Assert.False(api.UserIsLeader(user.UserId).Result);
+            Assert.Equal(new[] { Town }, api.List(user.UserId).Result.Select(o => o.OrganizationId));
+
+            Assert.Single(api.ListMember(user.UserId, Town).Result, m => m.UserId == user.UserId);
+            Assert.ThrowsAny<HttpRequestException>(() => api.ListMember(stranger.UserId, Town).GetAwaiter().GetResult());
+        }
+
+        [Fact]
+        public void LeaderSendsANoticeAMemberReadsIt()
+        {
+            using var h = AppHarness.StartServer();
+            var leader = h.ServerAccount("leader@example.com", "Passw0rd!");
+            var member = h.ServerAccount("hunter@example.com", "Passw0rd!");
+            h.Store.SetMemberRole(Town, leader.UserId, MemberRoleType.Leader);
+            h.Store.SetMemberRole(Town, member.UserId, MemberRoleType.Assign);
+            foreach (var n in h.Store.Notices) n.ReadBy.Add(member.UserId);
+            h.LoggedInLocally(leader);
+            h.StartApp();
+
+            var team = new Prism.Navigation.NavigationParameters { { "TeamParam", new TeamModel { TeamId = Town } } };
+            Assert.True(h.Navigate("/Master/NavigationPage/DiaryList/NotificationSend", team));
+            var send = h.ViewModel<NotificationSendViewModel>();
+            h.OnMain(() => { send.Form.Title = ""; send.Form.Body = "明日は一斉見回りです。"; });
+            h.Tap(send.Send);
+            Assert.Contains("【件名】入力してください", h.Log.ToString());
+            Assert.IsType<NotificationSend>(h.Page);
+            Assert.DoesNotContain(h.Store.Notices, n => n.GroupId == Town);
+
+            h.OnMain(() => send.Form.Title = "見回りのお知らせ");
+            h.Answer("OK");
+            h.Tap(send.Send);
+            Assert.IsType<DiaryList>(h.Page);
+            var notice = h.Store.Notices.Single(n => n.GroupId == Town);
+            Assert.Equal(("見回りのお知らせ", "明日は一斉見回りです。", leader.UserId), (notice.Title, notice.Body, notice.MessageFrom));
+
+            // The member, on his own phone.
+            h.LoggedInLocally(member);
+            Assert.True(h.Navigate("/Master/NavigationPage/DiaryList"));
+            var master = MasterOf(h);
+            h.Tap(master.MenuOpen);
+            Assert.True(master.HasNewInfo);
+            Assert.True(h.Navigate("/Master/NavigationPage/RequestMenu"));
+            h.Tap(h.ViewModel<RequestMenuViewModel>().NotificationList);
+            var list = h.ViewModel<NotificationListViewModel>();
+            var row = Assert.Single(list.NotificationList);
+            Assert.Equal("見回りのお知らせ", row.Title);
+            Assert.True(row.IsNew);
+
+            h.OnMain(() => list.SelectedNotification = row);
+            var preview = h.ViewModel<NotificationPreviewViewModel>();
+            Assert.Equal("明日は一斉見回りです。", preview.Form.Body);
+            Assert.Contains(member.UserId, notice.ReadBy);
+            GoBack(h, preview);
+            Assert.False(Assert.Single(h.ViewModel<NotificationListViewModel>().NotificationList).IsNew);
+
+            Assert.True(h.Navigate("/Master/NavigationPage/DiaryList"));
+            master = MasterOf(h);
+            h.Tap(master.MenuOpen);
+            Assert.False(master.HasNewInfo);
+        }
+
+        [Fact]
+        public void OrganizationNoticeOpensFromTheListAndIsMarkedRead()
+        {
+            using var h = AppHarness.StartServer();
+            var leader = h.ServerAccount("leader@example.com", "Passw0rd!", OnThisDevice: false);
+            var member = h.ServerAccount("hunter@example.com", "Passw0rd!");
+            h.Store.SetMemberRole(Town, leader.UserId, MemberRoleType.Leader);
+            h.Store.SetMemberRole(Town, member.UserId, MemberRoleType.Assign);
+            var notice = new Notice { GroupId = Town, Timestamp = DateTime.UtcNow.AddMinutes(-5), MessageFrom = leader.UserId, Title = "猟期のお知らせ", Body = "11月15日から猟期です。" };
+            lock (h.Store.Gate) h.Store.Notices.Add(notice);
+            h.LoggedInLocally(member);
+            h.StartApp();
+
+            Assert.True(h.Navigate("/Master/NavigationPage/DiaryList"));
+            h.Tap(MasterOf(h).NotificationListView);
+            var list = h.ViewModel<NotifiWhithAdminListViewModel>();
+            Assert.Equal(2, list.NotificationList.Count);
+            Assert.Equal(new[] { "猟期のお知らせ", "サービス開始のお知らせ" }, list.FromNotifiList.Select(n => n.Title));
+            var row = list.FromNotifiList[0];
+            Assert.True(row.IsNew);
+            Assert.Equal("サンプル町猟友会", row.OrganizationName);
+
+            h.Tap(list.Preview, row);
+            var preview = h.ViewModel<NotifiIndividualPreviewViewModel>();
+            Assert.Equal("11月15日から猟期です。", preview.Form.Body);
+            Assert.Contains(member.UserId, notice.ReadBy);
+            Assert.False(row.IsNew);
+            Assert.True(list.NotificationList.Single(n => n.Title == "サービス開始のお知らせ").IsNew);
+            h.Tap(preview.Inquiry);
+            Assert.Contains("mailto:leader@example.com", h.Log.ToString());
+        }
+
+        [Fact]
+        public void NoticeRulesOnTheServer()
+        {
+            using var h = AppHarness.StartServer();
+            var leader = h.ServerAccount("leader@example.com", "Passw0rd!");
+            var member = h.ServerAccount("hunter@example.com", "Passw0rd!");
+            var outsider = h.ServerAccount("stranger@example.com", "Passw0rd!");
+            h.Store.SetMemberRole(Town, leader.UserId, MemberRoleType.Leader);
+            h.Store.SetMemberRole(Town, member.UserId, MemberRoleType.Assign);
+            var url = h.Server.Urls.First();
+            var team = new NotificationApi(url, Program.DefaultApiKey);
+            var org = new OrganizationNotificationApi(url, Program.DefaultApiKey);
+
+            Assert.Equal(HttpStatusCode.Forbidden, org.Send(member.UserId, Town, "件名", "本文").Result.StatusCode);
+            Assert.Equal(HttpStatusCode.OK, org.Send(leader.UserId, Town, "一通目", "本文").Result.StatusCode);
+            System.Threading.Thread.Sleep(5);
+            Assert.Equal(HttpStatusCode.OK, team.Send(leader.UserId, Town, "二通目", "本文").Result.StatusCode);
+
+            // The sender has read his own; the member has two unread; an outsider sees none of the team's.
+            Assert.False(team.HasNew(leader.UserId, Town, null).Result);
+            Assert.True(org.HasNew(member.UserId, null).Result);
+            Assert.Empty(org.List(outsider.UserId, Town).Result);
+            Assert.Equal(new[] { "サービス開始のお知らせ" }, org.ListWhithAdmin(outsider.UserId, null).Result.Select(n => n.Title));
+
+            var notices = team.List(member.UserId, Town, null).Result.ToList();
+            Assert.Equal(new[] { "二通目", "一通目" }, notices.Select(n => n.Title));
+            Assert.Equal(HttpStatusCode.OK, team.MarkRead(member.UserId, Town, notices[0].Timestamp).Result.StatusCode);
+            Assert.Equal(new[] { false, true }, team.List(member.UserId, Town, null).Result.Select(n => n.IsNew));
+            Assert.True(team.HasNew(member.UserId, Town, null).Result);
+            Assert.Equal(HttpStatusCode.OK, org.MarkRead(member.UserId, Town, notices[1].Timestamp).Result.StatusCode);
+            Assert.False(team.HasNew(member.UserId, Town, null).Result);
+            Assert.True(org.HasNewWhithAdmin(member.UserId).Result);
+            Assert.False(org.HasNew(member.UserId, null).Result);
+        }
+
+        /// <summary>The back button: the page's own navigation service goes back.</summary>
+        static void GoBack(AppHarness h, ViewModelBase vm)
+        {
+            var nav = (Prism.Navigation.INavigationService)typeof(ViewModelBase)
+                .GetProperty("NavigationService", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(vm);
+            h.OnMain(() => nav.GoBackAsync());
+        }
+
+        static MasterViewModel MasterOf(AppHarness h) =>
+            MainLoop.Invoke(() => (MasterViewModel)((Master)Application.Current.MainPage).BindingContext);
+
+        /// <summary>A PNG of the QR code of a text, in a folder of its own; returns its path.</summary>
+        static string QrImage(string Text)
+        {
+            var writer = new ZXing.BarcodeWriterPixelData { Format = ZXing.BarcodeFormat.QR_CODE, Options = new ZXing.Common.EncodingOptions { Width = 200, Height = 200, Margin = 2 } };
+            var data = writer.Write(Text);
+            var path = Path.Combine(TestFolder.New(), "qr.png");
+            using (var image = Image.LoadPixelData<Bgra32>(data.Pixels, data.Width, data.Height))
+            {
+                image.SaveAsPng(path);
+            }
+            return path;
+        }
+    }
+}
