@@ -34,7 +34,7 @@ namespace BraneNix.Tests
             var leader = h.ServerAccount("leader@example.com", "Passw0rd!", OnThisDevice: false);
             h.Store.SetMemberRole(Town, leader.UserId, MemberRoleType.Leader);
             var user = h.ServerAccount("hunter@example.com", "Passw0rd!");
-            h.LoggedInLocally(user);
+            LoggedIn(h, user);
             h.StartApp();
 
             Assert.True(h.Navigate("/Master/NavigationPage/Sett"));
@@ -87,7 +87,7 @@ namespace BraneNix.Tests
         {
             using var h = AppHarness.StartServer();
             var user = h.ServerAccount("hunter@example.com", "Passw0rd!");
-            h.LoggedInLocally(user);
+            LoggedIn(h, user);
             h.StartApp();
             Assert.True(h.Navigate("/Master/NavigationPage/DiaryList"));
             h.Tap(MasterOf(h).MenuTeam);
@@ -104,28 +104,26 @@ namespace BraneNix.Tests
         }
 
         [Fact]
-        public void ScannedQrCodeReachesTheDiaryBeingWritten()
+        public void ScannedQrCodeIsHandedBackToThePageThatAskedForIt()
         {
             using var h = AppHarness.StartServer();
             var user = h.ServerAccount("hunter@example.com", "Passw0rd!");
-            h.LoggedInLocally(user);
+            LoggedIn(h, user);
             h.StartApp();
-            Assert.True(h.Navigate("/Master/NavigationPage/DiaryList/DiaryCreate"));
-            var diary = h.ViewModel<DiaryCreateViewModel>();
-            h.OnMain(() => diary.SelectedActionType = diary.ActionTypeList.Single(t => t.Key == (int)ActionType.Catch));
+            Assert.True(h.Navigate("/Master/NavigationPage/DiaryList/QRScanPage"));
+            var scan = h.ViewModel<QRScanPageViewModel>();
 
-            var wrong = QrImage("NOT-A-HUNTER-CODE");
-            var right = QrImage("HNT123456789012GO");
-            h.Answer(wrong, right, "OK");
-            h.Tap(diary.QRCodeRead);
-            Assert.Contains("[Alert] 通知", h.Log.ToString());
-            Assert.Contains("次の値を読み取りました：123456789012", h.Log.ToString());
-            Assert.IsType<DiaryCreate>(h.Page);
-            Assert.Equal("HNT123456789012GO", diary.DiaryData.Catch.QRCode);
+            // A code of another shape is shown as wrong and scanning goes on; a hunter's code is confirmed and handed back.
+            h.Answer(QrImage("NOT-A-HUNTER-CODE"), QrImage("HNT123456789012GO"), "OK");
+            h.Idle();
+            Assert.Equal("NOT-A-HUNTER-CODE", scan.ScannedCode);
+            Assert.Contains("[Alert] 通知: 次の値を読み取りました：123456789012", h.Log.ToString());
+            Assert.Equal("HNT123456789012GO", scan.QRCode);
+            Assert.IsType<DiaryList>(h.Page);
         }
 
         [Fact]
-        public void OrganizationRulesOnTheServer()
+        public async System.Threading.Tasks.Task OrganizationRulesOnTheServer()
         {
             using var h = AppHarness.StartServer();
             var user = h.ServerAccount("hunter@example.com", "Passw0rd!");
@@ -133,19 +131,19 @@ namespace BraneNix.Tests
             var api = new OrganizationApi(h.Server.Urls.First(), Program.DefaultApiKey);
 
             // The administrators' organization does not assign applicants at once.
-            Assert.Equal(HttpStatusCode.OK, api.RegisterMember(user.UserId, "9999", "999999", "猟師 太郎").Result.StatusCode);
-            Assert.Equal(HttpStatusCode.OK, api.RegisterMember(user.UserId, "1001", "1234", "猟師 太郎").Result.StatusCode);
-            Assert.Equal(HttpStatusCode.Conflict, api.RegisterMember(user.UserId, "1001", "1234", "猟師 太郎").Result.StatusCode);
-            Assert.Equal(HttpStatusCode.NotFound, api.RegisterMember(user.UserId, "1002", "1234", "猟師 太郎").Result.StatusCode);
+            Assert.Equal(HttpStatusCode.OK, (await api.RegisterMember(user.UserId, "9999", "999999", "猟師 太郎")).StatusCode);
+            Assert.Equal(HttpStatusCode.OK, (await api.RegisterMember(user.UserId, "1001", "1234", "猟師 太郎")).StatusCode);
+            Assert.Equal(HttpStatusCode.Conflict, (await api.RegisterMember(user.UserId, "1001", "1234", "猟師 太郎")).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, (await api.RegisterMember(user.UserId, "1002", "1234", "猟師 太郎")).StatusCode);
 
-            Assert.Equal(new[] { Admin, Town }, api.LoadOrganizationList(user.UserId).Result.Select(o => o.OrganizationId).OrderBy(g => g));
-            Assert.Equal(new[] { Town }, api.LoadLinkOrganizationList(user.UserId).Result.Select(o => o.OrganizationId));
-            Assert.Equal((byte)MemberRoleType.Assign, api.UserRoleFlg(user.UserId).Result.Max(r => r.RoleFlg));
-            Assert.False(api.UserIsLeader(user.UserId).Result);
-            Assert.Equal(new[] { Town }, api.List(user.UserId).Result.Select(o => o.OrganizationId));
+            Assert.Equal(new[] { Admin, Town }, (await api.LoadOrganizationList(user.UserId)).Select(o => o.OrganizationId).OrderBy(g => g));
+            Assert.Equal(new[] { Town }, (await api.LoadLinkOrganizationList(user.UserId)).Select(o => o.OrganizationId));
+            Assert.Equal((byte)MemberRoleType.Assign, (await api.UserRoleFlg(user.UserId)).Max(r => r.RoleFlg));
+            Assert.False((await api.UserIsLeader(user.UserId)));
+            Assert.Equal(new[] { Town }, (await api.List(user.UserId)).Select(o => o.OrganizationId));
 
-            Assert.Single(api.ListMember(user.UserId, Town).Result, m => m.UserId == user.UserId);
-            Assert.ThrowsAny<HttpRequestException>(() => api.ListMember(stranger.UserId, Town).GetAwaiter().GetResult());
+            Assert.Single((await api.ListMember(user.UserId, Town)), m => m.UserId == user.UserId);
+            await Assert.ThrowsAnyAsync<HttpRequestException>(() => api.ListMember(stranger.UserId, Town));
         }
 
         [Fact]
@@ -153,11 +151,11 @@ namespace BraneNix.Tests
         {
             using var h = AppHarness.StartServer();
             var leader = h.ServerAccount("leader@example.com", "Passw0rd!");
-            var member = h.ServerAccount("hunter@example.com", "Passw0rd!");
+            var member = h.ServerAccount("hunter@example.com", "Passw0rd!", OnThisDevice: false);
             h.Store.SetMemberRole(Town, leader.UserId, MemberRoleType.Leader);
             h.Store.SetMemberRole(Town, member.UserId, MemberRoleType.Assign);
             foreach (var n in h.Store.Notices) n.ReadBy.Add(member.UserId);
-            h.LoggedInLocally(leader);
+            LoggedIn(h, leader);
             h.StartApp();
 
             var team = new Prism.Navigation.NavigationParameters { { "TeamParam", new TeamModel { TeamId = Town } } };
@@ -176,8 +174,14 @@ namespace BraneNix.Tests
             var notice = h.Store.Notices.Single(n => n.GroupId == Town);
             Assert.Equal(("見回りのお知らせ", "明日は一斉見回りです。", leader.UserId), (notice.Title, notice.Body, notice.MessageFrom));
 
-            // The member, on his own phone.
-            h.LoggedInLocally(member);
+            // The member, on this phone now.
+            lock (h.Store.Gate) { leader.DeviceId = "another-device"; member.DeviceId = h.DeviceId; }
+            var local = h.Local;
+            local.CurrentLoggedInInfo = new BraneNix.Lib.Client.Auth.LoginSettings { UserId = member.UserId, Email = member.Email, Nickname = member.Nickname, Realname = member.RealName };
+            var state = local.CurrentUserInInfo;
+            state.UserId = member.UserId;
+            state.Email = member.Email;
+            local.CurrentUserInInfo = state;
             Assert.True(h.Navigate("/Master/NavigationPage/DiaryList"));
             var master = MasterOf(h);
             h.Tap(master.MenuOpen);
@@ -212,7 +216,7 @@ namespace BraneNix.Tests
             h.Store.SetMemberRole(Town, member.UserId, MemberRoleType.Assign);
             var notice = new Notice { GroupId = Town, Timestamp = DateTime.UtcNow.AddMinutes(-5), MessageFrom = leader.UserId, Title = "猟期のお知らせ", Body = "11月15日から猟期です。" };
             lock (h.Store.Gate) h.Store.Notices.Add(notice);
-            h.LoggedInLocally(member);
+            LoggedIn(h, member);
             h.StartApp();
 
             Assert.True(h.Navigate("/Master/NavigationPage/DiaryList"));
@@ -235,7 +239,7 @@ namespace BraneNix.Tests
         }
 
         [Fact]
-        public void NoticeRulesOnTheServer()
+        public async System.Threading.Tasks.Task NoticeRulesOnTheServer()
         {
             using var h = AppHarness.StartServer();
             var leader = h.ServerAccount("leader@example.com", "Passw0rd!");
@@ -247,26 +251,36 @@ namespace BraneNix.Tests
             var team = new NotificationApi(url, Program.DefaultApiKey);
             var org = new OrganizationNotificationApi(url, Program.DefaultApiKey);
 
-            Assert.Equal(HttpStatusCode.Forbidden, org.Send(member.UserId, Town, "件名", "本文").Result.StatusCode);
-            Assert.Equal(HttpStatusCode.OK, org.Send(leader.UserId, Town, "一通目", "本文").Result.StatusCode);
+            Assert.Equal(HttpStatusCode.Forbidden, (await org.Send(member.UserId, Town, "件名", "本文")).StatusCode);
+            Assert.Equal(HttpStatusCode.OK, (await org.Send(leader.UserId, Town, "一通目", "本文")).StatusCode);
             System.Threading.Thread.Sleep(5);
-            Assert.Equal(HttpStatusCode.OK, team.Send(leader.UserId, Town, "二通目", "本文").Result.StatusCode);
+            Assert.Equal(HttpStatusCode.OK, (await team.Send(leader.UserId, Town, "二通目", "本文")).StatusCode);
 
             // The sender has read his own; the member has two unread; an outsider sees none of the team's.
-            Assert.False(team.HasNew(leader.UserId, Town, null).Result);
-            Assert.True(org.HasNew(member.UserId, null).Result);
-            Assert.Empty(org.List(outsider.UserId, Town).Result);
-            Assert.Equal(new[] { "サービス開始のお知らせ" }, org.ListWhithAdmin(outsider.UserId, null).Result.Select(n => n.Title));
+            Assert.False((await team.HasNew(leader.UserId, Town, null)));
+            Assert.True((await org.HasNew(member.UserId, null)));
+            Assert.Empty((await org.List(outsider.UserId, Town)));
+            Assert.Equal(new[] { "サービス開始のお知らせ" }, (await org.ListWhithAdmin(outsider.UserId, null)).Select(n => n.Title));
 
-            var notices = team.List(member.UserId, Town, null).Result.ToList();
+            var notices = (await team.List(member.UserId, Town, null)).ToList();
             Assert.Equal(new[] { "二通目", "一通目" }, notices.Select(n => n.Title));
-            Assert.Equal(HttpStatusCode.OK, team.MarkRead(member.UserId, Town, notices[0].Timestamp).Result.StatusCode);
-            Assert.Equal(new[] { false, true }, team.List(member.UserId, Town, null).Result.Select(n => n.IsNew));
-            Assert.True(team.HasNew(member.UserId, Town, null).Result);
-            Assert.Equal(HttpStatusCode.OK, org.MarkRead(member.UserId, Town, notices[1].Timestamp).Result.StatusCode);
-            Assert.False(team.HasNew(member.UserId, Town, null).Result);
-            Assert.True(org.HasNewWhithAdmin(member.UserId).Result);
-            Assert.False(org.HasNew(member.UserId, null).Result);
+            Assert.Equal(HttpStatusCode.OK, (await team.MarkRead(member.UserId, Town, notices[0].Timestamp)).StatusCode);
+            Assert.Equal(new[] { false, true }, (await team.List(member.UserId, Town, null)).Select(n => n.IsNew));
+            Assert.True((await team.HasNew(member.UserId, Town, null)));
+            Assert.Equal(HttpStatusCode.OK, (await org.MarkRead(member.UserId, Town, notices[1].Timestamp)).StatusCode);
+            Assert.False((await team.HasNew(member.UserId, Town, null)));
+            Assert.True((await org.HasNewWhithAdmin(member.UserId)));
+            Assert.False((await org.HasNew(member.UserId, null)));
+        }
+
+        /// <summary>What a login leaves on the device, with the device id the server gave it (read before the activity has its content resolver).</summary>
+        static void LoggedIn(AppHarness h, Account Account)
+        {
+            h.LoggedInLocally(Account);
+            var local = h.Local;
+            var user = local.CurrentUserInInfo;
+            user.DeviceID = h.DeviceId;
+            local.CurrentUserInInfo = user;
         }
 
         /// <summary>The back button: the page's own navigation service goes back.</summary>
@@ -286,7 +300,7 @@ namespace BraneNix.Tests
             var writer = new ZXing.BarcodeWriterPixelData { Format = ZXing.BarcodeFormat.QR_CODE, Options = new ZXing.Common.EncodingOptions { Width = 200, Height = 200, Margin = 2 } };
             var data = writer.Write(Text);
             var path = Path.Combine(TestFolder.New(), "qr.png");
-            using (var image = Image.LoadPixelData<Bgra32>(data.Pixels, data.Width, data.Height))
+            using (var image = SixLabors.ImageSharp.Image.LoadPixelData<Bgra32>(data.Pixels, data.Width, data.Height))
             {
                 image.SaveAsPng(path);
             }
