@@ -100,7 +100,7 @@ namespace BraneNix.Tests
             manager.AlterDb();
             var local = Local;
             local.InsertOrUpdate(new BraneNix.Lib.Client.Auth.LoginSettings { UserId = Account.UserId, Email = Account.Email, Nickname = Account.Nickname, Realname = Account.RealName }).Wait();
-            local.CurrentUserInInfo = new BraneNix.Lib.Client.Auth.UserSettings { UserId = Account.UserId, Email = Account.Email, LoginStatus = true, AgreeDateTime = DateTime.Now, AppVersion = DeviceUtil.GetAppVersion() };
+            local.CurrentUserInInfo = new BraneNix.Lib.Client.Auth.UserSettings { UserId = Account.UserId, Email = Account.Email, LoginStatus = true, AgreeDateTime = DateTime.Now, AppVersion = DeviceUtil.GetAppVersion(), DeviceID = DeviceId };
             local.CurrentLoggedInInfo = new BraneNix.Lib.Client.Auth.LoginSettings { UserId = Account.UserId, Email = Account.Email, Nickname = Account.Nickname, Realname = Account.RealName };
             local.CurrentUserRoleInInfo = new BraneNix.Lib.Client.Auth.UserRoleInfo();
             local.CurrentUserDefault = new BraneNix.Lib.Client.Auth.UserDefault();
