@@ -98,7 +98,14 @@ namespace BraneNix.Tests
             var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".db3");
             File.WriteAllBytes(file, bytes);
             using var db = new HgContext("Data Source=" + file + ";Pooling=False");
-            return db.TblDiary.Where(d => d.UserId == UserId).Select(d => d.Memo).ToList();
+            try
+            {
+                return db.TblDiary.Where(d => d.UserId == UserId).Select(d => d.Memo).ToList();
+            }
+            catch (Microsoft.Data.Sqlite.SqliteException)
+            {
+                return new List<string>();  // not the full database yet
+            }
         }
 
         public static List<string> ServerPhotos(AppHarness h, Guid UserId)
@@ -121,7 +128,7 @@ namespace BraneNix.Tests
     {
         static string[] Sized(Guid PhotoId) => new[] { PhotoSize.L, PhotoSize.M, PhotoSize.S }.Select(s => ServerStore.PhotoName(PhotoId, s)).OrderBy(n => n).ToArray();
 
-        [Fact(Skip = "Unfinished: the app's start answers this device as used elsewhere (DeviceUsageCheck gives CA) before the upload runs")]
+        [Fact(Skip = "Unfinished: the entry made on the device does not reach the database the server keeps")]
         public void EntriesReachTheServerOnStartAndAreThereAfterLoginOnANewDevice()
         {
             using var h = AppHarness.StartServer();
