@@ -29,7 +29,7 @@ namespace BraneNix.Tests
             var first = Diaries.Photo(account.UserId, DateTime.Now.AddMinutes(-30));
             var added = Diaries.Photo(account.UserId, DateTime.Now.AddMinutes(-20));
             var diary = Diaries.Catch(account.UserId, first);
-            h.StartApp();
+            Diaries.Start(h);
 
             var preview = Diaries.OpenPreview(h, diary);
             Assert.Equal("狩猟", preview.CatchIntent);
@@ -74,7 +74,7 @@ namespace BraneNix.Tests
             var account = h.ServerAccount("hunter@example.com", "Passw0rd!");
             h.LoggedInLocally(account);
             var diary = Diaries.Catch(account.UserId, Diaries.Photo(account.UserId, DateTime.Now.AddMinutes(-30)));
-            h.StartApp();
+            Diaries.Start(h);
             var preview = Diaries.OpenPreview(h, diary);
             h.Tap(preview.DiaryEdit);
             var edit = h.ViewModel<DiaryEditViewModel>();
@@ -87,7 +87,7 @@ namespace BraneNix.Tests
 
             h.Answer("y");
             h.Tap(edit.DiaryDelete);
-            Assert.IsNotType<DiaryEdit>(h.Page);
+            Assert.IsType<DiaryList>(h.Page);
             Assert.Null(Diaries.Load(account.UserId, diary.DiaryId));
             Assert.Contains("未登録日誌に戻します", h.Log.ToString());
             Assert.False(Diaries.PhotoRow(diary.PhotoIdList.First()).IsAssigned);
@@ -103,7 +103,7 @@ namespace BraneNix.Tests
             var a = Diaries.Photo(account.UserId, DateTime.Now.AddMinutes(-30));
             var b = Diaries.Photo(account.UserId, DateTime.Now.AddMinutes(-20));
             var diary = Diaries.Catch(account.UserId, first);
-            h.StartApp();
+            Diaries.Start(h);
             var preview = Diaries.OpenPreview(h, diary);
             h.Tap(preview.DiaryEdit);
             var edit = h.ViewModel<DiaryEditViewModel>();
@@ -127,10 +127,73 @@ namespace BraneNix.Tests
         }
     }
 
+    [Collection("Device")]
+    public class DiaryPreviewTrapTests
+    {
+        [Fact]
+        public void SetTrapIsSharedThenRemovedAndTheServerGetsEachChange()
+        {
+            using var h = AppHarness.StartServer();
+            var account = h.ServerAccount("hunter@example.com", "Passw0rd!");
+            h.LoggedInLocally(account);
+            var diary = Diaries.SetTrap(account.UserId, Diaries.Photo(account.UserId, DateTime.Now.AddMinutes(-30)));
+            Diaries.Start(h);
+            // Joined a group after the start: the role the app keeps says so.
+            var org = new BraneNixServer.Organization { OrganizationId = Guid.NewGuid(), Name = "北麓わな班", Type = 1, CreatedTime = DateTime.UtcNow };
+            var member = new BraneNixServer.Member { OrganizationId = org.OrganizationId, UserId = account.UserId, RoleFlg = (byte)MemberRoleType.Wating, CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow };
+            lock (h.Store.Gate)
+            {
+                h.Store.Organizations.Add(org);
+                h.Store.Members.Add(member);
+            }
+            var preview = Diaries.OpenPreview(h, diary);
+            Assert.True(preview.TrapSetVisible);
+            Assert.True(preview.MenuVisible);
+            Assert.False(preview.IsLink);
+
+            // No group to share with yet (the application still waits): told so, nothing sent.
+            h.Answer("OK");
+            h.Tap(preview.TrapLink);
+            Assert.Contains("共有できるわな設置グループがありません", h.Log.ToString());
+            Assert.Empty(h.Store.SetTraps);
+
+            member.RoleFlg = (byte)MemberRoleType.Assign;
+            var role = h.Local.CurrentUserRoleInInfo;
+            role.UserRole = (byte)MemberRoleType.Assign;
+            h.Local.CurrentUserRoleInInfo = role;
+            h.Answer("y", "OK");
+            h.Tap(preview.TrapLink);
+            Assert.Contains("北麓わな班", h.Log.ToString());
+            Assert.Contains("共有されました", h.Log.ToString());
+            Assert.True(preview.IsLink);
+            Assert.True((bool)h.Store.SetTraps[diary.DiaryId]["IsLink"]);
+            Assert.Empty(h.Local.CurrentUserRoleInInfo.SetTrapUnsentList);
+            Assert.True(Diaries.SetTrapRow(account.UserId, diary.DiaryId).IsLink);
+
+            h.Answer("y", "OK");
+            h.Tap(preview.SetRemoveTrap);
+            Assert.Contains("撤去されました", h.Log.ToString());
+            Assert.True(preview.IsRemoved);
+            Assert.False(preview.MenuVisible);
+            Assert.True((bool)h.Store.SetTraps[diary.DiaryId]["IsRemoved"]);
+            Assert.True(Diaries.SetTrapRow(account.UserId, diary.DiaryId).IsRemoved);
+        }
+    }
+
     /// <summary>Entries and photos made through the app's own model classes, and the preview opened as DiaryList does.</summary>
     static class Diaries
     {
         static readonly string Jpeg = Path.Combine(AppContext.BaseDirectory, "photo.jpg");
+
+        /// <summary>Starts the app once the server has answered a first request (a cold server can miss the start's usage check).</summary>
+        public static void Start(AppHarness h)
+        {
+            using (var client = new System.Net.Http.HttpClient())
+            {
+                client.PostAsync(h.Server.Urls.First() + "/Organization/List", new System.Net.Http.StringContent("{}")).Wait();
+            }
+            h.StartApp();
+        }
 
         public static Guid Photo(Guid UserId, DateTime Taken)
         {
@@ -178,14 +241,41 @@ namespace BraneNix.Tests
         public static DiaryPreviewViewModel OpenPreview(AppHarness h, DiaryModel Diary)
         {
             Assert.True(h.Navigate("/Master/NavigationPage/DiaryList"));
-            var db = new BraneNix.Lib.Client.Data.DataUtil(Config.DatabaseFilePath);
-            var parameters = new Prism.Navigation.NavigationParameters();
-            parameters.Add("DiaryModel", Load(Diary.UserId, Diary.DiaryId));
-            parameters.Add("IsApplied", false);
-            parameters.Add("Serial", "");
-            Assert.True(h.Navigate("DiaryPreview", parameters));
+            var list = h.ViewModel<DiaryListViewModel>();
+            var item = list.GalleryBlockList.SelectMany(b => b).FirstOrDefault(g => g.DiaryId == Diary.DiaryId)
+                ?? new GalleryModel { Type = GalleryModel.RecordType.Diary, DiaryId = Diary.DiaryId, UserId = Diary.UserId, PhotoIdList = Diary.PhotoIdList, Files = PhotoFileName.Create(Diary.PhotoIdList.First()), ActionType = Diary.ActionTypeEnum };
+            h.Tap(list.GoDetailCommand, item);
             Assert.IsType<DiaryPreview>(h.Page);
             return h.ViewModel<DiaryPreviewViewModel>();
+        }
+
+        public static DiaryModel SetTrap(Guid UserId, params Guid[] Photos)
+        {
+            var diary = new DiaryModel(UserId, Guid.NewGuid())
+            {
+                ActionTypeEnum = ActionType.SetTrap,
+                EntryDate = DateTime.Today,
+                Lat = 35.36,
+                Lng = 138.72,
+                PhotoIdList = Photos.ToList(),
+                Memo = "",
+            };
+            var db = new BraneNix.Lib.Client.Data.DataUtil(Config.DatabaseFilePath);
+            var now = TimeUtil.JstNow();
+            diary.AddOrUpdate(now, db.ConnectionString);
+            new DiarySetTrapModel
+            {
+                UserId = UserId, DiaryId = diary.DiaryId, IsLink = false, IsRemoved = false, EntryDate = diary.EntryDate,
+                PhotoIdList = diary.PhotoIdList, Lat = diary.Lat, Lng = diary.Lng, SetupLocationName = "沢の入口", OwnerName = "hunter",
+                TrapType = TrapType.TrapTypeRectangularB,
+            }.AddOrUpdate(now, db.ConnectionString);
+            return diary;
+        }
+
+        public static DiarySetTrapModel SetTrapRow(Guid UserId, Guid DiaryId)
+        {
+            var db = new BraneNix.Lib.Client.Data.DataUtil(Config.DatabaseFilePath);
+            return DiarySetTrapModelExtensions.GetByDiaryID(new DiarySetTrapModel(), DiaryId, db.ConnectionString, new ImageManager(Config.UserFilePath(UserId)).PhotoDirPath, false);
         }
 
         public static DiaryModel Load(Guid UserId, Guid DiaryId)
