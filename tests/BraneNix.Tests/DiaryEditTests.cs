@@ -180,6 +180,38 @@ namespace BraneNix.Tests
         }
     }
 
+    [Collection("Device")]
+    public class DiaryPickTests
+    {
+        [Fact]
+        public void PickListsTheEntriesWithTheRoutesAndOpensTheRequestForTheOneTapped()
+        {
+            using var h = AppHarness.StartServer();
+            var account = h.ServerAccount("hunter@example.com", "Passw0rd!");
+            h.LoggedInLocally(account);
+            var diary = Diaries.Catch(account.UserId, Diaries.Photo(account.UserId, DateTime.Now.AddMinutes(-30)));
+            Diaries.Start(h);
+
+            // Not in any group with a request route: told so and sent back.
+            h.Answer("OK");
+            h.Navigate("/Master/NavigationPage/DiaryList/DiaryPick");
+            Assert.Contains("申請のルートが登録されていません。", h.Log.ToString());
+            Assert.IsNotType<DiaryPick>(h.Page);
+
+            lock (h.Store.Gate)
+            {
+                h.Store.Members.Add(new BraneNixServer.Member { OrganizationId = new Guid("0a000000-0000-0000-0000-000000000002"), UserId = account.UserId, RoleFlg = (byte)MemberRoleType.Assign, CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow });
+            }
+            Assert.True(h.Navigate("/Master/NavigationPage/DiaryList/DiaryPick"));
+            var pick = h.ViewModel<DiaryPickViewModel>();
+            Assert.Equal("捕獲報奨金申請", pick.RequestRouteList.Single().Label);
+            var entry = pick.GalleryList.Single(g => g.DiaryList.DiaryId == diary.DiaryId);
+
+            h.Tap(pick.DiaryTap, entry);
+            Assert.IsType<MyRequestEdit>(h.Page);
+        }
+    }
+
     /// <summary>Entries and photos made through the app's own model classes, and the preview opened as DiaryList does.</summary>
     static class Diaries
     {
