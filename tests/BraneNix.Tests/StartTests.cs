@@ -107,6 +107,8 @@ namespace BraneNix.Tests
 
             var parameters = new Prism.Navigation.NavigationParameters();
             if (Name == "NotificationSend") parameters.Add("TeamParam", new BraneNix.Lib.Client.Model.TeamModel());
+            if (Name == "PhotoPick") parameters.Add(PhotoPickViewModel.InParamName, new PhotoPickViewModel.Param { SelectedPhotoIdList = new List<Guid>() });
+            if (Name == "DiaryEdit") parameters.Add("DiaryModel", Diaries.Catch(account.UserId));
             Assert.True(h.Navigate(Name == "Master" ? "/Master/NavigationPage/DiaryList" : "/NavigationPage/" + Name, parameters), Name);
             if (Name == "Master")
             {
