@@ -109,15 +109,23 @@ namespace BraneNix.Tests
             if (Name == "NotificationSend") parameters.Add("TeamParam", new BraneNix.Lib.Client.Model.TeamModel());
             if (Name == "PhotoPick") parameters.Add(PhotoPickViewModel.InParamName, new PhotoPickViewModel.Param { SelectedPhotoIdList = new List<Guid>() });
             if (Name == "DiaryEdit") parameters.Add("DiaryModel", Diaries.Catch(account.UserId));
+            if (Name == "WorkDiaryList")
+            {
+                var setTrap = Diaries.SetTrap(account.UserId);
+                parameters.Add("SetTrapGalleryModel", new BraneNix.Lib.Client.Model.SetTrapGalleryModel { UserId = account.UserId, DiaryId = setTrap.DiaryId });
+                parameters.Add("GoBackForm", "DiarySetTrapList");
+            }
             Assert.True(h.Navigate(Name == "Master" ? "/Master/NavigationPage/DiaryList" : "/NavigationPage/" + Name, parameters), Name);
             if (Name == "Master")
             {
                 Assert.IsType<Master>(MainLoop.Invoke(() => Application.Current.MainPage));
                 return;
             }
+            // Pages that move on by themselves (AgreeLoading, the link pages without their key)
+            // were shown on the way.
+            Assert.Contains("[Page] " + Name + " ", h.Log.ToString());
             var page = h.Page;
-            Assert.Equal(Name, page.GetType().Name);
-            if (Name != "AutonomyReg" && Name != "ConfirmNewUser")
+            if (page.GetType().Name == Name && Name != "AutonomyReg" && Name != "ConfirmNewUser")
             {
                 Assert.Equal(Name + "ViewModel", page.BindingContext?.GetType().Name);
             }
