@@ -54,6 +54,9 @@ namespace BraneNix.Lib.Client.Data.Database
             using (var entity = new HgContext(ConnectionString))
             {
                 entity.Database.EnsureCreated();
+                // EF Core 8 leaves a database it creates in WAL mode, where written pages stay in
+                // the -wal file; the rollback journal keeps them in the one file the sync uploads.
+                entity.Database.ExecuteSqlRaw("PRAGMA journal_mode=DELETE;");
                 CreateTriggers(entity);
             }
         }
