@@ -64,12 +64,11 @@ namespace BraneNix.Tests
         /// <summary>Types into an entry as the keyboard does, then leaves it (the platform's focus change).</summary>
         public static void Type(AppHarness h, Entry entry, string text) => h.OnMain(() =>
         {
-            var key = (BindablePropertyKey)typeof(VisualElement).GetField("IsFocusedPropertyKey", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
-            var set = typeof(BindableObject).GetMethod("SetValue", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic, null, new[] { typeof(BindablePropertyKey), typeof(object) }, null)
-                ?? typeof(BindableObject).GetMethod("SetValue", new[] { typeof(BindablePropertyKey), typeof(object) });
-            set.Invoke(entry, new object[] { key, true });
+            Assert.NotNull(entry);
+            var key = (BindablePropertyKey)typeof(VisualElement).GetField("IsFocusedPropertyKey", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+            ((IVisualElementController)entry).SetValueFromRenderer(key, true);
             entry.Text = text;
-            set.Invoke(entry, new object[] { key, false });
+            ((IVisualElementController)entry).SetValueFromRenderer(key, false);
         });
 
         public static T Find<T>(Element root, string name) where T : Element => (T)root.FindByName(name);
@@ -124,16 +123,6 @@ namespace BraneNix.Tests
 
             var page = Bonus.OpenEnquete(h, diary.DiaryId);
             var vm = (RequestEnqueteViewModel)page.BindingContext;
-            {
-                var bytes = h.Store.DataOf(member.UserId).Database;
-                Console.Error.WriteLine("[dbg] db bytes " + (bytes?.Length ?? -1));
-                if (bytes != null) {
-                    var path = System.IO.Path.GetTempFileName();
-                    System.IO.File.WriteAllBytes(path, bytes);
-                    try { var d = new DiaryModel().LoadByDiaryId(member.UserId, diary.DiaryId, $"Data Source={path};Pooling=False"); Console.Error.WriteLine("[dbg] " + d.DiaryId); }
-                    catch (Exception ex) { Console.Error.WriteLine("[dbg] " + ex); }
-                }
-            }
             Assert.False(vm.CatchErr, vm.CatchErrText);
             Assert.Equal(2, page.EnqList.Count);
             Assert.True(Bonus.Find<Label>(page, "ErrLabel").IsVisible);
@@ -154,6 +143,42 @@ namespace BraneNix.Tests
             var sent = h.Store.Requests.Single();
             Assert.Equal("2", sent.Answers.Single(a => a.Id == 1).AnswerInput);
             Assert.Equal(QR, sent.QRCode);
+
+            // The preview shows the answers and the state, and marks the request read.
+            lock (h.Store.Gate) sent.ReadBy.Clear();
+            h.Tap(list.CellTap, row);
+            var preview = h.ViewModel<MyRequestPreviewViewModel>();
+            Assert.NotNull(preview);
+            Assert.Equal("2", preview.EnqueteAnserList.enqueteData.SectionList.Single(a => a.Id == 1).AnswerInput);
+            Assert.False(preview.isReapply);
+            Assert.Contains(member.UserId, sent.ReadBy);
+
+            // Returned by the organization: the member answers again and re-applies.
+            lock (h.Store.Gate) sent.Status = BonusRequestStatus.Return;
+            h.Navigate("/Master/NavigationPage/RequestMenu/MyRequestList");
+            list = h.ViewModel<MyRequestListViewModel>();
+            row = Assert.Single(list.ViewList);
+            Assert.Equal((int)BonusRequestStatus.Return, row.Status);
+            h.Tap(list.CellTap, row);
+            preview = h.ViewModel<MyRequestPreviewViewModel>();
+            Assert.True(preview.isReapply);
+            h.Tap(preview.GoMyReapplyCommand);
+            var edit = h.ViewModel<MyRequestEditViewModel>();
+            Assert.Equal(sent.RequestId, edit.RequestId);
+            h.Tap(edit.MyRequestList);
+            page = Assert.IsType<RequestEnquete>(h.Page);
+            vm = (RequestEnqueteViewModel)page.BindingContext;
+            Assert.True(vm.IsResend);
+            Assert.Equal("2", page.EnqList[0].AnsText);
+            Bonus.Type(h, Bonus.Find<Entry>(page.EnqList[0], "Input_03Value"), "3");
+            h.Answer("OK");
+            h.Tap(vm.RequestSend);
+            Assert.Contains("再申請しました。", h.Log.ToString());
+            Assert.Equal(BonusRequestStatus.FirstWaiting, sent.Status);
+            Assert.Equal("3", sent.Answers.Single(a => a.Id == 1).AnswerInput);
+            Assert.Single(h.Store.Requests);
+            row = Assert.Single(h.ViewModel<MyRequestListViewModel>().ViewList);
+            Assert.Equal((int)BonusRequestStatus.FirstWaiting, row.Status);
         }
     }
 }

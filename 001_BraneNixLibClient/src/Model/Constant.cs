@@ -63,7 +63,7 @@ namespace BraneNix.Lib.Client.Model
 
         public static readonly Dictionary<int, string> RequestStatusLabel = new Dictionary<int, string>
         {
-            { 1, "一次承認待ち" }, { 2, "一次承認済み" }, { 4, "承認待ち" }, { 8, "承認済み" }, { 16, "支払い済" }, { 64, "差し戻し" }, { 128, "棄却" },
+            { 0, "すべて" }, { 1, "一次承認待ち" }, { 2, "一次承認済み" }, { 4, "承認待ち" }, { 8, "承認済み" }, { 16, "支払い済" }, { 64, "差し戻し" }, { 128, "棄却" },
         };
 
         /// <summary>

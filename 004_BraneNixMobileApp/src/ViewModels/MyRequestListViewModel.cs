@@ -201,14 +201,14 @@ namespace BraneNix.MobileApp.ViewModels
                     DeleDiary = new HgContext(_d.ConnectionString).TblDiary
                         .Where(_ => _.UserId == CurrentUserId && _.DeletedTime != null && _.EntryDate >= DateTime.Now.AddYears(-1))
                         .ToList();
-                    // The server is queried again, and the serial table rebuilt, only on back
-                    // navigation. A forward arrival only patches the rows it already has.
-                    if (mode == NavigationMode.Back)
+                    // The server is queried again, and the serial table rebuilt, on every
+                    // arrival but a back navigation, which only patches the rows it already has.
+                    if (mode != NavigationMode.Back)
                     {
                         if (parameters.ContainsKey("NewRequestDiaryID"))
                             NewRequestDiaryID = (Guid)parameters["NewRequestDiaryID"];
                         // The switch has only a default branch, so it always runs when mode is
-                        // Back.
+                        // not Back.
                         switch (mode)
                         {
                             default:
