@@ -180,5 +180,51 @@ namespace BraneNix.Tests
             row = Assert.Single(h.ViewModel<MyRequestListViewModel>().ViewList);
             Assert.Equal((int)BonusRequestStatus.FirstWaiting, row.Status);
         }
+        [Fact]
+        public void RequestStatesMoveOnlyAsTheirOrderAllowsAndByWhomItAllows()
+        {
+            using var h = AppHarness.StartServer();
+            var member = h.ServerAccount("member@example.com", "Passw0rd!");
+            var leader = h.ServerAccount("leader@example.com", "Passw0rd!", OnThisDevice: false);
+            Bonus.Join(h, member, MemberRoleType.Assign);
+            Bonus.Join(h, leader, MemberRoleType.Leader);
+            var req = new BonusRequest
+            {
+                RequestId = Guid.NewGuid(), UserId = member.UserId, TeamId = Bonus.Org, DiaryId = Guid.NewGuid(), Status = BonusRequestStatus.FirstWaiting,
+                Message = "", Serial = h.Store.NextSerial(), CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow,
+                RoutePatternId = Guid.Parse("0b000000-0000-0000-0000-000000000001"), TaskBranchNo = 1, RootOrganization = Bonus.Org, QRCode = QR
+            };
+            lock (h.Store.Gate) h.Store.Requests.Add(req);
+            var api = new BraneNix.Lib.Client.WebApi.RequestApi(h.Server.Urls.First(), Config.ApiKey);
+            int Code(System.Threading.Tasks.Task<System.Net.Http.HttpResponseMessage> t) => (int)t.Result.StatusCode;
+
+            // Only a leader of its organization moves it; the member only resends.
+            Assert.Equal(403, Code(api.PassRequest(member.UserId, req.RequestId, "")));
+            Assert.Equal(409, Code(api.ResendRequestWithEnquete(member.UserId, req.RequestId, QR, "", null)));
+            Assert.Equal(200, Code(api.ReturnRequest(leader.UserId, req.RequestId, "頭数を確認してください")));
+            Assert.Equal(BonusRequestStatus.Return, req.Status);
+            Assert.Equal("頭数を確認してください", req.Message);
+            Assert.Equal(409, Code(api.PassRequest(leader.UserId, req.RequestId, "")));
+            Assert.Equal(403, Code(api.ResendRequestWithEnquete(leader.UserId, req.RequestId, QR, "", null)));
+            Assert.Equal(200, Code(api.ResendRequestWithEnquete(member.UserId, req.RequestId, QR, "", null)));
+            Assert.Equal(BonusRequestStatus.FirstWaiting, req.Status);
+
+            // Passed twice it is final; a final one can no longer be returned, only paid up.
+            Assert.Equal(200, Code(api.PassRequest(leader.UserId, req.RequestId, "")));
+            Assert.Equal(BonusRequestStatus.FinelWating, req.Status);
+            Assert.Equal(200, Code(api.PassRequest(leader.UserId, req.RequestId, "")));
+            Assert.Equal(BonusRequestStatus.FinalPassed, req.Status);
+            Assert.Equal(409, Code(api.ReturnRequest(leader.UserId, req.RequestId, "")));
+            Assert.Equal(409, Code(api.CheckSample(leader.UserId, req.RequestId)));
+            Assert.Equal(BonusRequestStatus.FinalPassed, req.Status);
+
+            // A code of another shape matches no route and is refused before sending.
+            Assert.Empty(api.GetRequestRoutesWithQR(member.UserId, "ABC").Result);
+            Assert.Single(api.GetRequestRoutesWithQR(member.UserId, "HNT000000000001GO").Result);
+            var check = api.SendRequestCheck(member.UserId, Bonus.Org, Guid.NewGuid(), req.RoutePatternId, 1, "ABC", "", Bonus.Org).Result;
+            Assert.Equal("ERR:QRコードが正しくありません。", check.SerialNo);
+            check = api.SendRequestCheck(member.UserId, Bonus.Org, Guid.NewGuid(), req.RoutePatternId, 1, QR, "", Bonus.Org).Result;
+            Assert.Equal("ERR:QRコードが、既に使用されています。", check.SerialNo);
+        }
     }
 }
