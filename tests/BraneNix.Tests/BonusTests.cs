@@ -226,5 +226,36 @@ namespace BraneNix.Tests
             check = api.SendRequestCheck(member.UserId, Bonus.Org, Guid.NewGuid(), req.RoutePatternId, 1, QR, "", Bonus.Org).Result;
             Assert.Equal("ERR:QRコードが、既に使用されています。", check.SerialNo);
         }
+        [Fact]
+        public void LeaderReturnsAMemberRequestWithAMessage()
+        {
+            using var h = AppHarness.StartServer();
+            var member = Bonus.Member(h, "member@example.com", MemberRoleType.Assign);
+            h.StartApp();
+            var diary = Bonus.Catch(member.UserId, QR);
+            var page = Bonus.OpenEnquete(h, diary.DiaryId);
+            Bonus.Type(h, Bonus.Find<Entry>(page.EnqList[0], "Input_03Value"), "1");
+            h.Tap(((RequestEnqueteViewModel)page.BindingContext).RequestSend);
+            Bonus.Close(h, d => ((RequestPassedDialog)d).DialogClose);
+            var sent = Assert.Single(h.Store.Requests);
+
+            h.NewDevice();
+            Bonus.Member(h, "leader@example.com", MemberRoleType.Leader);
+            h.StartApp();
+            Assert.True(h.Navigate("/Master/NavigationPage/RequestList"));
+            var list = h.ViewModel<RequestListViewModel>();
+            var row = Assert.Single(list.RequestList);
+            h.Tap(list.CellTap, row);
+            var preview = h.ViewModel<RequestPreviewViewModel>();
+            Assert.Equal(QR, preview.QRCode);
+            Assert.Contains(h.Store.Accounts.Single(a => a.Email == "leader@example.com").UserId, sent.ReadBy);
+            h.Tap(preview.RequestReject);
+            var reject = h.ViewModel<RequestRejectViewModel>();
+            h.OnMain(() => { reject.SelectedRequestStatus = "差し戻し"; reject.Message = "頭数を確認してください"; });
+            h.Answer("OK", "OK");
+            h.Tap(reject.RequestReject);
+            Assert.Equal(BonusRequestStatus.Return, sent.Status);
+            Assert.Equal("頭数を確認してください", sent.Message);
+        }
     }
 }
