@@ -238,6 +238,7 @@ namespace BraneNix.Tests
             h.Tap(((RequestEnqueteViewModel)page.BindingContext).RequestSend);
             Bonus.Close(h, d => ((RequestPassedDialog)d).DialogClose);
             var sent = Assert.Single(h.Store.Requests);
+            var memberPhone = h.DataFolder;
 
             h.NewDevice();
             Bonus.Member(h, "leader@example.com", MemberRoleType.Leader);
@@ -256,6 +257,16 @@ namespace BraneNix.Tests
             h.Tap(reject.RequestReject);
             Assert.Equal(BonusRequestStatus.Return, sent.Status);
             Assert.Equal("頭数を確認してください", sent.Message);
+
+            // Back on the member's phone: the returned request shows its message and can be re-applied.
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", memberPhone);
+            h.StartApp();
+            Assert.True(h.Navigate("/Master/NavigationPage/RequestMenu/MyRequestList"));
+            var mine = Assert.Single(h.ViewModel<MyRequestListViewModel>().ViewList);
+            h.Tap(h.ViewModel<MyRequestListViewModel>().CellTap, mine);
+            var myPreview = h.ViewModel<MyRequestPreviewViewModel>();
+            Assert.Equal("頭数を確認してください", myPreview.MyRequestData.Message);
+            Assert.True(myPreview.isReapply);
         }
     }
 }
