@@ -375,9 +375,10 @@ namespace BraneNix.MobileApp.ViewModels
                 return;
             }
 
-            // Saves the trap locally first; the upload is then started while the loading overlay
-            // is shown.
+            // Saves the trap, linked to its registration entry, locally first; the upload is then
+            // started while the loading overlay is shown.
             TrapData.Update(NewHistory, NoweMd, Client.ConnectionString, true);
+            TrapData.UpdateDiaryTrap(DiaryId, Client.ConnectionString);
 
             using (var loading = AcrDialog.Loading("データ同期中...", null, null, true, MaskType.Clear))
             {

@@ -1,0 +1,87 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using BraneNix.Lib.Client;
+using BraneNix.Lib.Client.Data;
+using BraneNix.Lib.Client.Data.Extension;
+using BraneNix.Lib.Client.Model;
+using BraneNix.Lib.Core;
+using BraneNix.MobileApp;
+using BraneNix.MobileApp.ViewModels;
+using BraneNix.MobileApp.Views;
+using BraneNixServer;
+using Xunit;
+
+namespace BraneNix.Tests
+{
+    /// <summary>
+    /// Jobs "Traps" (TrapEdit, TrapList, TrapPreview) and "Set traps and their work diaries"
+    /// (DiaryCreate, DiarySetTrapList, SetTrapPreview, WorkDiaryList, DiarySetTrapSelect).
+    /// </summary>
+    [Collection("Device")]
+    public class TrapTests
+    {
+        static AppHarness LoggedIn(out Account Account, string Email = "hunter@example.com")
+        {
+            var h = AppHarness.StartServer();
+            Account = h.ServerAccount(Email, "Passw0rd!");
+            h.LoggedInLocally(Account);
+            h.StartApp();
+            return h;
+        }
+
+        /// <summary>The trap-registration entry a trap is edited on (its position).</summary>
+        static DiaryModel TrapDiary(Guid UserId)
+        {
+            var diary = DiaryModel.Create(UserId);
+            diary.ActionTypeEnum = ActionType.MstTrap;
+            diary.EntryDate = DateTime.Now;
+            diary.AddOrUpdate(TimeUtil.JstNow(), new DataUtil(Config.DatabaseFilePath).ConnectionString);
+            return diary;
+        }
+
+        [Fact]
+        public void TrapCreatedInTrapEditShowsOnTrapListAndTrapPreview()
+        {
+            using var h = LoggedIn(out var account);
+            var diary = TrapDiary(account.UserId);
+            var trap = new TrapModel { UserId = account.UserId, TrapId = Guid.NewGuid(), IsVisibled = true, PhotoIdList = new List<Guid>() };
+
+            Assert.True(h.Navigate("NavigationPage/TrapEdit", new Prism.Navigation.NavigationParameters
+            {
+                { "TrapModel", trap }, { "ImagePathList", new ObservableCollection<ComplexPhotoId>() }, { "IsRemoved", false }, { "DiaryId", diary.DiaryId }
+            }));
+            var edit = h.ViewModel<TrapEditViewModel>();
+            Assert.False(edit.mapDispFlg);
+            h.OnMain(() =>
+            {
+                edit.TrapData.TrapName = "沢のくくりわな";
+                edit.SelectedTrapType = edit.TrapTypeList.First(t => t.Key == (int)TrapType.SnareTrap);
+            });
+            h.Answer("OK");
+            h.Tap(edit.LocationCreate);
+            Assert.True(edit.mapDispFlg);
+            Assert.Equal(35.3606, edit.PinList.Single().Position.Latitude, 4);
+            h.Tap(edit.Save);
+
+            var stored = new TrapModel().GetAll(account.UserId, h.Local.ConnectionString).Result.Single();
+            Assert.Equal("沢のくくりわな", stored.TrapName);
+            Assert.Equal(TrapType.SnareTrap, stored.TrapEnum);
+
+            Assert.True(h.Navigate("/NavigationPage/TrapList"));
+            var list = h.ViewModel<TrapListViewModel>();
+            var block = list.TrapGalleryBlockData.Single();
+            Assert.Equal("沢のくくりわな", block.TrapGalleryItem.TrapData.TrapName);
+            Assert.Single(list.PinList);
+            h.Tap(list.PinTap, block);
+            Assert.True(block.MapPinStatus);
+
+            h.Tap(list.GoDetailCommand, block);
+            Assert.IsType<TrapPreview>(h.Page);
+            var preview = h.ViewModel<TrapPreviewViewModel>();
+            Assert.Equal("沢のくくりわな", preview.TrapData.TrapName);
+            Assert.Equal(35.3606, preview.DiaryData.Lat, 4);
+        }
+    }
+}
