@@ -28,6 +28,15 @@ namespace BraneNix.Tests
             Account = h.ServerAccount(Email, "Passw0rd!");
             h.LoggedInLocally(Account);
             h.StartApp();
+            // The first start in a process can run out of time on its device check (cold start)
+            // and land on Login: the same user starts again on a fresh device.
+            if (h.Page is Login)
+            {
+                h.NewDevice();
+                Account.DeviceId = h.DeviceId;
+                h.LoggedInLocally(Account);
+                h.StartApp();
+            }
             return h;
         }
 
