@@ -27,17 +27,22 @@ namespace BraneNix.Tests
             var h = AppHarness.StartServer();
             Account = h.ServerAccount(Email, "Passw0rd!");
             h.LoggedInLocally(Account);
+            // A login also keeps the device id, which the first device check of a start sends
+            // (the platform's id is read only once the activity is created).
+            var user = h.Local.CurrentUserInInfo;
+            user.DeviceID = h.DeviceId;
+            h.Local.CurrentUserInInfo = user;
             h.StartApp();
-            // The first start in a process can run out of time on its device check (cold start)
-            // and land on Login: the same user starts again on a fresh device.
-            if (h.Page is Login)
-            {
-                h.NewDevice();
-                Account.DeviceId = h.DeviceId;
-                h.LoggedInLocally(Account);
-                h.StartApp();
-            }
+            Assert.IsType<DiaryList>(h.Page);
             return h;
+        }
+
+        /// <summary>Waits (the main loop counts as idle while an alert waits) until the log shows the text.</summary>
+        static void Shown(AppHarness h, string Text)
+        {
+            var deadline = DateTime.Now.AddSeconds(30);
+            while (!h.Log.ToString().Contains(Text) && DateTime.Now < deadline) System.Threading.Thread.Sleep(50);
+            h.Idle();
         }
 
         /// <summary>The trap-registration entry a trap is edited on (its position).</summary>
@@ -70,6 +75,7 @@ namespace BraneNix.Tests
             });
             h.Answer("OK");
             h.Tap(edit.LocationCreate);
+            Shown(h, "[Alert] -> OK");
             Assert.True(edit.mapDispFlg);
             Assert.Equal(35.3606, edit.PinList.Single().Position.Latitude, 4);
             h.Tap(edit.Save);
@@ -92,5 +98,6 @@ namespace BraneNix.Tests
             Assert.Equal("沢のくくりわな", preview.TrapData.TrapName);
             Assert.Equal(35.3606, preview.DiaryData.Lat, 4);
         }
+
     }
 }
