@@ -99,5 +99,46 @@ namespace BraneNix.Tests
             Assert.Equal(35.3606, preview.DiaryData.Lat, 4);
         }
 
+        [Fact]
+        public void TrapSetInDiaryCreateShowsOnDiarySetTrapListAndTakesAWorkDiaryEntry()
+        {
+            using var h = LoggedIn(out var account);
+            var diary = DiaryModel.Create(account.UserId);
+            diary.ActionTypeEnum = ActionType.TrapSetting;
+            Assert.True(h.Navigate("NavigationPage/DiaryCreate", new Prism.Navigation.NavigationParameters
+            {
+                { "DiaryModel", diary }, { "FromView", "DiaryList" }, { "GoBackTo", "DiaryPreview" },
+                { "SelectedActionType", new KeyValuePair<int, string>((int)ActionType.TrapSetting, "わな設置") }
+            }));
+            var create = h.ViewModel<DiaryCreateViewModel>();
+            h.OnMain(() =>
+            {
+                create.SetupLocationName = "沢の入口";
+                create.SelectedSetTrapType = create.SetTrapTypeList.First(t => t.Key == (int)TrapType.SnareTrap);
+            });
+            h.Tap(create.Save);
+            Assert.Contains("データ保存中... done", h.Log.ToString());
+
+            Assert.True(h.Navigate("/Master/NavigationPage/DiarySetTrapList"));
+            var list = h.ViewModel<DiarySetTrapListViewModel>();
+            var block = list.SetTrapGalleryBlockData.Single();
+            Assert.Equal("沢の入口", block.TrapGalleryItem.SetupLocationName);
+            Assert.Equal(TrapType.SnareTrap, block.TrapGalleryItem.TrapType);
+            Assert.Single(list.PinList);
+
+            h.Tap(list.GoWorkDiaryListCommand, block);
+            var works = h.ViewModel<WorkDiaryListViewModel>();
+            Assert.NotNull(works);
+            Assert.Empty(works.WorkDiaryBlockData);
+            h.Tap(works.WorkDiaryCreate);
+            var entry = h.ViewModel<DiaryCreateViewModel>();
+            Assert.Equal(ActionType.WorkDiary, (ActionType)entry.SelectedActionType.Key);
+            h.OnMain(() => entry.DiaryData.Memo = "異常なし");
+            h.Tap(entry.Save);
+
+            works = h.ViewModel<WorkDiaryListViewModel>();
+            var item = works.WorkDiaryBlockData.Single().WorkDiaryItem;
+            Assert.Equal("異常なし", item.Memo);
+        }
     }
 }
