@@ -105,11 +105,15 @@ namespace BraneNix.Tests
             using var h = LoggedIn(out var account);
             var diary = DiaryModel.Create(account.UserId);
             diary.ActionTypeEnum = ActionType.TrapSetting;
-            Assert.True(h.Navigate("NavigationPage/DiaryCreate", new Prism.Navigation.NavigationParameters
+            // Opened over DiaryList as its create button does once the action type is chosen.
+            var diaryList = h.ViewModel<DiaryListViewModel>();
+            var nav = (Prism.Navigation.INavigationService)typeof(ViewModelBase)
+                .GetProperty("NavigationService", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(diaryList);
+            h.OnMain(() => nav.NavigateAsync("NavigationPage/DiaryCreate", new Prism.Navigation.NavigationParameters
             {
                 { "DiaryModel", diary }, { "FromView", "DiaryList" }, { "GoBackTo", "DiaryPreview" },
                 { "SelectedActionType", new KeyValuePair<int, string>((int)ActionType.TrapSetting, "わな設置") }
-            }));
+            }, true, false));
             var create = h.ViewModel<DiaryCreateViewModel>();
             h.OnMain(() =>
             {
@@ -117,7 +121,7 @@ namespace BraneNix.Tests
                 create.SelectedSetTrapType = create.SetTrapTypeList.First(t => t.Key == (int)TrapType.SnareTrap);
             });
             h.Tap(create.Save);
-            Assert.Contains("データ保存中... done", h.Log.ToString());
+            Assert.IsType<DiaryPreview>(h.Page);
 
             Assert.True(h.Navigate("/Master/NavigationPage/DiarySetTrapList"));
             var list = h.ViewModel<DiarySetTrapListViewModel>();
