@@ -1,0 +1,148 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using BraneNix.Lib.Client;
+using BraneNix.Lib.Client.Data;
+using BraneNix.Lib.Client.Data.Extension;
+using BraneNix.Lib.Client.Model;
+using BraneNix.Lib.Core;
+using BraneNix.MobileApp;
+using BraneNix.MobileApp.ViewModels;
+using BraneNix.MobileApp.Views;
+using BraneNixServer;
+using Xunit;
+
+namespace BraneNix.Tests
+{
+    /// <summary>
+    /// Jobs "Traps" (TrapEdit, TrapList, TrapPreview) and "Set traps and their work diaries"
+    /// (DiaryCreate, DiarySetTrapList, SetTrapPreview, WorkDiaryList, DiarySetTrapSelect).
+    /// </summary>
+    [Collection("Device")]
+    public class TrapTests
+    {
+        static AppHarness LoggedIn(out Account Account, string Email = "hunter@example.com")
+        {
+            var h = AppHarness.StartServer();
+            Account = h.ServerAccount(Email, "Passw0rd!");
+            h.LoggedInLocally(Account);
+            // A login also keeps the device id, which the first device check of a start sends
+            // (the platform's id is read only once the activity is created).
+            var user = h.Local.CurrentUserInInfo;
+            user.DeviceID = h.DeviceId;
+            h.Local.CurrentUserInInfo = user;
+            h.StartApp();
+            Assert.IsType<DiaryList>(h.Page);
+            return h;
+        }
+
+        /// <summary>Waits (the main loop counts as idle while an alert waits) until the log shows the text.</summary>
+        static void Shown(AppHarness h, string Text)
+        {
+            var deadline = DateTime.Now.AddSeconds(30);
+            while (!h.Log.ToString().Contains(Text) && DateTime.Now < deadline) System.Threading.Thread.Sleep(50);
+            h.Idle();
+        }
+
+        /// <summary>The trap-registration entry a trap is edited on (its position).</summary>
+        static DiaryModel TrapDiary(Guid UserId)
+        {
+            var diary = DiaryModel.Create(UserId);
+            diary.ActionTypeEnum = ActionType.MstTrap;
+            diary.EntryDate = DateTime.Now;
+            diary.AddOrUpdate(TimeUtil.JstNow(), new DataUtil(Config.DatabaseFilePath).ConnectionString);
+            return diary;
+        }
+
+        [Fact]
+        public void TrapCreatedInTrapEditShowsOnTrapListAndTrapPreview()
+        {
+            using var h = LoggedIn(out var account);
+            var diary = TrapDiary(account.UserId);
+            var trap = new TrapModel { UserId = account.UserId, TrapId = Guid.NewGuid(), IsVisibled = true, PhotoIdList = new List<Guid>() };
+
+            Assert.True(h.Navigate("NavigationPage/TrapEdit", new Prism.Navigation.NavigationParameters
+            {
+                { "TrapModel", trap }, { "ImagePathList", new ObservableCollection<ComplexPhotoId>() }, { "IsRemoved", false }, { "DiaryId", diary.DiaryId }
+            }));
+            var edit = h.ViewModel<TrapEditViewModel>();
+            Assert.False(edit.mapDispFlg);
+            h.OnMain(() =>
+            {
+                edit.TrapData.TrapName = "沢のくくりわな";
+                edit.SelectedTrapType = edit.TrapTypeList.First(t => t.Key == (int)TrapType.SnareTrap);
+            });
+            h.Answer("OK");
+            h.Tap(edit.LocationCreate);
+            Shown(h, "[Alert] -> OK");
+            Assert.True(edit.mapDispFlg);
+            Assert.Equal(35.3606, edit.PinList.Single().Position.Latitude, 4);
+            h.Tap(edit.Save);
+
+            var stored = new TrapModel().GetAll(account.UserId, h.Local.ConnectionString).Result.Single();
+            Assert.Equal("沢のくくりわな", stored.TrapName);
+            Assert.Equal(TrapType.SnareTrap, stored.TrapEnum);
+
+            Assert.True(h.Navigate("/NavigationPage/TrapList"));
+            var list = h.ViewModel<TrapListViewModel>();
+            var block = list.TrapGalleryBlockData.Single();
+            Assert.Equal("沢のくくりわな", block.TrapGalleryItem.TrapData.TrapName);
+            Assert.Single(list.PinList);
+            h.Tap(list.PinTap, block);
+            Assert.True(block.MapPinStatus);
+
+            h.Tap(list.GoDetailCommand, block);
+            Assert.IsType<TrapPreview>(h.Page);
+            var preview = h.ViewModel<TrapPreviewViewModel>();
+            Assert.Equal("沢のくくりわな", preview.TrapData.TrapName);
+            Assert.Equal(35.3606, preview.DiaryData.Lat, 4);
+        }
+
+        [Fact]
+        public void TrapSetInDiaryCreateShowsOnDiarySetTrapListAndTakesAWorkDiaryEntry()
+        {
+            using var h = LoggedIn(out var account);
+            var diary = DiaryModel.Create(account.UserId);
+            diary.ActionTypeEnum = ActionType.TrapSetting;
+            // Opened over DiaryList as its create button does once the action type is chosen.
+            var diaryList = h.ViewModel<DiaryListViewModel>();
+            var nav = (Prism.Navigation.INavigationService)typeof(ViewModelBase)
+                .GetProperty("NavigationService", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(diaryList);
+            h.OnMain(() => nav.NavigateAsync("NavigationPage/DiaryCreate", new Prism.Navigation.NavigationParameters
+            {
+                { "DiaryModel", diary }, { "FromView", "DiaryList" }, { "GoBackTo", "DiaryPreview" },
+                { "SelectedActionType", new KeyValuePair<int, string>((int)ActionType.TrapSetting, "わな設置") }
+            }, true, false));
+            var create = h.ViewModel<DiaryCreateViewModel>();
+            h.OnMain(() =>
+            {
+                create.SetupLocationName = "沢の入口";
+                create.SelectedSetTrapType = create.SetTrapTypeList.First(t => t.Key == (int)TrapType.SnareTrap);
+            });
+            h.Tap(create.Save);
+            Assert.IsType<DiaryPreview>(h.Page);
+
+            Assert.True(h.Navigate("/Master/NavigationPage/DiarySetTrapList"));
+            var list = h.ViewModel<DiarySetTrapListViewModel>();
+            var block = list.SetTrapGalleryBlockData.Single();
+            Assert.Equal("沢の入口", block.TrapGalleryItem.SetupLocationName);
+            Assert.Equal(TrapType.SnareTrap, block.TrapGalleryItem.TrapType);
+            Assert.Single(list.PinList);
+
+            h.Tap(list.GoWorkDiaryListCommand, block);
+            var works = h.ViewModel<WorkDiaryListViewModel>();
+            Assert.NotNull(works);
+            Assert.Empty(works.WorkDiaryBlockData);
+            h.Tap(works.WorkDiaryCreate);
+            var entry = h.ViewModel<DiaryCreateViewModel>();
+            Assert.Equal(ActionType.WorkDiary, (ActionType)entry.SelectedActionType.Key);
+            h.OnMain(() => entry.DiaryData.Memo = "異常なし");
+            h.Tap(entry.Save);
+
+            works = h.ViewModel<WorkDiaryListViewModel>();
+            var item = works.WorkDiaryBlockData.Single().WorkDiaryItem;
+            Assert.Equal("異常なし", item.Memo);
+        }
+    }
+}
