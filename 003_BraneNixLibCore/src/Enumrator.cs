@@ -166,21 +166,6 @@ namespace BraneNix.Lib.Core
         M = 2,
         S = 3,
         Reload = 4,
-
-        // The screens name the same sizes in other words.
-        Original = Raw,
-        Origin = Raw,
-        Large = L,
-        XXL = L,
-        XL = L,
-        Medium = M,
-        Middle = M,
-        Normal = M,
-        Small = S,
-        Thumbnail = S,
-        ExtraSmall = S,
-        W320xH320 = S,
-        Clip = S,
     }
     public enum RequestTaskType
     {

@@ -420,9 +420,9 @@ namespace BraneNix.MobileApp
                             // device, so a photo without GPS tags ends with (0, 0) at this point.
                             ret = getPhotoLocale(PhotoId,file.Path);
 
-                            await MakeThumbnail(PhotoSize.Small, ret, rawFileInfo);
-                            await MakeThumbnail(PhotoSize.Medium, ret, rawFileInfo);
-                            await MakeThumbnail(PhotoSize.Large, ret, rawFileInfo);
+                            await MakeThumbnail(PhotoSize.S, ret, rawFileInfo);
+                            await MakeThumbnail(PhotoSize.M, ret, rawFileInfo);
+                            await MakeThumbnail(PhotoSize.L, ret, rawFileInfo);
                         }
                     }
                 }
@@ -495,9 +495,9 @@ namespace BraneNix.MobileApp
                         {
                             var rawFileInfo = imageMan.WritePhoto(new System.IO.FileInfo(file.Path),false, PhotoId);
 
-                            await MakeThumbnail(PhotoSize.Small, ret, rawFileInfo);
-                            await MakeThumbnail(PhotoSize.Medium, ret, rawFileInfo);
-                            await MakeThumbnail(PhotoSize.Large, ret, rawFileInfo);
+                            await MakeThumbnail(PhotoSize.S, ret, rawFileInfo);
+                            await MakeThumbnail(PhotoSize.M, ret, rawFileInfo);
+                            await MakeThumbnail(PhotoSize.L, ret, rawFileInfo);
                             // ret is replaced after the thumbnails are written, so MakeThumbnail
                             // runs against the PhotoInfo built from PhotoId alone.
                             ret = getPhotoLocale(PhotoId, file.Path);
@@ -640,9 +640,9 @@ namespace BraneNix.MobileApp
         /// </summary>
         private static readonly Dictionary<PhotoSize, int> PHOTO_SIZE = new Dictionary<PhotoSize, int>()
         {
-            {PhotoSize.Small, 128},
-            {PhotoSize.Medium, 256},
-            {PhotoSize.Large, 1024}
+            {PhotoSize.S, 128},
+            {PhotoSize.M, 256},
+            {PhotoSize.L, 1024}
         };
 
         private static async Task MakeThumbnail(PhotoSize Size, PhotoInfo PhotoInfo, System.IO.FileInfo SrcFileInfo)

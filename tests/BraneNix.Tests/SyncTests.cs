@@ -128,7 +128,7 @@ namespace BraneNix.Tests
     {
         static string[] Sized(Guid PhotoId) => new[] { PhotoSize.L, PhotoSize.M, PhotoSize.S }.Select(s => ServerStore.PhotoName(PhotoId, s)).OrderBy(n => n).ToArray();
 
-        [Fact(Skip = "Unfinished: the entry made on the device does not reach the database the server keeps")]
+        [Fact]
         public void EntriesReachTheServerOnStartAndAreThereAfterLoginOnANewDevice()
         {
             using var h = AppHarness.StartServer();

@@ -613,7 +613,7 @@ namespace BraneNix.Lib.Client.Model
         /// <summary>
         /// Rebuilds ComplexPhotoIdList from PhotoIdList with one entry per id, in the same order.
         /// Every entry uses this UserId and the given Size, and duplicate ids give duplicate
-        /// entries. Example: three ids with PhotoSize.Small give three entries, each pairing UserId
+        /// entries. Example: three ids with PhotoSize.S give three entries, each pairing UserId
         /// with one id and Small.
         /// </summary>
         public void FillComplexPhotoIdList(PhotoSize Size)

@@ -33,7 +33,7 @@ namespace BraneNix.MobileApp.Control
                     var item = (GalleryModel)newValue;
                     // An item without photos shows the Guid.Empty "no photo" file.
                     var photoId = item?.PhotoIdList != null && item.PhotoIdList.Any() ? item.PhotoIdList.First() : System.Guid.Empty;
-                    ctrl.ImageSource = item == null ? null : new ComplexPhotoId(item.UserId, photoId, PhotoSize.W320xH320);
+                    ctrl.ImageSource = item == null ? null : new ComplexPhotoId(item.UserId, photoId, PhotoSize.S);
                 });
 
         public GalleryModel ImageFiles

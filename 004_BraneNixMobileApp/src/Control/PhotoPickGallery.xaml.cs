@@ -103,7 +103,7 @@ namespace BraneNix.MobileApp.Control
                     Checked = item.Checked
                 };
 
-                var imginfo = imgMan.PhotoFileInfo(item.PhotoId,PhotoSize.Medium);
+                var imginfo = imgMan.PhotoFileInfo(item.PhotoId,PhotoSize.M);
                 if (imginfo.Exists)
                 {
                     picker.ImagePath = imginfo.FullName;
@@ -111,7 +111,7 @@ namespace BraneNix.MobileApp.Control
                 else
                 {
                     // The Guid.Empty medium file stands in for photos not stored locally.
-                    imginfo = imgMan.PhotoFileInfo(Guid.Empty,PhotoSize.Medium);
+                    imginfo = imgMan.PhotoFileInfo(Guid.Empty,PhotoSize.M);
                     picker.ImagePath = imginfo.FullName;
                 }
 

@@ -51,11 +51,11 @@ namespace BraneNix.MobileApp.Control
                 // Guid.Empty as the photo id.
                 if (value.PhotoIdList.Any())
                 {
-                    ImageSource = new ComplexPhotoId(value.UserId, value.PhotoIdList.First(), PhotoSize.W320xH320);
+                    ImageSource = new ComplexPhotoId(value.UserId, value.PhotoIdList.First(), PhotoSize.S);
                 }
                 else
                 {
-                    ImageSource = new ComplexPhotoId(value.UserId, System.Guid.Empty, PhotoSize.W320xH320);
+                    ImageSource = new ComplexPhotoId(value.UserId, System.Guid.Empty, PhotoSize.S);
                 }
                 // Reapplied on every assignment, so a reused view hides the marker when the new
                 // record is not removed.

@@ -314,7 +314,7 @@ namespace BraneNix.MobileApp.ViewModels
 			var userId = new DataUtil(Config.DatabaseFilePath).CurrentLoggedInInfo.UserId;
 			var imgMan = new ImageManager(Config.UserFilePath(userId));
 
-			new List<PhotoSize> { PhotoSize.Clip, PhotoSize.Thumbnail, PhotoSize.Medium, PhotoSize.Original }.ForEach(size =>
+			new List<PhotoSize> { PhotoSize.S, PhotoSize.S, PhotoSize.M, PhotoSize.Raw }.ForEach(size =>
 			{
 				var file = imgMan.PhotoFileInfo(Guid.Empty, size);
 				if (!file.Exists)

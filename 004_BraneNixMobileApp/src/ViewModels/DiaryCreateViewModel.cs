@@ -2167,7 +2167,7 @@ namespace BraneNix.MobileApp.ViewModels
                                     }
                                     // A thumbnail id is added even when no record was found, so
                                     // ImagePathList can be longer than PhotoDataList.
-                                    ImagePathList.Add(new ComplexPhotoId(userId, photoId, PhotoSize.Small));
+                                    ImagePathList.Add(new ComplexPhotoId(userId, photoId, PhotoSize.S));
                                 });
 
                                 var f_photoModel = new PhotoModel().Get(userId, DiaryData.PhotoIdList.First(), dataUtil.ConnectionString);
@@ -2636,7 +2636,7 @@ namespace BraneNix.MobileApp.ViewModels
             // which is also recorded as the original.
             if (!PhotoList.Any())
             {
-                list.Add(new ComplexPhotoId(userId, Guid.Empty, PhotoSize.Small));
+                list.Add(new ComplexPhotoId(userId, Guid.Empty, PhotoSize.S));
                 nowPos = await GetPosition(userId);
 
                 DiaryData.Lat = nowPos.Lat;
@@ -2651,7 +2651,7 @@ namespace BraneNix.MobileApp.ViewModels
             {
                 PhotoList.ForEach(PhotoData =>
                 {
-                    list.Add(new ComplexPhotoId(userId, PhotoData.PhotoId, PhotoSize.Small));
+                    list.Add(new ComplexPhotoId(userId, PhotoData.PhotoId, PhotoSize.S));
                 });
 
                 if (list.Count > 0)

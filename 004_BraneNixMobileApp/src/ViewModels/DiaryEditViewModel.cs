@@ -3158,13 +3158,13 @@ namespace BraneNix.MobileApp.ViewModels
             // one cell. ImagePreview ignores that placeholder.
             if (PhotoList.Count == 0)
             {
-                imageSourcesList.Add(new ComplexPhotoId(userId, Guid.Empty, PhotoSize.Small));
+                imageSourcesList.Add(new ComplexPhotoId(userId, Guid.Empty, PhotoSize.S));
             }
             else
             {
                 PhotoList.ForEach(PhotoData => 
                 {
-                    imageSourcesList.Add(new ComplexPhotoId(userId, PhotoData.PhotoId, PhotoSize.Small));
+                    imageSourcesList.Add(new ComplexPhotoId(userId, PhotoData.PhotoId, PhotoSize.S));
 
                 });
             }

@@ -257,13 +257,13 @@ namespace BraneNix.MobileApp.ViewModels
                 var m = new ImageManager(Config.UserFilePath(userId));
 
                 var fileName = GalleryData.Files
-                                .FirstOrDefault(d => d.PhotoSize == PhotoSize.Normal);
+                                .FirstOrDefault(d => d.PhotoSize == PhotoSize.M);
 
                 // Uses the first photo id, or Guid.Empty when the item has no photos.
                 var cid = new ComplexPhotoId(userId,
                     (GalleryData?.PhotoIdList != null && GalleryData.PhotoIdList.Any())
                     ? GalleryData.PhotoIdList.First() : Guid.Empty,
-                    PhotoSize.Normal);
+                    PhotoSize.M);
 
                 var filepath = fileName?.FileName ?? string.Empty;
 
@@ -893,7 +893,7 @@ namespace BraneNix.MobileApp.ViewModels
                 var list = new List<ComplexPhotoId>();
                 group.PhotoIdList.ToList().ForEach(photo =>
                 {
-                    list.Add(new ComplexPhotoId(group.UserId, photo, Lib.Core.PhotoSize.Thumbnail));
+                    list.Add(new ComplexPhotoId(group.UserId, photo, Lib.Core.PhotoSize.S));
                 });
                 group.ComplexPhotoIdList = list;
 

@@ -533,13 +533,13 @@ namespace BraneNix.MobileApp.ViewModels
             ComplexPhotoId ImageFilePath;
             // With no extra-small file or no photo ids, the preview gets an empty-Guid path
             // instead of the first photo.
-            if (item.Gallery.Files.FirstOrDefault(d => d.PhotoSize == PhotoSize.ExtraSmall)?.FileName == null || item.Gallery?.PhotoIdList == null || !item.Gallery.PhotoIdList.Any())
+            if (item.Gallery.Files.FirstOrDefault(d => d.PhotoSize == PhotoSize.S)?.FileName == null || item.Gallery?.PhotoIdList == null || !item.Gallery.PhotoIdList.Any())
             {
-                ImageFilePath = new ComplexPhotoId(UserId, new Guid(), PhotoSize.ExtraSmall);
+                ImageFilePath = new ComplexPhotoId(UserId, new Guid(), PhotoSize.S);
             }
             else
             {
-                ImageFilePath = new ComplexPhotoId(UserId, item.Gallery.PhotoIdList.First(), PhotoSize.ExtraSmall);
+                ImageFilePath = new ComplexPhotoId(UserId, item.Gallery.PhotoIdList.First(), PhotoSize.S);
             }
             // 写真
             if (item.Gallery.ActionType == null)

@@ -395,7 +395,7 @@ namespace BraneNix.MobileApp.ViewModels
             var CatchData = await new DiaryModel().GetCatchRecord(CurrentUserId, Start, End, um.ConnectionString, im.PhotoDirPath);
             CatchData.ToList().ForEach(item =>
             {
-                item.FillComplexPhotoIdList(PhotoSize.Thumbnail);
+                item.FillComplexPhotoIdList(PhotoSize.S);
             });
 
             return CatchData.OrderByDescending(d => d.EntryDate.Date).ThenByDescending(d => d.CreatedTime);

@@ -1428,7 +1428,7 @@ namespace BraneNix.MobileApp.ViewModels
                         // label.
                         if (ListPhoto.Count == 0)
                         {
-                            this.ImagePathList.Add(new ComplexPhotoId(userId, Guid.Empty, PhotoSize.Large));
+                            this.ImagePathList.Add(new ComplexPhotoId(userId, Guid.Empty, PhotoSize.L));
                             Photo.Timestamp = TimeUtil.JstNow();
                             Photo.PhotoId = Guid.Empty;
                         }
@@ -1436,7 +1436,7 @@ namespace BraneNix.MobileApp.ViewModels
                         {
                             this.DiaryData.PhotoIdList.ToList().ForEach(PhotoId =>
                             {
-                                this.ImagePathList.Add(new ComplexPhotoId(userId, PhotoId, PhotoSize.Large));
+                                this.ImagePathList.Add(new ComplexPhotoId(userId, PhotoId, PhotoSize.L));
                             });
 
                             Photo = ListPhoto[0];
@@ -1457,13 +1457,13 @@ namespace BraneNix.MobileApp.ViewModels
                                 // to that user's files.
                                 if (PhotoId == Guid.Empty)
                                 {
-                                    this.ImagePathList.Add(new ComplexPhotoId(userId, Guid.Empty, PhotoSize.Large));
+                                    this.ImagePathList.Add(new ComplexPhotoId(userId, Guid.Empty, PhotoSize.L));
                                     Photo.Timestamp = TimeUtil.JstNow();
                                     Photo.PhotoId = Guid.Empty;
                                 }
                                 else
                                 {
-                                    this.ImagePathList.Add(new ComplexPhotoId(this.WorkDiaryData.UserId, PhotoId, PhotoSize.Large));
+                                    this.ImagePathList.Add(new ComplexPhotoId(this.WorkDiaryData.UserId, PhotoId, PhotoSize.L));
                                 }
 
                             });
@@ -1477,7 +1477,7 @@ namespace BraneNix.MobileApp.ViewModels
                         }
                         else
                         {
-                            this.ImagePathList.Add(new ComplexPhotoId(userId, Guid.Empty, PhotoSize.Large));
+                            this.ImagePathList.Add(new ComplexPhotoId(userId, Guid.Empty, PhotoSize.L));
                             Photo.Timestamp = TimeUtil.JstNow();
                             Photo.PhotoId = Guid.Empty;
                         }                    }
@@ -1490,7 +1490,7 @@ namespace BraneNix.MobileApp.ViewModels
                         var ListPhoto = ((PhotoModelExtensions.SearchPhotoIdList(new PhotoModel(), userId, this.DiaryData.PhotoIdList.ToList(), dataUtil.ConnectionString)).ToList());
                         if (ListPhoto.Count == 0)
                         {
-                            this.ImagePathList.Add(new ComplexPhotoId(userId, Guid.Empty, PhotoSize.Large));
+                            this.ImagePathList.Add(new ComplexPhotoId(userId, Guid.Empty, PhotoSize.L));
                             Photo.Timestamp = TimeUtil.JstNow();
                             Photo.PhotoId = Guid.Empty;
                         }
@@ -1498,7 +1498,7 @@ namespace BraneNix.MobileApp.ViewModels
                         {
                             this.DiaryData.PhotoIdList.ToList().ForEach(PhotoId =>
                             {
-                                this.ImagePathList.Add(new ComplexPhotoId(userId, PhotoId, PhotoSize.Large));
+                                this.ImagePathList.Add(new ComplexPhotoId(userId, PhotoId, PhotoSize.L));
                             });
    
                             Photo = ListPhoto[0];
@@ -1516,13 +1516,13 @@ namespace BraneNix.MobileApp.ViewModels
                             {
                                 if (PhotoId == Guid.Empty)
                                 {
-                                    this.ImagePathList.Add(new ComplexPhotoId(userId, Guid.Empty, PhotoSize.Large));
+                                    this.ImagePathList.Add(new ComplexPhotoId(userId, Guid.Empty, PhotoSize.L));
                                     Photo.Timestamp = TimeUtil.JstNow();
                                     Photo.PhotoId = Guid.Empty;
                                 }
                                 else
                                 {
-                                    this.ImagePathList.Add(new ComplexPhotoId(this.DiaryData.UserId, PhotoId, PhotoSize.Large));
+                                    this.ImagePathList.Add(new ComplexPhotoId(this.DiaryData.UserId, PhotoId, PhotoSize.L));
                                 }
 
                             });
@@ -1535,7 +1535,7 @@ namespace BraneNix.MobileApp.ViewModels
                         }
                         else
                         {
-                            this.ImagePathList.Add(new ComplexPhotoId(userId, Guid.Empty, PhotoSize.Large));
+                            this.ImagePathList.Add(new ComplexPhotoId(userId, Guid.Empty, PhotoSize.L));
                             Photo.Timestamp = TimeUtil.JstNow();
                             Photo.PhotoId = Guid.Empty;
                         }
@@ -1548,7 +1548,7 @@ namespace BraneNix.MobileApp.ViewModels
                     var ListPhoto = ((PhotoModelExtensions.SearchPhotoIdList(new PhotoModel(), userId, this._DiaryData.PhotoIdList.ToList(), dataUtil.ConnectionString)).ToList());
                     if (ListPhoto.Count == 0)
                     {
-                        this.ImagePathList.Add(new ComplexPhotoId(userId, Guid.Empty, PhotoSize.Large));
+                        this.ImagePathList.Add(new ComplexPhotoId(userId, Guid.Empty, PhotoSize.L));
                         Photo.Timestamp = TimeUtil.JstNow();
                         Photo.PhotoId = Guid.Empty;
                     }
@@ -1556,7 +1556,7 @@ namespace BraneNix.MobileApp.ViewModels
                     {
                         this.DiaryData.PhotoIdList.ToList().ForEach(PhotoId =>
                         {
-                            this.ImagePathList.Add(new ComplexPhotoId(userId, PhotoId, PhotoSize.Large));
+                            this.ImagePathList.Add(new ComplexPhotoId(userId, PhotoId, PhotoSize.L));
                         });
 
                         Photo = ListPhoto[0];

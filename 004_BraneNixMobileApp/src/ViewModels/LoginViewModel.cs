@@ -307,9 +307,9 @@ namespace BraneNix.MobileApp.ViewModels
             var userID = new DataUtil(Config.DatabaseFilePath).CurrentLoggedInInfo.UserId;
             var imgMan = new ImageManager(Config.UserFilePath(userID));
             new List<PhotoSize>() {
-                PhotoSize.Origin
-                , PhotoSize.XXL
-                , PhotoSize.XL
+                PhotoSize.Raw
+                , PhotoSize.L
+                , PhotoSize.L
                 , PhotoSize.M
             }
             .ForEach(size =>

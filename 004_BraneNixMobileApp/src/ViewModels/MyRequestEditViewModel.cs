@@ -704,7 +704,7 @@ namespace BraneNix.MobileApp.ViewModels
                     arg.Timestamp = DiaryData.DataTimestamp;
                 }
 
-                DiaryData.FillComplexPhotoIdList(PhotoSize.Small);
+                DiaryData.FillComplexPhotoIdList(PhotoSize.S);
                 ImagePathList.Clear();
                 DiaryData.ComplexPhotoIdList.ToList().ForEach(item => ImagePathList.Add(item));
 
@@ -712,7 +712,7 @@ namespace BraneNix.MobileApp.ViewModels
                 // ImagePreview ignores that placeholder.
                 if (!ImagePathList.Any())
                 {
-                    ImagePathList.Add(new ComplexPhotoId(DiaryData.UserId, Guid.Empty, PhotoSize.Small));
+                    ImagePathList.Add(new ComplexPhotoId(DiaryData.UserId, Guid.Empty, PhotoSize.S));
                 }
 
                 ShowPins();

@@ -489,7 +489,7 @@ namespace BraneNix.MobileApp.ViewModels
                         {
                             // The photo ids are tied to the diary owner's UserId, not to the
                             // current user, and are requested in the medium size.
-                            result.Add(new ComplexPhotoId(Diary.UserId, item, PhotoSize.Medium));
+                            result.Add(new ComplexPhotoId(Diary.UserId, item, PhotoSize.M));
                         });
                         return result;
                     }

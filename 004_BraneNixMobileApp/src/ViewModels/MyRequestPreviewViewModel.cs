@@ -482,7 +482,7 @@ namespace BraneNix.MobileApp.ViewModels
                             // the search returns them.
                             if (Src.Diary.PhotoIdList.Any(d => d == photoData.PhotoId))
                             {
-                                ImagePathList.Add(new ComplexPhotoId(Src.Diary.UserId, photoData.PhotoId, PhotoSize.Origin));
+                                ImagePathList.Add(new ComplexPhotoId(Src.Diary.UserId, photoData.PhotoId, PhotoSize.Raw));
                                 PhotoDataList.Add(photoData);
                             }
                         });
@@ -493,7 +493,7 @@ namespace BraneNix.MobileApp.ViewModels
                 {
                     // A placeholder with an empty PhotoId keeps the carousel from being empty;
                     // ImagePreview ignores it when tapped.
-                    ImagePathList.Add(new ComplexPhotoId(Src.RequestFrom, Guid.Empty, PhotoSize.Origin));
+                    ImagePathList.Add(new ComplexPhotoId(Src.RequestFrom, Guid.Empty, PhotoSize.Raw));
                     firstPhotoData.PhotoId = Guid.Empty;
                     firstPhotoData.Timestamp = TimeUtil.JstNow();
                 }

@@ -149,7 +149,7 @@ namespace BraneNix.MobileApp.ViewModels
 
             public ComplexPhotoId ComplexPhotoId
             {
-                get => new ComplexPhotoId(UserId, PhotoId, PhotoSize.Thumbnail);
+                get => new ComplexPhotoId(UserId, PhotoId, PhotoSize.S);
             }
 
             private bool _isLock;
@@ -462,7 +462,7 @@ namespace BraneNix.MobileApp.ViewModels
                     };
 
                     photoItemModel.Checked = SelectedPhotoIdList.Any(d => d == data.PhotoId);
-                    var photo = imgMan.PhotoFileInfo(data.PhotoId, PhotoSize.Thumbnail);
+                    var photo = imgMan.PhotoFileInfo(data.PhotoId, PhotoSize.S);
                     if (photo.Exists)
                     {
                         photoItemModel.ImagePath = photo.FullName;
@@ -471,7 +471,7 @@ namespace BraneNix.MobileApp.ViewModels
                     {
                         // When the thumbnail file is missing, the Guid.Empty thumbnail path is
                         // used in its place.
-                        photo = imgMan.PhotoFileInfo(Guid.Empty, PhotoSize.Thumbnail);
+                        photo = imgMan.PhotoFileInfo(Guid.Empty, PhotoSize.S);
                         photoItemModel.ImagePath = photo.FullName;
                     }
                     dataSource.Add(photoItemModel);
@@ -520,14 +520,14 @@ namespace BraneNix.MobileApp.ViewModels
                 // Incoming photos are normally checked here, since every id in SelectedPhotoIdList
                 // starts out from the incoming list.
                 photoItemModel.Checked = SelectedPhotoIdList.Any(d => d == photoId);
-                var photo = imgMan.PhotoFileInfo(photoId, PhotoSize.Thumbnail);
+                var photo = imgMan.PhotoFileInfo(photoId, PhotoSize.S);
                 if (photo.Exists)
                 {
                     photoItemModel.ImagePath = photo.FullName;
                 }
                 else
                 {
-                    photo = imgMan.PhotoFileInfo(Guid.Empty, PhotoSize.Thumbnail);
+                    photo = imgMan.PhotoFileInfo(Guid.Empty, PhotoSize.S);
                     photoItemModel.ImagePath = photo.FullName;
                 }
                 result.Add(photoItemModel);

@@ -479,13 +479,13 @@ namespace BraneNix.MobileApp.ViewModels
                 {
                     foreach (Guid photoId in PhotoIdList)
                     {
-                        string PathUrl = await api.DownloadUrl(UserId, photoId, PhotoSize.Middle);
+                        string PathUrl = await api.DownloadUrl(UserId, photoId, PhotoSize.M);
                         ImagePathList.Add(ImageSource.FromUri(new Uri(PathUrl)));
                     }
                 }
                 else
                 {
-                    string PathUrl = await api.DownloadUrl(UserId, Guid.Empty, PhotoSize.Middle);
+                    string PathUrl = await api.DownloadUrl(UserId, Guid.Empty, PhotoSize.M);
                     ImagePathList.Add(ImageSource.FromUri(new Uri(PathUrl)));
                 }
                 // 画像の中に、PhotoIDlistがあるか（なければEmpty)の場合と日誌に画像があったら、それが最優先

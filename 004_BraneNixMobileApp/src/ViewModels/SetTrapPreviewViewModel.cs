@@ -828,14 +828,14 @@ namespace BraneNix.MobileApp.ViewModels
                 {
                     PhotoIdList.ForEach(item =>
                     {
-                        var file = new BraneNix.Lib.Core.ComplexPhotoId(userId, item, PhotoSize.Original);
+                        var file = new BraneNix.Lib.Core.ComplexPhotoId(userId, item, PhotoSize.Raw);
                         ImagePathList.Add(file);
                     });
                 }
                 else if (origPhotoDataList.Count == 0)
                 {
                     //新規作成したワナ専用
-                    var file = new BraneNix.Lib.Core.ComplexPhotoId(userId, Guid.Empty, PhotoSize.Original);
+                    var file = new BraneNix.Lib.Core.ComplexPhotoId(userId, Guid.Empty, PhotoSize.Raw);
                     ImagePathList.Add(file);
                 }
                 else
@@ -846,7 +846,7 @@ namespace BraneNix.MobileApp.ViewModels
                         if (PhotoData != null)
                         {
                             PhotoDataList.Add(PhotoData);
-                            var file = new BraneNix.Lib.Core.ComplexPhotoId(userId, PhotoId, PhotoSize.Original);
+                            var file = new BraneNix.Lib.Core.ComplexPhotoId(userId, PhotoId, PhotoSize.Raw);
                             ImagePathList.Add(file);
                         }
                     });

@@ -246,12 +246,12 @@ namespace BraneNix.MobileApp.ViewModels
                     {
                         item.PhotoIdList.ToList().ForEach(photo =>
                         {
-                            complexPhotoIdList.Add(new ComplexPhotoId(item.UserId, photo, PhotoSize.Thumbnail));
+                            complexPhotoIdList.Add(new ComplexPhotoId(item.UserId, photo, PhotoSize.S));
                         });
                     }
                     else
                     {
-                        complexPhotoIdList.Add(new ComplexPhotoId(item.UserId, Guid.Empty, PhotoSize.Thumbnail));
+                        complexPhotoIdList.Add(new ComplexPhotoId(item.UserId, Guid.Empty, PhotoSize.S));
                     }
                     item.ComplexPhotoIdList = complexPhotoIdList;
 

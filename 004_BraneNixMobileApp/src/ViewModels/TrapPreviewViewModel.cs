@@ -343,10 +343,10 @@ namespace BraneNix.MobileApp.ViewModels
                 {
                     photoIds = DiaryData.PhotoIdList.ToList();
                 }
-                photoIds.ForEach(id => list.Add(new ComplexPhotoId(userId, id, PhotoSize.Original)));
+                photoIds.ForEach(id => list.Add(new ComplexPhotoId(userId, id, PhotoSize.Raw)));
                 if (!list.Any())
                 {
-                    list.Add(new ComplexPhotoId(userId, Guid.Empty, PhotoSize.Original));
+                    list.Add(new ComplexPhotoId(userId, Guid.Empty, PhotoSize.Raw));
                 }
                 ImagePathList = list;
                 SelectedImage = list.First();

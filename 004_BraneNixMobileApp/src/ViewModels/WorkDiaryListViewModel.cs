@@ -345,12 +345,12 @@ namespace BraneNix.MobileApp.ViewModels
                             {
                                 // Photo ids are paired with the entry owner's id, which may differ
                                 // from the logged-in user's.
-                                ComplexPhotoIdList.Add(new ComplexPhotoId(item.UserId, photo, PhotoSize.Medium));
+                                ComplexPhotoIdList.Add(new ComplexPhotoId(item.UserId, photo, PhotoSize.M));
                             });
                         }
                         else
                         {
-                            ComplexPhotoIdList.Add(new ComplexPhotoId(item.UserId, Guid.Empty, PhotoSize.Medium));
+                            ComplexPhotoIdList.Add(new ComplexPhotoId(item.UserId, Guid.Empty, PhotoSize.M));
                         }
                         item.ComplexPhotoIdList = ComplexPhotoIdList;
                         // Puts the logged-in user's id beside the owner's UserId on each item.
