@@ -1,0 +1,179 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using AiForms.Dialogs;
+using BraneNix.Lib.Client.Data;
+using BraneNix.Lib.Client.Data.Entity;
+using BraneNix.Lib.Client.Data.Extension;
+using BraneNix.Lib.Client.Model;
+using BraneNix.Lib.Core;
+using BraneNix.MobileApp;
+using BraneNix.MobileApp.Control;
+using BraneNix.MobileApp.ViewModels;
+using BraneNix.MobileApp.Views;
+using SixLabors.ImageSharp;
+using SixLabors.ImageSharp.Metadata.Profiles.Exif;
+using SixLabors.ImageSharp.PixelFormats;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+
+namespace BraneNix.Tests
+{
+    /// <summary>
+    /// Jobs "Diary list and map" (Master menu, DiaryList, DiaryMap) and "Create a diary entry"
+    /// (DiaryCreate, QRScanPage).
+    /// </summary>
+    [Collection("Device")]
+    public class DiaryTests
+    {
+        [Fact]
+        public void DiariesShowGroupedOnTheListAndAsPinsAndShotsGoToDiaryCreate()
+        {
+            using var h = AppHarness.StartServer();
+            var account = h.ServerAccount("hunter@example.com", "Passw0rd!");
+            h.LoggedInLocally(account);
+            var today = TimeUtil.JstNow().Date;
+            var catchDiary = DiaryFiles.Diary(account.UserId, ActionType.Catch, today.AddDays(-1), "捕獲した");
+            var sightDiary = DiaryFiles.Diary(account.UserId, ActionType.Discover, today.AddDays(-1), "見かけた");
+            var patrolDiary = DiaryFiles.Diary(account.UserId, ActionType.Patrol, today.AddDays(-3), "見回り");
+            h.StartApp();
+
+            // The list: one block per day, newest first
+            var list = h.ViewModel<DiaryListViewModel>();
+            Assert.IsType<DiaryList>(h.Page);
+            var blocks = list.GalleryBlockList.ToList();
+            Assert.Equal(new[] { today.AddDays(-1).ToString("yyyy.MM.dd"), today.AddDays(-3).ToString("yyyy.MM.dd") }, blocks.Select(b => b.TimeString).OrderByDescending(s => s));
+            Assert.Equal(2, blocks.Single(b => b.TimeString == today.AddDays(-1).ToString("yyyy.MM.dd")).Count);
+
+            // Filtered by action type
+            h.OnMain(() => list.SelectedActionType = list.ActionTypeList.Single(a => a.Key == (int)ActionType.Discover));
+            DiaryFiles.WaitFor(() => list.GalleryBlockList.SelectMany(b => b).Count() == 1);
+            Assert.Equal(sightDiary.DiaryId, list.GalleryBlockList.Single().Single().DiaryId);
+            h.OnMain(() => list.SelectedActionType = list.ActionTypeList.First());
+            DiaryFiles.WaitFor(() => list.GalleryBlockList.SelectMany(b => b).Count() == 3);
+
+            // A day's map shows its entries as pins
+            var block = list.GalleryBlockList.Single(b => b.TimeString == today.AddDays(-1).ToString("yyyy.MM.dd"));
+            h.Tap(list.Map, block);
+            Assert.IsType<DiaryMap>(h.Page);
+            var map = h.ViewModel<DiaryMapViewModel>();
+            Assert.Equal(2, map.PinList.Count);
+            Assert.Equal(2, map.GalleryList.Count);
+
+            // A pin tapped and its row opened: the preview of that entry
+            var row = map.GalleryList.Single(g => g.Gallery.DiaryId == catchDiary.DiaryId);
+            h.Tap(map.PinTap, row);
+            Assert.True(row.MapPinStatus);
+            h.Tap(map.GalleryTap, row);
+            Assert.IsType<DiaryPreview>(h.Page);
+            Assert.Equal(catchDiary.DiaryId, h.ViewModel<DiaryPreviewViewModel>().DiaryData.DiaryId);
+            h.OnMain(() => h.Page.Navigation.PopAsync());
+            h.Tap(h.ViewModel<DiaryMapViewModel>().List);
+            Assert.IsType<DiaryList>(h.Page);
+
+            // An entry opened from the list
+            list = h.ViewModel<DiaryListViewModel>();
+            var patrolItem = list.GalleryBlockList.SelectMany(b => b).Single(g => g.DiaryId == patrolDiary.DiaryId);
+            h.Tap(list.GoDetailCommand, patrolItem);
+            Assert.IsType<DiaryPreview>(h.Page);
+            Assert.Equal("見回り", h.ViewModel<DiaryPreviewViewModel>().DiaryData.Memo);
+            h.OnMain(() => h.Page.Navigation.PopAsync());
+
+            // Two shots, the third cancelled: both stored with their EXIF time
+            var taken = DateTime.Now.AddMinutes(-30);
+            var shot1 = DiaryFiles.Shot(taken);
+            var shot2 = DiaryFiles.Shot(taken.AddMinutes(5));
+            h.Answer(shot1, shot2, "");
+            h.Tap(list.Camera);
+            var photos = DiaryFiles.Photos(account.UserId);
+            Assert.Equal(2, photos.Count);
+            Assert.Equal(new[] { taken.ToString("yyyy-MM-dd HH:mm:ss"), taken.AddMinutes(5).ToString("yyyy-MM-dd HH:mm:ss") },
+                photos.Select(p => p.CreatedTime.ToString("yyyy-MM-dd HH:mm:ss")).OrderBy(s => s));
+            Assert.All(photos, p => Assert.Equal(35.3606, p.Lat, 4));
+            DiaryFiles.WaitFor(() => list.GalleryBlockList.SelectMany(b => b).Count(g => g.Type == GalleryModel.RecordType.photo) == 2);
+
+            // A shot opened: a diary made from it goes to DiaryCreate with the photo
+            var shotItem = list.GalleryBlockList.SelectMany(b => b).First(g => g.Type == GalleryModel.RecordType.photo);
+            MainLoop.Invoke(() => list.GoDetailCommand.Execute(shotItem));
+            h.Idle();
+            h.Tap(((PhotoPreviewDialog)Dialog.Current).DiaryCreate);
+            var select = (ActionTypeSelectDialog)Dialog.Current;
+            h.Tap(select.SelectActionType, ((ActionTypeSelectDialog.DialogArgs)select.BindingContext).ActionTypeList.Single(a => a.Key == (int)ActionType.Patrol));
+            Assert.IsType<DiaryCreate>(h.Page);
+            var create = h.ViewModel<DiaryCreateViewModel>();
+            Assert.Equal(shotItem.PhotoIdList.ToList(), create.DiaryData.PhotoIdList.ToList());
+        }
+
+        [Fact]
+        public void MenuEntryOpensItsPage()
+        {
+            using var h = AppHarness.StartServer();
+            var account = h.ServerAccount("hunter@example.com", "Passw0rd!");
+            h.LoggedInLocally(account);
+            h.StartApp();
+
+            DiaryFiles.WaitFor(() => Application.Current.MainPage is Master);
+            var master = (Master)MainLoop.Invoke(() => Application.Current.MainPage);
+            h.OnMain(() => master.IsPresented = true);
+            var menu = (MasterViewModel)master.BindingContext;
+            Assert.True(menu.isLoaded);
+            h.Tap(menu.MenuSett);
+            Assert.IsType<Sett>(h.Page);
+        }
+    }
+
+    /// <summary>Diary entries, shots and codes made for the tests.</summary>
+    static class DiaryFiles
+    {
+        public static DiaryModel Diary(Guid UserId, ActionType Type, DateTime Date, string Memo)
+        {
+            var diary = DiaryModel.Create(UserId);
+            diary.ActionTypeEnum = Type;
+            diary.EntryDate = Date;
+            diary.Memo = Memo;
+            diary.Lat = 35.36 + new Random().NextDouble() / 100;
+            diary.Lng = 138.72 + new Random().NextDouble() / 100;
+            if (Type == ActionType.Catch)
+            {
+                diary.Catch = new DiaryCatchModel { QRCode = "QR-" + Guid.NewGuid().ToString("N").Substring(0, 8) };
+            }
+            diary.AddOrUpdate(DateTime.Now, Config.ConnectionString);
+            return diary;
+        }
+
+        /// <summary>A JPEG as the camera leaves it: its time and position in EXIF.</summary>
+        public static string Shot(DateTime Taken)
+        {
+            var path = Path.Combine(Path.GetTempPath(), "branenix-tests", Guid.NewGuid().ToString("N") + ".jpg");
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            using var image = new Image<Rgba32>(64, 48);
+            var exif = new ExifProfile();
+            exif.SetValue(ExifTag.DateTimeDigitized, Taken.ToString("yyyy:MM:dd HH:mm:ss"));
+            exif.SetValue(ExifTag.GPSLatitudeRef, "N");
+            exif.SetValue(ExifTag.GPSLatitude, new[] { new Rational(35, 1), new Rational(21, 1), new Rational(38, 1) });
+            exif.SetValue(ExifTag.GPSLongitudeRef, "E");
+            exif.SetValue(ExifTag.GPSLongitude, new[] { new Rational(138, 1), new Rational(43, 1), new Rational(39, 1) });
+            image.Metadata.ExifProfile = exif;
+            image.SaveAsJpeg(path);
+            return path;
+        }
+
+        public static List<TblPhoto> Photos(Guid UserId)
+        {
+            using var db = new HgContext(Config.ConnectionString);
+            return db.TblPhoto.Where(p => p.UserId == UserId && p.DeletedTime == null).ToList();
+        }
+
+        public static void WaitFor(Func<bool> Condition)
+        {
+            var end = DateTime.Now.AddSeconds(10);
+            while (!MainLoop.Invoke(Condition))
+            {
+                Assert.True(DateTime.Now < end, "timed out");
+                System.Threading.Thread.Sleep(50);
+            }
+        }
+    }
+}
