@@ -33,12 +33,14 @@ namespace BraneNix.Tests
         {
             using var h = AppHarness.StartServer();
             var account = h.ServerAccount("hunter@example.com", "Passw0rd!");
-            h.LoggedInLocally(account);
             var today = TimeUtil.JstNow().Date;
-            var catchDiary = DiaryFiles.Diary(account.UserId, ActionType.Catch, today.AddDays(-1), "捕獲した");
-            var sightDiary = DiaryFiles.Diary(account.UserId, ActionType.Discover, today.AddDays(-1), "見かけた");
-            var patrolDiary = DiaryFiles.Diary(account.UserId, ActionType.Patrol, today.AddDays(-3), "見回り");
-            h.StartApp();
+            DiaryModel catchDiary = null, sightDiary = null, patrolDiary = null;
+            DiaryFiles.Start(h, account, () =>
+            {
+                catchDiary = DiaryFiles.Diary(account.UserId, ActionType.Catch, today.AddDays(-1), "捕獲した");
+                sightDiary = DiaryFiles.Diary(account.UserId, ActionType.Discover, today.AddDays(-1), "見かけた");
+                patrolDiary = DiaryFiles.Diary(account.UserId, ActionType.Patrol, today.AddDays(-3), "見回り");
+            });
 
             // The list: one block per day, newest first
             var list = h.ViewModel<DiaryListViewModel>();
@@ -107,12 +109,103 @@ namespace BraneNix.Tests
         }
 
         [Fact]
+        public void EntryWithTwoShotsAPositionAndAQrCodeIsSavedListedAndUploaded()
+        {
+            using var h = AppHarness.StartServer();
+            var account = h.ServerAccount("hunter@example.com", "Passw0rd!");
+            DiaryFiles.Start(h, account);
+            var list = h.ViewModel<DiaryListViewModel>();
+            var taken = DateTime.Now.AddMinutes(-30);
+            h.Answer(DiaryFiles.Shot(taken), DiaryFiles.Shot(taken.AddMinutes(1)), "");
+            h.Tap(list.Camera);
+            var shots = DiaryFiles.Photos(account.UserId).OrderBy(p => p.CreatedTime).Select(p => p.PhotoId).ToList();
+            Assert.Equal(2, shots.Count);
+
+            // A catch entry started from the list
+            var create = DiaryFiles.OpenCreate(h, list, ActionType.Catch);
+            Assert.Equal("捕獲日誌", create.Title);
+
+            // Both shots picked
+            h.Tap(create.PhotoPick);
+            Assert.IsType<PhotoPick>(h.Page);
+            var pick = h.ViewModel<PhotoPickViewModel>();
+            h.OnMain(() => pick.SelectedPhotoIdList.AddRange(shots));
+            h.Tap(pick.Select);
+            Assert.IsType<DiaryCreate>(h.Page);
+            Assert.Equal(shots, create.DiaryData.PhotoIdList.ToList());
+
+            // The position from the GPS
+            h.Answer("OK");
+            h.Tap(create.LocationCreate);
+            Assert.Equal(35.3606, create.DiaryData.Lat, 4);
+            Assert.Equal(138.7274, create.DiaryData.Lng, 4);
+
+            // The catch's code read from its tag
+            const string code = "HNT123456789012GO";
+            h.Answer(DiaryFiles.Qr(code), "OK");
+            h.Tap(create.QRCodeRead);
+            DiaryFiles.WaitFor(() => h.Page is DiaryCreate);
+            Assert.Equal(code, create.DiaryData.Catch.QRCode);
+
+            h.OnMain(() =>
+            {
+                create.SelectedAnimalType = create.AnimalTypeList.Single(a => a.Key == 1);
+                create.SelectedCatchTrapType = create.CatchTrapTypeList[1];
+                create.SelectedCatchDisposal = create.CatchDisposalList[1];
+                create.DiaryData.Memo = "大きなイノシシ";
+            });
+            h.Tap(create.Save);
+
+            // Stored with its photos, position and code; the list shows it
+            using (var db = new HgContext(Config.ConnectionString))
+            {
+                var diary = db.TblDiary.Single(d => d.UserId == account.UserId);
+                Assert.Equal(create.DiaryData.DiaryId, diary.DiaryId);
+                Assert.Equal(shots, Newtonsoft.Json.JsonConvert.DeserializeObject<List<Guid>>(diary.PhotoIdList));
+                Assert.Equal(35.3606, diary.Lat, 4);
+                Assert.Equal(code, db.TblDiaryCatch.Single(c => c.DiaryId == diary.DiaryId).QRCode);
+                Assert.All(db.TblPhoto.Where(p => p.UserId == account.UserId), p => Assert.True(p.IsAssigned));
+            }
+            DiaryFiles.WaitFor(() => h.Page is DiaryPreview);
+            h.OnMain(() => h.Page.Navigation.PopAsync());
+            list = h.ViewModel<DiaryListViewModel>();
+            h.Tap(list.RedoCommand);
+            var item = list.GalleryBlockList.SelectMany(b => b).Single();
+            Assert.Equal(create.DiaryData.DiaryId, item.DiaryId);
+            Assert.Equal(ActionType.Catch, item.ActionType);
+
+            // Uploaded with the list's sync
+            var uploaded = Path.Combine(Path.GetTempPath(), "branenix-tests", Guid.NewGuid().ToString("N") + ".db");
+            lock (h.Store.Gate) File.WriteAllBytes(uploaded, h.Store.Data[account.UserId].Database);
+            using (var db = new HgContext("Data Source=" + uploaded))
+            {
+                var diary = db.TblDiary.Single(d => d.DiaryId == create.DiaryData.DiaryId);
+                Assert.Equal(code, db.TblDiaryCatch.Single(c => c.DiaryId == diary.DiaryId).QRCode);
+            }
+        }
+
+        [Fact]
+        public void SaveWithoutTheAnimalWarnsAndStoresNothing()
+        {
+            using var h = AppHarness.StartServer();
+            var account = h.ServerAccount("hunter@example.com", "Passw0rd!");
+            DiaryFiles.Start(h, account);
+            var create = DiaryFiles.OpenCreate(h, h.ViewModel<DiaryListViewModel>(), ActionType.Discover);
+
+            h.Tap(create.Save);
+
+            Assert.Contains("[Toast] 「鳥獣種類」が、未設定です。", h.Log.ToString());
+            Assert.IsType<DiaryCreate>(h.Page);
+            using var db = new HgContext(Config.ConnectionString);
+            Assert.Empty(db.TblDiary.ToList());
+        }
+
+        [Fact]
         public void MenuEntryOpensItsPage()
         {
             using var h = AppHarness.StartServer();
             var account = h.ServerAccount("hunter@example.com", "Passw0rd!");
-            h.LoggedInLocally(account);
-            h.StartApp();
+            DiaryFiles.Start(h, account);
 
             DiaryFiles.WaitFor(() => Application.Current.MainPage is Master);
             var master = (Master)MainLoop.Invoke(() => Application.Current.MainPage);
@@ -127,6 +220,26 @@ namespace BraneNix.Tests
     /// <summary>Diary entries, shots and codes made for the tests.</summary>
     static class DiaryFiles
     {
+        /// <summary>
+        /// The user logged in on the device, with what Seed stores, and the app started. The first
+        /// start in a process can run out of time on its device check and land on Login: the same
+        /// user starts again on a fresh device.
+        /// </summary>
+        public static void Start(AppHarness h, BraneNixServer.Account Account, Action Seed = null)
+        {
+            h.LoggedInLocally(Account);
+            Seed?.Invoke();
+            h.StartApp();
+            if (h.Page is Login)
+            {
+                h.NewDevice();
+                Account.DeviceId = h.DeviceId;
+                h.LoggedInLocally(Account);
+                Seed?.Invoke();
+                h.StartApp();
+            }
+        }
+
         public static DiaryModel Diary(Guid UserId, ActionType Type, DateTime Date, string Memo)
         {
             var diary = DiaryModel.Create(UserId);
@@ -157,6 +270,29 @@ namespace BraneNix.Tests
             exif.SetValue(ExifTag.GPSLongitude, new[] { new Rational(138, 1), new Rational(43, 1), new Rational(39, 1) });
             image.Metadata.ExifProfile = exif;
             image.SaveAsJpeg(path);
+            return path;
+        }
+
+        /// <summary>DiaryCreate opened from the list with the type chosen in the dialog.</summary>
+        public static DiaryCreateViewModel OpenCreate(AppHarness h, DiaryListViewModel List, ActionType Type)
+        {
+            MainLoop.Invoke(() => List.DiaryCreate.Execute());
+            h.Idle();
+            var select = (ActionTypeSelectDialog)Dialog.Current;
+            h.Tap(select.SelectActionType, ((ActionTypeSelectDialog.DialogArgs)select.BindingContext).ActionTypeList.Single(a => a.Key == (int)Type));
+            Assert.IsType<DiaryCreate>(h.Page);
+            return h.ViewModel<DiaryCreateViewModel>();
+        }
+
+        /// <summary>A PNG of a QR code, as printed on a catch's tag.</summary>
+        public static string Qr(string Text)
+        {
+            var path = Path.Combine(Path.GetTempPath(), "branenix-tests", Guid.NewGuid().ToString("N") + ".png");
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            var writer = new ZXing.BarcodeWriterPixelData { Format = ZXing.BarcodeFormat.QR_CODE, Options = new ZXing.Common.EncodingOptions { Width = 200, Height = 200, Margin = 2 } };
+            var pixels = writer.Write(Text);
+            using var image = SixLabors.ImageSharp.Image.LoadPixelData<Bgra32>(pixels.Pixels, pixels.Width, pixels.Height);
+            image.SaveAsPng(path);
             return path;
         }
 
