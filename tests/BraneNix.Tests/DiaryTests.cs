@@ -71,7 +71,7 @@ namespace BraneNix.Tests
             h.Tap(map.GalleryTap, row);
             Assert.IsType<DiaryPreview>(h.Page);
             Assert.Equal(catchDiary.DiaryId, h.ViewModel<DiaryPreviewViewModel>().DiaryData.DiaryId);
-            h.OnMain(() => h.Page.Navigation.PopAsync());
+            DiaryFiles.Back(h);
             h.Tap(h.ViewModel<DiaryMapViewModel>().List);
             Assert.IsType<DiaryList>(h.Page);
 
@@ -81,7 +81,7 @@ namespace BraneNix.Tests
             h.Tap(list.GoDetailCommand, patrolItem);
             Assert.IsType<DiaryPreview>(h.Page);
             Assert.Equal("見回り", h.ViewModel<DiaryPreviewViewModel>().DiaryData.Memo);
-            h.OnMain(() => h.Page.Navigation.PopAsync());
+            DiaryFiles.Back(h);
 
             // Two shots, the third cancelled: both stored with their EXIF time
             var taken = DateTime.Now.AddMinutes(-30);
@@ -89,6 +89,7 @@ namespace BraneNix.Tests
             var shot2 = DiaryFiles.Shot(taken.AddMinutes(5));
             h.Answer(shot1, shot2, "");
             h.Tap(list.Camera);
+            DiaryFiles.WaitFor(() => DiaryFiles.Photos(account.UserId).Count == 2);
             var photos = DiaryFiles.Photos(account.UserId);
             Assert.Equal(2, photos.Count);
             Assert.Equal(new[] { taken.ToString("yyyy-MM-dd HH:mm:ss"), taken.AddMinutes(5).ToString("yyyy-MM-dd HH:mm:ss") },
@@ -118,6 +119,7 @@ namespace BraneNix.Tests
             var taken = DateTime.Now.AddMinutes(-30);
             h.Answer(DiaryFiles.Shot(taken), DiaryFiles.Shot(taken.AddMinutes(1)), "");
             h.Tap(list.Camera);
+            DiaryFiles.WaitFor(() => DiaryFiles.Photos(account.UserId).Count == 2);
             var shots = DiaryFiles.Photos(account.UserId).OrderBy(p => p.CreatedTime).Select(p => p.PhotoId).ToList();
             Assert.Equal(2, shots.Count);
 
@@ -167,10 +169,12 @@ namespace BraneNix.Tests
                 Assert.All(db.TblPhoto.Where(p => p.UserId == account.UserId), p => Assert.True(p.IsAssigned));
             }
             DiaryFiles.WaitFor(() => h.Page is DiaryPreview);
-            h.OnMain(() => h.Page.Navigation.PopAsync());
+            DiaryFiles.Back(h);
             list = h.ViewModel<DiaryListViewModel>();
             h.Tap(list.RedoCommand);
-            var item = list.GalleryBlockList.SelectMany(b => b).Single();
+            var items = list.GalleryBlockList.SelectMany(b => b).ToList();
+            Assert.True(items.Count == 1, string.Join("; ", items.Select(g => g.Type + " " + g.DiaryId + " " + g.PhotoId + " " + g.Timestamp)));
+            var item = items.Single();
             Assert.Equal(create.DiaryData.DiaryId, item.DiaryId);
             Assert.Equal(ActionType.Catch, item.ActionType);
 
@@ -185,19 +189,32 @@ namespace BraneNix.Tests
         }
 
         [Fact]
-        public void SaveWithoutTheAnimalWarnsAndStoresNothing()
+        public void SaveThatTheChecksRefuseWarnsAndStoresNothing()
         {
             using var h = AppHarness.StartServer();
             var account = h.ServerAccount("hunter@example.com", "Passw0rd!");
-            DiaryFiles.Start(h, account);
-            var create = DiaryFiles.OpenCreate(h, h.ViewModel<DiaryListViewModel>(), ActionType.Discover);
+            DiaryFiles.Start(h, account, () => DiaryFiles.Diary(account.UserId, ActionType.Catch, DateTime.Today, "先の捕獲"));
+            var stored = DiaryFiles.Diaries(account.UserId).Single();
+            var usedCode = new HgContext(Config.ConnectionString).TblDiaryCatch.Single().QRCode;
 
+            // A catch whose animal picker holds no choice
+            var create = DiaryFiles.OpenCreate(h, h.ViewModel<DiaryListViewModel>(), ActionType.Catch);
+            h.OnMain(() => create.SelectedAnimalType = default);
             h.Tap(create.Save);
-
             Assert.Contains("[Toast] 「鳥獣種類」が、未設定です。", h.Log.ToString());
             Assert.IsType<DiaryCreate>(h.Page);
-            using var db = new HgContext(Config.ConnectionString);
-            Assert.Empty(db.TblDiary.ToList());
+            Assert.Equal(new[] { stored }, DiaryFiles.Diaries(account.UserId));
+
+            // A catch with a code another entry carries
+            h.OnMain(() =>
+            {
+                create.SelectedAnimalType = create.AnimalTypeList[0];
+                create.DiaryData.Catch.QRCode = usedCode;
+            });
+            h.Tap(create.Save);
+            Assert.Contains("[Toast] 指定のQRコードは、既に使用されています。", h.Log.ToString());
+            Assert.IsType<DiaryCreate>(h.Page);
+            Assert.Equal(new[] { stored }, DiaryFiles.Diaries(account.UserId));
         }
 
         [Fact]
@@ -273,6 +290,16 @@ namespace BraneNix.Tests
             return path;
         }
 
+        /// <summary>The page's back, through its own navigation service as Prism's back button.</summary>
+        public static void Back(AppHarness h)
+        {
+            var nav = (Prism.Navigation.INavigationService)typeof(ViewModelBase)
+                .GetProperty("NavigationService", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .GetValue(h.Page.BindingContext);
+            MainLoop.Invoke(() => nav.GoBackAsync());
+            h.Idle();
+        }
+
         /// <summary>DiaryCreate opened from the list with the type chosen in the dialog.</summary>
         public static DiaryCreateViewModel OpenCreate(AppHarness h, DiaryListViewModel List, ActionType Type)
         {
@@ -294,6 +321,12 @@ namespace BraneNix.Tests
             using var image = SixLabors.ImageSharp.Image.LoadPixelData<Bgra32>(pixels.Pixels, pixels.Width, pixels.Height);
             image.SaveAsPng(path);
             return path;
+        }
+
+        public static List<Guid> Diaries(Guid UserId)
+        {
+            using var db = new HgContext(Config.ConnectionString);
+            return db.TblDiary.Where(d => d.UserId == UserId && d.DeletedTime == null).Select(d => d.DiaryId).ToList();
         }
 
         public static List<TblPhoto> Photos(Guid UserId)
