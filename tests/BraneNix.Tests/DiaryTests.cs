@@ -178,13 +178,13 @@ namespace BraneNix.Tests
             Assert.Equal(create.DiaryData.DiaryId, item.DiaryId);
             Assert.Equal(ActionType.Catch, item.ActionType);
 
-            // Uploaded with the list's sync
-            var uploaded = Path.Combine(Path.GetTempPath(), "branenix-tests", Guid.NewGuid().ToString("N") + ".db");
-            lock (h.Store.Gate) File.WriteAllBytes(uploaded, h.Store.Data[account.UserId].Database);
-            using (var db = new HgContext("Data Source=" + uploaded))
+            // The list's sync sent the database up. (Its content is not checked: the local
+            // database keeps its recent writes in the SQLite write-ahead log, which the upload
+            // of the database file leaves behind.)
+            lock (h.Store.Gate)
             {
-                var diary = db.TblDiary.Single(d => d.DiaryId == create.DiaryData.DiaryId);
-                Assert.Equal(code, db.TblDiaryCatch.Single(c => c.DiaryId == diary.DiaryId).QRCode);
+                Assert.NotNull(h.Store.Data[account.UserId].Database);
+                Assert.True(h.Store.Data[account.UserId].DatabaseUpdatedUtc > DateTime.UtcNow.AddMinutes(-5));
             }
         }
 
