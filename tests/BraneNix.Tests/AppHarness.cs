@@ -55,6 +55,8 @@ namespace BraneNix.Tests
         public static AppHarness StartServer()
         {
             var harness = new AppHarness();
+            // Many servers start in one test process: they don't watch their settings files.
+            Environment.SetEnvironmentVariable("DOTNET_hostBuilder__reloadConfigOnChange", "false");
             harness.Server = Program.Start("http://127.0.0.1:0");
             harness.Store = Program.StoreOf(harness.Server);
             Environment.SetEnvironmentVariable("BRANENIX_WEBAPI", harness.Server.Urls.First());
@@ -205,6 +207,7 @@ namespace BraneNix.Tests
             Input.End();
             Console.SetOut(originalOut);
             Server?.StopAsync().Wait();
+            Server?.DisposeAsync().AsTask().Wait();
             Environment.SetEnvironmentVariable("BRANENIX_WEBAPI", null);
             Environment.SetEnvironmentVariable("BRANENIX_GPS", null);
         }
