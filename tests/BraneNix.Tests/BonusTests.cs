@@ -255,7 +255,7 @@ namespace BraneNix.Tests
             h.OnMain(() => { reject.SelectedRequestStatus = "差し戻し"; reject.Message = "頭数を確認してください"; });
             h.Answer("OK", "OK");
             h.Tap(reject.RequestReject);
-            Assert.Equal(BonusRequestStatus.Return, sent.Status);
+            Assert.True(SyncDevice.WaitFor(() => sent.Status == BonusRequestStatus.Return, 20));
             Assert.Equal("頭数を確認してください", sent.Message);
 
             // Back on the member's phone: the returned request shows its message and can be re-applied.
