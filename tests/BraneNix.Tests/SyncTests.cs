@@ -159,5 +159,25 @@ namespace BraneNix.Tests
             Assert.Equal(photoId, db.TblPhoto.Single(p => p.UserId == account.UserId).PhotoId);
             Assert.Contains(photoId.ToString(), db.TblDiary.Single(d => d.DiaryId == diaryId).PhotoIdList);
         }
+
+        [Fact]
+        public void WithTheServerStoppedTheSyncSaysSoAndChangesNothing()
+        {
+            using var h = AppHarness.StartServer();
+            var account = SyncDevice.AssignedMember(h, "hunter@example.com");
+            SyncDevice.AssignedLocally(h, account);
+            h.StartApp();
+            Assert.IsType<BraneNix.MobileApp.Views.DiaryList>(h.Page);
+            var (diaryId, photoId) = SyncDevice.Entry(account.UserId, "猪 一頭");
+
+            h.Server.StopAsync().Wait();
+            h.Answer("OK");
+            h.Tap(h.ViewModel<BraneNix.MobileApp.ViewModels.DiaryListViewModel>().RedoCommand);
+
+            Assert.True(SyncDevice.WaitFor(() => h.Log.ToString().Contains("データ同期が出来ませんでした"), 20));
+            Assert.Contains(diaryId, h.Local.CurrentUserRoleInInfo.DiaryUpdateList);
+            Assert.True(new ImageManager(Config.UserFilePath(account.UserId)).PhotoFileInfo(photoId).Exists);
+            Assert.DoesNotContain("猪 一頭", SyncDevice.ServerMemos(h, account.UserId));
+        }
     }
 }
