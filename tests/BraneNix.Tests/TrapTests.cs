@@ -144,5 +144,45 @@ namespace BraneNix.Tests
             var item = works.WorkDiaryBlockData.Single().WorkDiaryItem;
             Assert.Equal("異常なし", item.Memo);
         }
+
+        [Fact]
+        public void LinkedUserSeesTheSharedSetTrapInDiarySetTrapSelect()
+        {
+            using var h = AppHarness.StartServer();
+            var org = new BraneNixServer.Organization { OrganizationId = Guid.NewGuid(), Name = "北麓わな班", Type = 1, CreatedTime = DateTime.UtcNow };
+            lock (h.Store.Gate) h.Store.Organizations.Add(org);
+            BraneNixServer.Account Assigned(string Email)
+            {
+                var account = h.ServerAccount(Email, "Passw0rd!");
+                lock (h.Store.Gate) h.Store.Members.Add(new BraneNixServer.Member { OrganizationId = org.OrganizationId, UserId = account.UserId, RoleFlg = (byte)MemberRoleType.Assign, CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow });
+                h.LoggedInLocally(account);
+                var role = h.Local.CurrentUserRoleInInfo;
+                role.UserRole = (byte)MemberRoleType.Assign;
+                h.Local.CurrentUserRoleInInfo = role;
+                return account;
+            }
+
+            // The first hunter shares his set trap with the group from its preview.
+            var first = Assigned("first@example.com");
+            var setTrap = Diaries.SetTrap(first.UserId, Diaries.Photo(first.UserId, DateTime.Now.AddMinutes(-30)));
+            Diaries.Start(h);
+            var preview = Diaries.OpenPreview(h, setTrap);
+            h.Answer("y", "OK");
+            h.Tap(preview.TrapLink);
+            Assert.True((bool)h.Store.SetTraps[setTrap.DiaryId]["IsLink"]);
+
+            // The second hunter, on his own phone, picks a trap for his catch.
+            h.NewDevice();
+            var second = Assigned("second@example.com");
+            var catchDiary = Diaries.Catch(second.UserId, Diaries.Photo(second.UserId, DateTime.Now.AddMinutes(-10)));
+            Diaries.Start(h);
+            var catchPreview = Diaries.OpenPreview(h, catchDiary);
+            h.Tap(catchPreview.WorkDiaryCopy);
+            var select = h.ViewModel<DiarySetTrapSelectViewModel>();
+            Assert.NotNull(select);
+            h.Tap(select.RedoCommand);
+
+            Assert.Contains(h.ViewModel<DiarySetTrapSelectViewModel>().SetTrapGalleryBlockData, b => b.TrapGalleryItem.DiaryId == setTrap.DiaryId && b.TrapGalleryItem.UserId == first.UserId);
+        }
     }
 }
