@@ -104,16 +104,6 @@ namespace BraneNix.MobileApp.ViewModels
         /// <summary>
         /// The hardware back button leads to the diary list, the app's home.
         /// </summary>
-        public async Task GoBackDiary()
-        {
-            if (isExec) { return; }
-            isExec = true;
-            try
-            {
-                await Nav.NavigateAsync("/Master/NavigationPage/DiaryList");
-            }
-            catch { }
-            isExec = false;
-        }
+        public Task GoBackDiary() => NavigateExec("/Master/NavigationPage/DiaryList");
     }
 }
