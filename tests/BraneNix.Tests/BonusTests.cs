@@ -27,16 +27,12 @@ namespace BraneNix.Tests
             lock (h.Store.Gate) h.Store.Members.Add(new Member { OrganizationId = Org, UserId = a.UserId, RoleFlg = (byte)role, CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow });
         }
 
-        /// <summary>The member logged in on this device, as Login leaves it (with the device id it stores).</summary>
+        /// <summary>The member logged in on this device, as Login leaves it.</summary>
         public static Account Member(AppHarness h, string email, MemberRoleType role)
         {
             var a = h.ServerAccount(email, "Passw0rd!");
             Join(h, a, role);
             h.LoggedInLocally(a);
-            var local = h.Local;
-            var info = local.CurrentUserInInfo;
-            info.DeviceID = h.DeviceId;
-            local.CurrentUserInInfo = info;
             return a;
         }
 

@@ -29,7 +29,7 @@ namespace BraneNix.Tests
             var first = Diaries.Photo(account.UserId, DateTime.Now.AddMinutes(-30));
             var added = Diaries.Photo(account.UserId, DateTime.Now.AddMinutes(-20));
             var diary = Diaries.Catch(account.UserId, first);
-            Diaries.Start(h);
+            h.StartApp();
 
             var preview = Diaries.OpenPreview(h, diary);
             Assert.Equal("狩猟", preview.CatchIntent);
@@ -74,7 +74,7 @@ namespace BraneNix.Tests
             var account = h.ServerAccount("hunter@example.com", "Passw0rd!");
             h.LoggedInLocally(account);
             var diary = Diaries.Catch(account.UserId, Diaries.Photo(account.UserId, DateTime.Now.AddMinutes(-30)));
-            Diaries.Start(h);
+            h.StartApp();
             var preview = Diaries.OpenPreview(h, diary);
             h.Tap(preview.DiaryEdit);
             var edit = h.ViewModel<DiaryEditViewModel>();
@@ -103,7 +103,7 @@ namespace BraneNix.Tests
             var a = Diaries.Photo(account.UserId, DateTime.Now.AddMinutes(-30));
             var b = Diaries.Photo(account.UserId, DateTime.Now.AddMinutes(-20));
             var diary = Diaries.Catch(account.UserId, first);
-            Diaries.Start(h);
+            h.StartApp();
             var preview = Diaries.OpenPreview(h, diary);
             h.Tap(preview.DiaryEdit);
             var edit = h.ViewModel<DiaryEditViewModel>();
@@ -137,7 +137,7 @@ namespace BraneNix.Tests
             var account = h.ServerAccount("hunter@example.com", "Passw0rd!");
             h.LoggedInLocally(account);
             var diary = Diaries.SetTrap(account.UserId, Diaries.Photo(account.UserId, DateTime.Now.AddMinutes(-30)));
-            Diaries.Start(h);
+            h.StartApp();
             // Joined a group after the start: the role the app keeps says so.
             var org = new BraneNixServer.Organization { OrganizationId = Guid.NewGuid(), Name = "北麓わな班", Type = 1, CreatedTime = DateTime.UtcNow };
             var member = new BraneNixServer.Member { OrganizationId = org.OrganizationId, UserId = account.UserId, RoleFlg = (byte)MemberRoleType.Wating, CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow };
@@ -190,7 +190,7 @@ namespace BraneNix.Tests
             var account = h.ServerAccount("hunter@example.com", "Passw0rd!");
             h.LoggedInLocally(account);
             var diary = Diaries.Catch(account.UserId, Diaries.Photo(account.UserId, DateTime.Now.AddMinutes(-30)));
-            Diaries.Start(h);
+            h.StartApp();
 
             // Not in any group with a request route: told so and sent back.
             h.Answer("OK");
@@ -216,16 +216,6 @@ namespace BraneNix.Tests
     static class Diaries
     {
         static readonly string Jpeg = Path.Combine(AppContext.BaseDirectory, "photo.jpg");
-
-        /// <summary>Starts the app once the server has answered a first request (a cold server can miss the start's usage check).</summary>
-        public static void Start(AppHarness h)
-        {
-            using (var client = new System.Net.Http.HttpClient())
-            {
-                client.PostAsync(h.Server.Urls.First() + "/Organization/List", new System.Net.Http.StringContent("{}")).Wait();
-            }
-            h.StartApp();
-        }
 
         public static Guid Photo(Guid UserId, DateTime Taken)
         {

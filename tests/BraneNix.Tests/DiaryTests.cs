@@ -237,24 +237,12 @@ namespace BraneNix.Tests
     /// <summary>Diary entries, shots and codes made for the tests.</summary>
     static class DiaryFiles
     {
-        /// <summary>
-        /// The user logged in on the device, with what Seed stores, and the app started. The first
-        /// start in a process can run out of time on its device check and land on Login: the same
-        /// user starts again on a fresh device.
-        /// </summary>
+        /// <summary>The user logged in on the device, with what Seed stores, and the app started.</summary>
         public static void Start(AppHarness h, BraneNixServer.Account Account, Action Seed = null)
         {
             h.LoggedInLocally(Account);
             Seed?.Invoke();
             h.StartApp();
-            if (h.Page is Login)
-            {
-                h.NewDevice();
-                Account.DeviceId = h.DeviceId;
-                h.LoggedInLocally(Account);
-                Seed?.Invoke();
-                h.StartApp();
-            }
         }
 
         public static DiaryModel Diary(Guid UserId, ActionType Type, DateTime Date, string Memo)

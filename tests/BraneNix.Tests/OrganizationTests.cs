@@ -34,7 +34,7 @@ namespace BraneNix.Tests
             var leader = h.ServerAccount("leader@example.com", "Passw0rd!", OnThisDevice: false);
             h.Store.SetMemberRole(Town, leader.UserId, MemberRoleType.Leader);
             var user = h.ServerAccount("hunter@example.com", "Passw0rd!");
-            LoggedIn(h, user);
+            h.LoggedInLocally(user);
             h.StartApp();
 
             Assert.True(h.Navigate("/Master/NavigationPage/Sett"));
@@ -87,7 +87,7 @@ namespace BraneNix.Tests
         {
             using var h = AppHarness.StartServer();
             var user = h.ServerAccount("hunter@example.com", "Passw0rd!");
-            LoggedIn(h, user);
+            h.LoggedInLocally(user);
             h.StartApp();
             Assert.True(h.Navigate("/Master/NavigationPage/DiaryList"));
             h.Tap(MasterOf(h).MenuTeam);
@@ -108,7 +108,7 @@ namespace BraneNix.Tests
         {
             using var h = AppHarness.StartServer();
             var user = h.ServerAccount("hunter@example.com", "Passw0rd!");
-            LoggedIn(h, user);
+            h.LoggedInLocally(user);
             h.StartApp();
             Assert.True(h.Navigate("/Master/NavigationPage/DiaryList/QRScanPage"));
             var scan = h.ViewModel<QRScanPageViewModel>();
@@ -155,7 +155,7 @@ namespace BraneNix.Tests
             h.Store.SetMemberRole(Town, leader.UserId, MemberRoleType.Leader);
             h.Store.SetMemberRole(Town, member.UserId, MemberRoleType.Assign);
             foreach (var n in h.Store.Notices) n.ReadBy.Add(member.UserId);
-            LoggedIn(h, leader);
+            h.LoggedInLocally(leader);
             h.StartApp();
 
             var team = new Prism.Navigation.NavigationParameters { { "TeamParam", new TeamModel { TeamId = Town } } };
@@ -216,7 +216,7 @@ namespace BraneNix.Tests
             h.Store.SetMemberRole(Town, member.UserId, MemberRoleType.Assign);
             var notice = new Notice { GroupId = Town, Timestamp = DateTime.UtcNow.AddMinutes(-5), MessageFrom = leader.UserId, Title = "猟期のお知らせ", Body = "11月15日から猟期です。" };
             lock (h.Store.Gate) h.Store.Notices.Add(notice);
-            LoggedIn(h, member);
+            h.LoggedInLocally(member);
             h.StartApp();
 
             Assert.True(h.Navigate("/Master/NavigationPage/DiaryList"));
@@ -271,16 +271,6 @@ namespace BraneNix.Tests
             Assert.False((await team.HasNew(member.UserId, Town, null)));
             Assert.True((await org.HasNewWhithAdmin(member.UserId)));
             Assert.False((await org.HasNew(member.UserId, null)));
-        }
-
-        /// <summary>What a login leaves on the device, with the device id the server gave it (read before the activity has its content resolver).</summary>
-        static void LoggedIn(AppHarness h, Account Account)
-        {
-            h.LoggedInLocally(Account);
-            var local = h.Local;
-            var user = local.CurrentUserInInfo;
-            user.DeviceID = h.DeviceId;
-            local.CurrentUserInInfo = user;
         }
 
         /// <summary>The back button: the page's own navigation service goes back.</summary>

@@ -27,11 +27,6 @@ namespace BraneNix.Tests
             var h = AppHarness.StartServer();
             Account = h.ServerAccount(Email, "Passw0rd!");
             h.LoggedInLocally(Account);
-            // A login also keeps the device id, which the first device check of a start sends
-            // (the platform's id is read only once the activity is created).
-            var user = h.Local.CurrentUserInInfo;
-            user.DeviceID = h.DeviceId;
-            h.Local.CurrentUserInInfo = user;
             h.StartApp();
             Assert.IsType<DiaryList>(h.Page);
             return h;
@@ -165,7 +160,7 @@ namespace BraneNix.Tests
             // The first hunter shares his set trap with the group from its preview.
             var first = Assigned("first@example.com");
             var setTrap = Diaries.SetTrap(first.UserId, Diaries.Photo(first.UserId, DateTime.Now.AddMinutes(-30)));
-            Diaries.Start(h);
+            h.StartApp();
             var preview = Diaries.OpenPreview(h, setTrap);
             h.Answer("y", "OK");
             h.Tap(preview.TrapLink);
@@ -175,7 +170,7 @@ namespace BraneNix.Tests
             h.NewDevice();
             var second = Assigned("second@example.com");
             var catchDiary = Diaries.Catch(second.UserId, Diaries.Photo(second.UserId, DateTime.Now.AddMinutes(-10)));
-            Diaries.Start(h);
+            h.StartApp();
             var catchPreview = Diaries.OpenPreview(h, catchDiary);
             h.Tap(catchPreview.WorkDiaryCopy);
             var select = h.ViewModel<DiarySetTrapSelectViewModel>();
