@@ -136,7 +136,8 @@ namespace BraneNix.Tests
         /// <summary>Starts the app, with a link when given (e.g. "/reguser/key=...").</summary>
         public void StartApp(string Data = null)
         {
-            Console.SetIn(Input);
+            // Set once: the app's reader of the first start goes on reading it.
+            if (Activity == null) Console.SetIn(Input);
             Console.SetOut(TextWriter.Synchronized(new TeeWriter(Log, originalOut)));
             App.reDirectFlg = false;
             Activity = AndroidHostRunner.Start(() => new MainActivity(), Data);

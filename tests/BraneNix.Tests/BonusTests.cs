@@ -223,28 +223,61 @@ namespace BraneNix.Tests
             Assert.Equal("ERR:QRコードが、既に使用されています。", check.SerialNo);
         }
         [Fact]
-        public void LeaderReturnsAMemberRequestWithAMessage()
+        public void LeaderPassesARequestAfterAMatchingQrCheckAndReturnsAnotherWithAMessage()
         {
+            const string QR2 = "HNT123456789013GO";
             using var h = AppHarness.StartServer();
             var member = Bonus.Member(h, "member@example.com", MemberRoleType.Assign);
             h.StartApp();
-            var diary = Bonus.Catch(member.UserId, QR);
-            var page = Bonus.OpenEnquete(h, diary.DiaryId);
-            Bonus.Type(h, Bonus.Find<Entry>(page.EnqList[0], "Input_03Value"), "1");
-            h.Tap(((RequestEnqueteViewModel)page.BindingContext).RequestSend);
-            Bonus.Close(h, d => ((RequestPassedDialog)d).DialogClose);
-            var sent = Assert.Single(h.Store.Requests);
+            foreach (var code in new[] { QR, QR2 })
+            {
+                var page = Bonus.OpenEnquete(h, Bonus.Catch(member.UserId, code).DiaryId);
+                Bonus.Type(h, Bonus.Find<Entry>(page.EnqList[0], "Input_03Value"), "1");
+                h.Tap(((RequestEnqueteViewModel)page.BindingContext).RequestSend);
+                Bonus.Close(h, d => ((RequestPassedDialog)d).DialogClose);
+            }
+            var passed = h.Store.Requests.Single(r => r.QRCode == QR);
+            var sent = h.Store.Requests.Single(r => r.QRCode == QR2);
             var memberPhone = h.DataFolder;
 
             h.NewDevice();
             Bonus.Member(h, "leader@example.com", MemberRoleType.Leader);
             h.StartApp();
-            Assert.True(h.Navigate("/Master/NavigationPage/RequestList"));
+            Assert.True(h.Navigate("/Master/NavigationPage/LeaderMenu"));
+            var menu = h.ViewModel<LeaderMenuViewModel>();
+            Assert.True(menu.HasNew);
+            h.Tap(menu.RequestList);
             var list = h.ViewModel<RequestListViewModel>();
-            var row = Assert.Single(list.RequestList);
-            h.Tap(list.CellTap, row);
+            Assert.Equal(2, list.RequestList.Count);
+
+            // The sample's code is read in RequestPreview: another code is reported and passes nothing.
+            void Scan(string code, string reported)
+            {
+                int before = h.Log.ToString().Split(reported).Length;
+                h.Answer(DiaryFiles.Qr(code), "OK", "OK");
+                h.Tap(h.ViewModel<RequestPreviewViewModel>().QRCodeRead);
+                Assert.True(SyncDevice.WaitFor(() => h.Log.ToString().Split(reported).Length > before, 20), reported);
+            }
+            h.Tap(list.CellTap, list.RequestList.Single(r => r.RequestId == passed.RequestId));
+            Scan(QR2, "検体のQRコードが一致しません。");
+            Assert.Equal(BonusRequestStatus.FirstWaiting, passed.Status);
+            Scan(QR, "検体のQRコードが一致しました。");
             var preview = h.ViewModel<RequestPreviewViewModel>();
-            Assert.Equal(QR, preview.QRCode);
+            h.Tap(preview.PassRequest);
+            var pass = h.ViewModel<RequestRejectViewModel>();
+            Assert.False(pass.isReject);
+            h.OnMain(() => pass.SampleCheck = true);
+            h.Answer("OK", "OK");
+            h.Tap(pass.RequestReject);
+            Assert.True(SyncDevice.WaitFor(() => passed.Status == BonusRequestStatus.FinelWating, 20));
+            Assert.NotNull(passed.SampleCheckedDate);
+            Assert.Equal(BonusRequestStatus.FirstWaiting, sent.Status);
+
+            Assert.True(h.Navigate("/Master/NavigationPage/RequestList"));
+            list = h.ViewModel<RequestListViewModel>();
+            h.Tap(list.CellTap, list.RequestList.Single(r => r.RequestId == sent.RequestId));
+            preview = h.ViewModel<RequestPreviewViewModel>();
+            Assert.Equal(QR2, preview.QRCode);
             Assert.Contains(h.Store.Accounts.Single(a => a.Email == "leader@example.com").UserId, sent.ReadBy);
             h.Tap(preview.RequestReject);
             var reject = h.ViewModel<RequestRejectViewModel>();
@@ -258,7 +291,7 @@ namespace BraneNix.Tests
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", memberPhone);
             h.StartApp();
             Assert.True(h.Navigate("/Master/NavigationPage/RequestMenu/MyRequestList"));
-            var mine = Assert.Single(h.ViewModel<MyRequestListViewModel>().ViewList);
+            var mine = h.ViewModel<MyRequestListViewModel>().ViewList.Single(r => r.Status == (int)BonusRequestStatus.Return);
             h.Tap(h.ViewModel<MyRequestListViewModel>().CellTap, mine);
             var myPreview = h.ViewModel<MyRequestPreviewViewModel>();
             Assert.Equal("頭数を確認してください", myPreview.MyRequestData.Message);

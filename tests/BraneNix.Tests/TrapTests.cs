@@ -17,7 +17,7 @@ namespace BraneNix.Tests
 {
     /// <summary>
     /// Jobs "Traps" (TrapEdit, TrapList, TrapPreview) and "Set traps and their work diaries"
-    /// (DiaryCreate, DiarySetTrapList, SetTrapPreview, WorkDiaryList, DiarySetTrapSelect).
+    /// (DiaryCreate, DiarySetTrapList, the set trap's DiaryPreview, WorkDiaryList, DiarySetTrapSelect).
     /// </summary>
     [Collection("Device")]
     public class TrapTests
@@ -95,7 +95,7 @@ namespace BraneNix.Tests
         }
 
         [Fact]
-        public void TrapSetInDiaryCreateShowsOnDiarySetTrapListAndTakesAWorkDiaryEntry()
+        public void TrapSetInDiaryCreateShowsOnDiarySetTrapListTakesAWorkDiaryEntryAndLeavesItWhenRemoved()
         {
             using var h = LoggedIn(out var account);
             var diary = DiaryModel.Create(account.UserId);
@@ -138,6 +138,21 @@ namespace BraneNix.Tests
             works = h.ViewModel<WorkDiaryListViewModel>();
             var item = works.WorkDiaryBlockData.Single().WorkDiaryItem;
             Assert.Equal("異常なし", item.Memo);
+
+            // The set trap's preview (DiaryPreview from the list) removes it: the list of set traps no longer shows it.
+            Assert.True(h.Navigate("/Master/NavigationPage/DiarySetTrapList"));
+            list = h.ViewModel<DiarySetTrapListViewModel>();
+            h.Tap(list.GoDetailCommand, list.SetTrapGalleryBlockData.Single());
+            var preview = h.ViewModel<DiaryPreviewViewModel>();
+            Assert.Equal("SetTrapPreview", preview.FromView);
+            h.Answer("OK", "OK");
+            h.Tap(preview.SetRemoveTrap);
+            Assert.True(preview.IsRemoved);
+            Assert.True(h.Navigate("/Master/NavigationPage/DiarySetTrapList"));
+            list = h.ViewModel<DiarySetTrapListViewModel>();
+            Assert.Empty(list.SetTrapGalleryBlockData);
+            h.OnMain(() => list.SelectedTrapStatus = list.TrapStatusList.Single(s => s.Key == 2));
+            Assert.Equal("沢の入口", list.SetTrapGalleryBlockData.Single().TrapGalleryItem.SetupLocationName);
         }
 
         [Fact]

@@ -444,6 +444,13 @@ namespace BraneNix.MobileApp.ViewModels
                             await Nav.GoBackAsync(prm);
                         }
                     }
+                    // QRScanPage hands back the code read from the sample; it is checked against
+                    // the catch's code.
+                    if (parameters.ContainsKey("QRCode"))
+                    {
+                        string message = (string)parameters["QRCode"] == QRCode ? "検体のQRコードが一致しました。" : "検体のQRコードが一致しません。";
+                        await Dialog.DisplayAlertAsync("QRコード確認", message, "OK");
+                    }
                 }
             }
             // isNotOperation is cleared on every navigation to this page. That includes Back,
