@@ -138,6 +138,8 @@ namespace BraneNix.Tests
             works = h.ViewModel<WorkDiaryListViewModel>();
             var item = works.WorkDiaryBlockData.Single().WorkDiaryItem;
             Assert.Equal("異常なし", item.Memo);
+            h.Tap(works.GoDetailCommand, works.WorkDiaryBlockData.Single());
+            Assert.Equal(item.DiaryId, h.ViewModel<DiaryPreviewViewModel>().DiaryData.DiaryId);
 
             // The set trap's preview (DiaryPreview from the list) removes it: the list of set traps no longer shows it.
             Assert.True(h.Navigate("/Master/NavigationPage/DiarySetTrapList"));
