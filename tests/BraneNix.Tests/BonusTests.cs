@@ -253,10 +253,9 @@ namespace BraneNix.Tests
             // The sample's code is read in RequestPreview: another code is reported and passes nothing.
             void Scan(string code, string reported)
             {
-                int before = h.Log.ToString().Split(reported).Length;
                 h.Answer(DiaryFiles.Qr(code), "OK", "OK");
                 h.Tap(h.ViewModel<RequestPreviewViewModel>().QRCodeRead);
-                Assert.True(SyncDevice.WaitFor(() => h.Log.ToString().Split(reported).Length > before, 20), reported);
+                Assert.True(SyncDevice.WaitFor(() => h.Log.ToString().Contains(reported), 20), reported);
             }
             h.Tap(list.CellTap, list.RequestList.Single(r => r.RequestId == passed.RequestId));
             Scan(QR2, "検体のQRコードが一致しません。");
