@@ -261,8 +261,9 @@ namespace BraneNix.Tests
             Scan(QR2, "検体のQRコードが一致しません。");
             Assert.Equal(BonusRequestStatus.FirstWaiting, passed.Status);
             Scan(QR, "検体のQRコードが一致しました。");
-            var preview = h.ViewModel<RequestPreviewViewModel>();
-            h.Tap(preview.PassRequest);
+            var approve = MainLoop.Invoke(() => Bonus.All<Button>(h.Page).Single(b => b.Text == "承認"));
+            Assert.True(MainLoop.Invoke(() => approve.IsVisible));
+            h.Tap(approve.Command);
             var pass = h.ViewModel<RequestRejectViewModel>();
             Assert.False(pass.isReject);
             h.OnMain(() => pass.SampleCheck = true);
@@ -275,7 +276,7 @@ namespace BraneNix.Tests
             Assert.True(h.Navigate("/Master/NavigationPage/RequestList"));
             list = h.ViewModel<RequestListViewModel>();
             h.Tap(list.CellTap, list.RequestList.Single(r => r.RequestId == sent.RequestId));
-            preview = h.ViewModel<RequestPreviewViewModel>();
+            var preview = h.ViewModel<RequestPreviewViewModel>();
             Assert.Equal(QR2, preview.QRCode);
             Assert.Contains(h.Store.Accounts.Single(a => a.Email == "leader@example.com").UserId, sent.ReadBy);
             h.Tap(preview.RequestReject);

@@ -359,13 +359,13 @@ namespace BraneNix.MobileApp.ViewModels
                     }
 
                 }
-                // Status 1 means the request is still unread at the moment the screen opens, so
-                // the waiting state is set from the value loaded here, before the mark-read call
-                // further down changes it on the server.
+                // Status 1 means the request waits for the leader's first approval: only then is
+                // the approve button shown. The mark-read call further down changes the leader's
+                // read state, not the status.
                 isWaiting = false;
                 if (RequestData.Status==1)
                 {
-                    //画面起動時ステータスが申請中（未読）の場合は保護申請不可
+                    //画面起動時ステータスが申請中の場合は承認可
                     isWaiting = true;
                 }
                 //写真ファイル一覧取得初期化＆写真表示コントロール領域初期化
