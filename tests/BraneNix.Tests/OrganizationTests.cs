@@ -147,7 +147,7 @@ namespace BraneNix.Tests
         }
 
         [Fact]
-        public void LeaderSendsANoticeAMemberReadsIt()
+        public void LeaderSendsANoticeFromTheLeaderMenuAMemberReadsIt()
         {
             using var h = AppHarness.StartServer();
             var leader = h.ServerAccount("leader@example.com", "Passw0rd!");
@@ -158,9 +158,19 @@ namespace BraneNix.Tests
             h.LoggedInLocally(leader);
             h.StartApp();
 
-            var team = new Prism.Navigation.NavigationParameters { { "TeamParam", new TeamModel { TeamId = Town } } };
-            Assert.True(h.Navigate("/Master/NavigationPage/DiaryList/NotificationSend", team));
+            // Master → 申請 (the organization terms agreed on the way) → リーダーメニュー → お知らせ配信.
+            Assert.True(h.Navigate("/Master/NavigationPage/DiaryList"));
+            h.Tap(MasterOf(h).MenuOpen);
+            var request = MainLoop.Invoke(() => Bonus.All<Button>(((Master)Application.Current.MainPage).Master).Single(b => b.Text == "申請"));
+            Assert.True(MainLoop.Invoke(() => ((View)request.Parent).IsVisible));
+            h.Tap(request.Command);
+            h.Tap(h.ViewModel<AgreeOrganizCheckViewModel>().OKTap);
+            Assert.IsType<RequestMenu>(h.Page);
+            h.Tap(MenuEntry(h, "リーダーメニュー"));
+            Assert.IsType<LeaderMenu>(h.Page);
+            h.Tap(MenuEntry(h, "お知らせ配信"));
             var send = h.ViewModel<NotificationSendViewModel>();
+            Assert.Equal((Town, "サンプル町猟友会"), (send.SelectedTeam.TeamId, send.SelectedTeam.TeamName));
             h.OnMain(() => { send.Form.Title = ""; send.Form.Body = "明日は一斉見回りです。"; });
             h.Tap(send.Send);
             Assert.Contains("【件名】入力してください", h.Log.ToString());
@@ -170,11 +180,11 @@ namespace BraneNix.Tests
             h.OnMain(() => send.Form.Title = "見回りのお知らせ");
             h.Answer("OK");
             h.Tap(send.Send);
-            Assert.IsType<DiaryList>(h.Page);
+            Assert.IsType<LeaderMenu>(h.Page);
             var notice = h.Store.Notices.Single(n => n.GroupId == Town);
             Assert.Equal(("見回りのお知らせ", "明日は一斉見回りです。", leader.UserId), (notice.Title, notice.Body, notice.MessageFrom));
 
-            // The member, on this phone now.
+            // The member, on this phone now, opens it from the Master's お知らせ.
             lock (h.Store.Gate) { leader.DeviceId = "another-device"; member.DeviceId = h.DeviceId; }
             var local = h.Local;
             local.CurrentLoggedInInfo = new BraneNix.Lib.Client.Auth.LoginSettings { UserId = member.UserId, Email = member.Email, Nickname = member.Nickname, Realname = member.RealName };
@@ -186,24 +196,23 @@ namespace BraneNix.Tests
             var master = MasterOf(h);
             h.Tap(master.MenuOpen);
             Assert.True(master.HasNewInfo);
+            h.Tap(master.NotificationListView);
+            var list = h.ViewModel<NotifiWhithAdminListViewModel>();
+            var row = list.FromNotifiList.Single(n => n.Title == "見回りのお知らせ");
+            Assert.True(row.IsNew);
+            h.Tap(list.Preview, row);
+            Assert.Equal("明日は一斉見回りです。", h.ViewModel<NotifiIndividualPreviewViewModel>().Form.Body);
+            Assert.Contains(member.UserId, notice.ReadBy);
+            Assert.False(row.IsNew);
+
+            // The team's own list shows it read, and opens it.
             Assert.True(h.Navigate("/Master/NavigationPage/RequestMenu"));
             h.Tap(h.ViewModel<RequestMenuViewModel>().NotificationList);
-            var list = h.ViewModel<NotificationListViewModel>();
-            var row = Assert.Single(list.NotificationList);
-            Assert.Equal("見回りのお知らせ", row.Title);
-            Assert.True(row.IsNew);
-
-            h.OnMain(() => list.SelectedNotification = row);
-            var preview = h.ViewModel<NotificationPreviewViewModel>();
-            Assert.Equal("明日は一斉見回りです。", preview.Form.Body);
-            Assert.Contains(member.UserId, notice.ReadBy);
-            GoBack(h, preview);
-            Assert.False(Assert.Single(h.ViewModel<NotificationListViewModel>().NotificationList).IsNew);
-
-            Assert.True(h.Navigate("/Master/NavigationPage/DiaryList"));
-            master = MasterOf(h);
-            h.Tap(master.MenuOpen);
-            Assert.False(master.HasNewInfo);
+            var teamList = h.ViewModel<NotificationListViewModel>();
+            var teamRow = Assert.Single(teamList.NotificationList);
+            Assert.False(teamRow.IsNew);
+            h.OnMain(() => teamList.SelectedNotification = teamRow);
+            Assert.Equal("明日は一斉見回りです。", h.ViewModel<NotificationPreviewViewModel>().Form.Body);
         }
 
         [Fact]
@@ -273,13 +282,10 @@ namespace BraneNix.Tests
             Assert.False((await org.HasNew(member.UserId, null)));
         }
 
-        /// <summary>The back button: the page's own navigation service goes back.</summary>
-        static void GoBack(AppHarness h, ViewModelBase vm)
-        {
-            var nav = (Prism.Navigation.INavigationService)typeof(ViewModelBase)
-                .GetProperty("NavigationService", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(vm);
-            h.OnMain(() => nav.GoBackAsync());
-        }
+        /// <summary>The tap command of a menu page's entry (a cell of its TableView) that reads Text.</summary>
+        static System.Windows.Input.ICommand MenuEntry(AppHarness h, string Text) => MainLoop.Invoke(() => XamEffects.Commands.GetTap(
+            Bonus.All<TableView>(h.Page).SelectMany(t => t.Root).SelectMany(s => s).OfType<ViewCell>().Select(c => c.View)
+                .Single(v => v.IsVisible && Bonus.All<Label>(v).Any(l => l.Text == Text))));
 
         static MasterViewModel MasterOf(AppHarness h) =>
             MainLoop.Invoke(() => (MasterViewModel)((Master)Application.Current.MainPage).BindingContext);

@@ -52,6 +52,8 @@ namespace BraneNix.MobileApp.ViewModels
             set => SetProperty(ref _SelectedRequestRoute, value);
         }
 
+        string TeamName;
+
         bool _HasNew = false;
         public bool HasNew
         {
@@ -79,7 +81,8 @@ namespace BraneNix.MobileApp.ViewModels
                 isExec = true;
 
                 var param = new NavigationParameters();
-                param.Add("TeamParam", _SelectedRequestRoute);
+                // The notice goes to the route's responsible organization, handed on as the team.
+                param.Add("TeamParam", new TeamModel { TeamId = _SelectedRequestRoute.ResponsibleOrganization, TeamName = TeamName });
                 await Nav.NavigateAsync(nameof(NotificationSend), param);
 
                 isExec = false;
@@ -131,6 +134,9 @@ namespace BraneNix.MobileApp.ViewModels
 
                     if (requestList.Any())
                     {
+                        SelectedRequestRoute = requestList.First();
+                        TeamName = (await new OrganizationApi(Config.WebApiBaseUrl, Config.ApiKey).LoadOrganizationList(CurrentUserId))
+                            .FirstOrDefault(o => o.OrganizationId == SelectedRequestRoute.ResponsibleOrganization)?.Name;
                         // Checks every route without stopping at the first hit, one server call
                         // per responsible organization.
                         foreach (var it in requestList)

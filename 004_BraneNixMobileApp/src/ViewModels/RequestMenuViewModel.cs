@@ -122,6 +122,8 @@ namespace BraneNix.MobileApp.ViewModels
             var Database = new DataUtil(Config.DatabaseFilePath);
 
             CurrentUserId = Database.CurrentLoggedInInfo.UserId;
+            //自分の役割フラグで有効になるリーダーメニュー
+            Form.ShowLeaderMenu = Database.CurrentUserInInfo.RoleFlg >= 8;
         }
 
         public override async void OnNavigatedTo(INavigationParameters parameters)
