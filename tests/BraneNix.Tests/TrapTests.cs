@@ -92,6 +92,13 @@ namespace BraneNix.Tests
             var preview = h.ViewModel<TrapPreviewViewModel>();
             Assert.Equal("沢のくくりわな", preview.TrapData.TrapName);
             Assert.Equal(35.3606, preview.DiaryData.Lat, 4);
+
+            // Removed in the preview: back on the list it has left 設置中 and stands under 撤去済み.
+            h.Answer("OK");
+            h.Tap(preview.SetRemoveTrap);
+            Assert.Empty(h.ViewModel<TrapListViewModel>().TrapGalleryBlockData);
+            h.OnMain(() => list.SelectedTrapStatus = list.TrapStatusList.Single(s => s.Value == "撤去済み"));
+            Assert.True(list.TrapGalleryBlockData.Single().TrapGalleryItem.IsRemoved);
         }
 
         [Fact]

@@ -237,6 +237,9 @@ namespace BraneNix.MobileApp.ViewModels
             var updTrap = await Search(TrapData.TrapId);
             var TargetTrapModel = updTrap.HistoryList.Where(d => d.IsLatest == true).ToList().First();
             TargetTrapModel.IsRemoved = true;
+            // The registration entry is written with the same time, as TrapEdit's save does, so
+            // that the trap list reads this state.
+            DiaryData.AddOrUpdate(now, dataUtil.ConnectionString);
             updTrap.Update(TargetTrapModel, now, dataUtil.ConnectionString, true);
 
             using (AcrDialog.Loading("データ同期中...", null, null, true, MaskType.Clear))
@@ -287,6 +290,7 @@ namespace BraneNix.MobileApp.ViewModels
             var updTrap = await Search(TrapData.TrapId);
             var TargetTrapModel = updTrap.HistoryList.Where(d => d.IsLatest == true).ToList().First();
             updTrap.IsVisibled = visible;
+            DiaryData.AddOrUpdate(now, dataUtil.ConnectionString);
             updTrap.Update(TargetTrapModel, now, dataUtil.ConnectionString, true);
             await Nav.GoBackAsync();
         }
