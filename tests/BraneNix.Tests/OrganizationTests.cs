@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using BraneNix.Lib.Client.Model;
 using BraneNix.Lib.Client.WebApi;
 using BraneNix.Lib.Core;
 using BraneNix.MobileApp;
@@ -213,6 +212,11 @@ namespace BraneNix.Tests
             Assert.False(teamRow.IsNew);
             h.OnMain(() => teamList.SelectedNotification = teamRow);
             Assert.Equal("明日は一斉見回りです。", h.ViewModel<NotificationPreviewViewModel>().Form.Body);
+
+            Assert.True(h.Navigate("/Master/NavigationPage/DiaryList"));
+            master = MasterOf(h);
+            h.Tap(master.MenuOpen);
+            Assert.False(master.HasNewInfo);
         }
 
         [Fact]
