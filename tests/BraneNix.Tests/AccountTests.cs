@@ -194,6 +194,13 @@ namespace BraneNix.Tests
             h.Tap(password.Post);
             Assert.Contains("パスワードの変更を", h.Log.ToString());
             Assert.True(BraneNixServer.ServerStore.CheckPassword(account, "N3w-passw0rd"));
+            // After a logout, Login offers the new password and logs in with it untouched.
+            h.Answer("OK");
+            h.Tap(AccountSteps.Menu(h).MenuLogout);
+            var login = h.ViewModel<LoginViewModel>();
+            Assert.Equal("N3w-passw0rd", login.Form.Password);
+            h.Tap(login.Login);
+            Assert.IsType<DiaryList>(h.Page);
 
             h.Tap(AccountSteps.Menu(h).MenuSett);
             h.Tap(h.ViewModel<SettViewModel>().Email);

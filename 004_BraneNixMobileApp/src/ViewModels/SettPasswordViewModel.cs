@@ -127,6 +127,9 @@ namespace BraneNix.MobileApp.ViewModels
                             {
                                 logInfo.Password = Form.Password;
                                 data.CurrentLoggedInInfo = logInfo;
+                                var userInfo = data.CurrentUserInInfo;
+                                userInfo.Password = Form.Password;
+                                data.CurrentUserInInfo = userInfo;
                             }
 
                             //Formのデータを空にする
