@@ -93,6 +93,20 @@ namespace BraneNix.Tests
             Assert.Equal("沢のくくりわな", preview.TrapData.TrapName);
             Assert.Equal(35.3606, preview.DiaryData.Lat, 4);
 
+            // A save refused for another trap's name writes nothing: back on the list the trap is still 設置中.
+            var other = new TrapModel { UserId = account.UserId, TrapId = Guid.NewGuid(), TrapName = "尾根の箱わな", IsVisibled = true, PhotoIdList = new List<Guid>() };
+            other.Update((TrapHistoryModel)other, TimeUtil.JstNow(), h.Local.ConnectionString, true);
+            h.Tap(preview.TrapEdit);
+            var refused = h.ViewModel<TrapEditViewModel>();
+            h.OnMain(() => refused.TrapData.TrapName = "尾根の箱わな");
+            h.Tap(refused.Save);
+            Assert.Contains("「わな名称」が、既に使用されています。", h.Log.ToString());
+            DiaryFiles.Back(h);
+            DiaryFiles.Back(h);
+            block = h.ViewModel<TrapListViewModel>().TrapGalleryBlockData.Single();
+            h.Tap(list.GoDetailCommand, block);
+            preview = h.ViewModel<TrapPreviewViewModel>();
+
             // Removed in the preview: back on the list it has left 設置中 and stands under 撤去済み.
             h.Answer("OK");
             h.Tap(preview.SetRemoveTrap);

@@ -347,10 +347,6 @@ namespace BraneNix.MobileApp.ViewModels
 
             var NoweMd = TimeUtil.JstNow();
 
-            // The diary is written before the name check, so its position is stored even when the
-            // trap save is refused below.
-            DiaryData.AddOrUpdate(NoweMd, Client.ConnectionString);
-
             //変更後のわなデータ
             var NewHistory = (TrapHistoryModel)TrapData;
 
@@ -375,8 +371,9 @@ namespace BraneNix.MobileApp.ViewModels
                 return;
             }
 
-            // Saves the trap, linked to its registration entry, locally first; the upload is then
-            // started while the loading overlay is shown.
+            // Saves the registration entry and the trap with the same time, locally first; the
+            // upload is then started while the loading overlay is shown.
+            DiaryData.AddOrUpdate(NoweMd, Client.ConnectionString);
             TrapData.Update(NewHistory, NoweMd, Client.ConnectionString, true);
             TrapData.UpdateDiaryTrap(DiaryId, Client.ConnectionString);
 
