@@ -50,6 +50,17 @@ namespace BraneNix.Tests
             return diary;
         }
 
+        /// <summary>DiaryEdit opened from the preview, its memo changed, then saved or discarded (戻る); back on the same preview.</summary>
+        static void EditMemo(AppHarness h, DiaryPreviewViewModel Preview, string Memo, bool Save = true)
+        {
+            h.Tap(Preview.DiaryEdit);
+            var edit = h.ViewModel<DiaryEditViewModel>();
+            h.OnMain(() => { if (edit.ShowWorkDiaryForm) edit.WorkDiaryData.Memo = Memo; else edit.DiaryData.Memo = Memo; });
+            h.Answer("OK");
+            h.Tap(Save ? edit.Save : edit.GoBack);
+            Assert.Same(Preview, h.ViewModel<DiaryPreviewViewModel>());
+        }
+
         [Fact]
         public void TrapCreatedInTrapEditShowsOnTrapListAndTrapPreview()
         {
@@ -161,6 +172,8 @@ namespace BraneNix.Tests
             Assert.Equal("異常なし", item.Memo);
             h.Tap(works.GoDetailCommand, works.WorkDiaryBlockData.Single());
             Assert.Equal(item.DiaryId, h.ViewModel<DiaryPreviewViewModel>().DiaryData.DiaryId);
+            EditMemo(h, h.ViewModel<DiaryPreviewViewModel>(), "巡回後メモ");
+            Assert.Equal("巡回後メモ", h.ViewModel<DiaryPreviewViewModel>().DiaryData.Memo);
 
             // The set trap's preview (DiaryPreview from the list) removes it: the list of set traps no longer shows it.
             Assert.True(h.Navigate("/Master/NavigationPage/DiarySetTrapList"));
@@ -168,6 +181,11 @@ namespace BraneNix.Tests
             h.Tap(list.GoDetailCommand, list.SetTrapGalleryBlockData.Single());
             var preview = h.ViewModel<DiaryPreviewViewModel>();
             Assert.Equal("SetTrapPreview", preview.FromView);
+            // A saved edit shows on the preview as stored; a discarded one leaves it as it was.
+            EditMemo(h, preview, "編集後メモA");
+            Assert.Equal("編集後メモA", preview.DiaryData.Memo);
+            EditMemo(h, preview, "破棄メモ", Save: false);
+            Assert.Equal("編集後メモA", preview.DiaryData.Memo);
             h.Answer("OK", "OK");
             h.Tap(preview.SetRemoveTrap);
             Assert.True(preview.IsRemoved);

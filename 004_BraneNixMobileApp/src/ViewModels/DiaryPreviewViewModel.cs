@@ -966,7 +966,9 @@ namespace BraneNix.MobileApp.ViewModels
                 UserRole = RoleInInfo.UserRole;
 
                 // Defaults and parameters are read only for new navigation. On back navigation the
-                // earlier ParamDiaryData is reused and reloaded from the database.
+                // earlier ParamDiaryData is reused and reloaded from the database; DiaryEdit goes back
+                // with a "DiaryModel", after which the entry is always shown as stored.
+                var editReturn = navigationMode != NavigationMode.New && parameters.ContainsKey("DiaryModel");
                 if (navigationMode == NavigationMode.New)
                 {
                     this.mapDispFlg = false;
@@ -1022,7 +1024,7 @@ namespace BraneNix.MobileApp.ViewModels
                 {
                     Title = "巡回日誌";
 
-                    this.DiaryData = ParamDiaryData;
+                    this.DiaryData = editReturn ? await DiaryModelExtensions.GetId(new DiaryModel(), userId, this.ParamDiaryData.DiaryId, dataUtil.ConnectionString, imgMan.PhotoDirPath) : ParamDiaryData;
 
                     if (parameters.ContainsKey("TrapWorkDiaryGalleryModel"))
                     {
@@ -1124,10 +1126,10 @@ namespace BraneNix.MobileApp.ViewModels
                 {
                     //FromView = "SetTrapPreview"のケースも考慮
 
-                    if (FromView == "SetTrapPreview" && ParamDiaryData.ActionTypeEnum == ActionType.ActionType5_TrapCreate)
+                    if (FromView == "SetTrapPreview" && ParamDiaryData.ActionTypeEnum == ActionType.ActionType5_TrapCreate && !editReturn)
                     {
                         // When coming from the trap preview, the passed model is shown as is,
-                        // without reloading from the database.
+                        // without reloading from the database, until an edit is saved or discarded.
                         this.DiaryData = ParamDiaryData;
                     }
                     else
