@@ -65,6 +65,16 @@ namespace BraneNix.Tests
             Assert.Equal("有害鳥獣捕獲", preview.CatchIntent);
             Assert.Equal("A-123", preview.IndividualNumber);
             Assert.Equal(new[] { first, added }, preview.ImagePathList.Select(p => p.PhotoId));
+
+            // Edited again in another field only, the catch keeps its purpose.
+            h.Tap(preview.DiaryEdit);
+            edit = h.ViewModel<DiaryEditViewModel>();
+            Assert.Equal("有害鳥獣捕獲", edit.SelectedCatchIntent.Value);
+            h.OnMain(() => edit.AnimalWeight = "42");
+            h.Tap(edit.Save);
+            saved = Diaries.Load(account.UserId, diary.DiaryId);
+            Assert.Equal((CatchIntent.RidVermin, (double?)42), (saved.Catch.CatchIntent, saved.Catch.Weight));
+            Assert.Equal("有害鳥獣捕獲", h.ViewModel<DiaryPreviewViewModel>().CatchIntent);
         }
 
         [Fact]

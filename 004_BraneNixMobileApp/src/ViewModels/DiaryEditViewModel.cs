@@ -517,23 +517,20 @@ namespace BraneNix.MobileApp.ViewModels
             {
                 return _SelectedCatchIntent;
             }
-            // Before load, or for an empty value, the intent falls back to 1. The selected item is
-            // then taken by list index, so CatchIntentList must be in key order starting at 0,
-            // with index equal to key.
+            // For an empty value the intent falls back to 1. The selected item is then taken by
+            // list index, so CatchIntentList must be in key order starting at 0, with index equal
+            // to key.
             set
             {
                 int No = 1;
-                if (IsInited)
+                if (!string.IsNullOrEmpty(value.Value))
                 {
-                    if (!string.IsNullOrEmpty(value.Value))
-                    {
-                        No = value.Key;
-                    }
+                    No = value.Key;
                 }
 
                 DiaryData.Catch.CatchIntent = (CatchIntent)Enum.ToObject(typeof(CatchIntent), No);
                 // Catch must already exist, or the assignment above throws. SetActionType creates
-                // it right after calling this setter.
+                // it before calling this setter.
                 SetProperty(ref _SelectedCatchIntent, CatchIntentList[No]);
             }
         }
@@ -2704,10 +2701,10 @@ namespace BraneNix.MobileApp.ViewModels
 
                         TrapLabel = "捕獲方法";  //Trap項目
 
-                        SelectedCatchIntent = new KeyValuePair<int, string>(0, "");
                         if (_DiaryData.Catch == null)
                         {
                             DiaryData.Catch = new DiaryCatchModel(userId, _DiaryData.DiaryId);
+                            SelectedCatchIntent = new KeyValuePair<int, string>(0, "");
                         }
                         else
                         {
