@@ -83,12 +83,20 @@ namespace BraneNix.Tests
             using var h = AppHarness.StartServer();
             var account = h.ServerAccount("hunter@example.com", "Passw0rd!");
             h.LoggedInLocally(account);
-            var diary = Diaries.Catch(account.UserId, Diaries.Photo(account.UserId, DateTime.Now.AddMinutes(-30)));
+            var diary = Diaries.Catch(account.UserId, Diaries.Photo(account.UserId, DateTime.Now.AddMinutes(-30)), Diaries.Photo(account.UserId, DateTime.Now.AddMinutes(-20)));
+            var other = Diaries.Photo(account.UserId, DateTime.Now.AddMinutes(-10));
             h.StartApp();
             var preview = Diaries.OpenPreview(h, diary);
             h.Tap(preview.DiaryEdit);
             var edit = h.ViewModel<DiaryEditViewModel>();
             Assert.True(edit.isVisibleTrash);
+            // An unsaved photo change: the second photo swapped for another.
+            h.Tap(edit.PhotoPick);
+            var pick = h.ViewModel<PhotoPickViewModel>();
+            h.Tap(pick.TapCommand, pick.GallerySource.Single(p => p.PhotoId == diary.PhotoIdList.Last()));
+            h.Tap(pick.TapCommand, pick.GallerySource.Single(p => p.PhotoId == other));
+            h.Tap(pick.Select);
+            Assert.Equal(new[] { diary.PhotoIdList.First(), other }, edit.DiaryData.PhotoIdList);
 
             h.Answer("n");
             h.Tap(edit.DiaryDelete);
@@ -100,7 +108,7 @@ namespace BraneNix.Tests
             Assert.IsType<DiaryList>(h.Page);
             Assert.Null(Diaries.Load(account.UserId, diary.DiaryId));
             Assert.Contains("未登録日誌に戻します", h.Log.ToString());
-            Assert.False(Diaries.PhotoRow(diary.PhotoIdList.First()).IsAssigned);
+            Assert.All(diary.PhotoIdList, p => Assert.False(Diaries.PhotoRow(p).IsAssigned));
         }
 
         [Fact]

@@ -1307,7 +1307,9 @@ namespace BraneNix.MobileApp.ViewModels
                                                      // SaveNew runs with the duplicate-photo map before
                                                      // the row is deleted. This is where a diary whose
                                                      // photos are used only here is turned back into an
-                                                     // unregistered entry instead of being lost.
+                                                     // unregistered entry instead of being lost. It takes
+                                                     // the photos as stored, not an unsaved pick.
+                                                     DiaryData.PhotoIdList = OrigPhotoIdList;
                                                      DiaryData.SaveNew(PhotoIDList, dataUtil.ConnectionString);
 
                                                      DiaryData.Delete(dataUtil.ConnectionString);
