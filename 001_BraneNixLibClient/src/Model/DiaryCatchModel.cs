@@ -372,7 +372,7 @@ namespace BraneNix.Lib.Client.Model
                 CatchIntent = CatchIntent.Hunt,
                 CreatedTime = DateTime.UtcNow,
                 DataTimestamp = DateTime.UtcNow,
-                DeletedTime = DateTime.UtcNow,
+                DeletedTime = null,
                 LastUpdatedTime = DateTime.UtcNow
             };
         }
