@@ -175,7 +175,7 @@ namespace BraneNix.Lib.Client.Model
             {
                 // Unlike the other setters, this stores and notifies without comparing first.
                 _ComplexPhotoIdList = value;
-                OnPropertyChanged("ComplexPhotoId");
+                OnPropertyChanged("ComplexPhotoIdList");
             }
         }
 
