@@ -169,7 +169,7 @@ namespace BraneNix.Lib.Client.Model
                 TrapId = null,
                 CreatedTime = DateTime.UtcNow,
                 DataTimestamp = DateTime.UtcNow,
-                DeletedTime = DateTime.UtcNow,
+                DeletedTime = null,
                 LastUpdatedTime = DateTime.UtcNow,
             };
         }
