@@ -187,9 +187,13 @@ namespace BraneNix.Lib.Client.Data
         {
             this.CurrentLoggedInInfo = null;
             this.CurrentAccessToken = null;
-            // Throws NullReferenceException when no "LastUserInfo" entry has been stored, because
-            // Read then returns null.
+            // Read returns null when no "LastUserInfo" entry has been stored; there is then no
+            // profile to mark.
             UserSettings Setting = this.CurrentUserInInfo;
+            if (Setting == null)
+            {
+                return;
+            }
             Setting.LoginStatus = false;
             this.CurrentUserInInfo = Setting;
         }
