@@ -8,6 +8,7 @@ using Microsoft.Extensions.DependencyInjection;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.ExceptionServices;
 
 namespace BraneNix.Lib.Client.Data.Database
 {
@@ -359,12 +360,13 @@ namespace BraneNix.Lib.Client.Data.Database
         }
         /// <summary>
         /// The merge runs in a fixed order, 0 through 10, each step with fresh contexts and its own
-        /// catch. A failing step is skipped and the later steps still run, so a partial import
-        /// gives no error to the caller. The order likely matters because later tables refer to
+        /// catch. A failing step is skipped and the later steps still run, and the first error is
+        /// then rethrown to the caller. The order likely matters because later tables refer to
         /// rows the earlier steps insert.
         /// </summary>
         public void ImportDb(Guid UserId, string ImportTargetConnectionString, string ImportSrcConnectionString, string DatabaseFilePath)
         {
+            Exception firstError = null;
             try
             {
                 using (var TargetContext = new HgContext(ImportTargetConnectionString))
@@ -375,7 +377,7 @@ namespace BraneNix.Lib.Client.Data.Database
             }
             catch (Exception e)
             {
-                var s = e.Message;
+                firstError = firstError ?? e;
             }
             try
             {
@@ -387,7 +389,7 @@ namespace BraneNix.Lib.Client.Data.Database
             }
             catch (Exception e)
             {
-                var s = e.Message;
+                firstError = firstError ?? e;
             }
             try
             {
@@ -399,7 +401,7 @@ namespace BraneNix.Lib.Client.Data.Database
             }
             catch (Exception e)
             {
-                var s = e.Message;
+                firstError = firstError ?? e;
             }
             try
             {
@@ -411,7 +413,7 @@ namespace BraneNix.Lib.Client.Data.Database
             }
             catch (Exception e)
             {
-                var s = e.Message;
+                firstError = firstError ?? e;
             }
             try
             {
@@ -423,7 +425,7 @@ namespace BraneNix.Lib.Client.Data.Database
             }
             catch (Exception e)
             {
-                var s = e.Message;
+                firstError = firstError ?? e;
             }
             try
             {
@@ -435,7 +437,7 @@ namespace BraneNix.Lib.Client.Data.Database
             }
             catch (Exception e)
             {
-                var s = e.Message;
+                firstError = firstError ?? e;
             }
             try
             {
@@ -447,7 +449,7 @@ namespace BraneNix.Lib.Client.Data.Database
             }
             catch (Exception e)
             {
-                var s = e.Message;
+                firstError = firstError ?? e;
             }
             try
             {
@@ -459,7 +461,7 @@ namespace BraneNix.Lib.Client.Data.Database
             }
             catch (Exception e)
             {
-                var s = e.Message;
+                firstError = firstError ?? e;
             }
             try
             {
@@ -471,7 +473,7 @@ namespace BraneNix.Lib.Client.Data.Database
             }
             catch (Exception e)
             {
-                var s = e.Message;
+                firstError = firstError ?? e;
             }
             try
             {
@@ -483,7 +485,7 @@ namespace BraneNix.Lib.Client.Data.Database
             }
             catch (Exception e)
             {
-                var s = e.Message;
+                firstError = firstError ?? e;
             }
             // TBL_REQUESTSERIAL is emptied by dropping and recreating it before step 10 fills it,
             // so its contents come only from the source database and do not merge with the target.
@@ -502,7 +504,11 @@ namespace BraneNix.Lib.Client.Data.Database
             }
             catch (Exception e)
             {
-                var s = e.Message;
+                firstError = firstError ?? e;
+            }
+            if (firstError != null)
+            {
+                ExceptionDispatchInfo.Capture(firstError).Throw();
             }
         }
         /// <summary>
