@@ -73,10 +73,10 @@ namespace BraneNix.Lib.Client.Data.Entity
             catch (Exception ex)
             {
                 string _ = ex.Message;
+                throw;
             }
 
-            // The base call runs after the entity setup in every case, including when a step
-            // throws.
+            // The base call runs after the entity setup has completed without error.
             base.OnModelCreating(modelBuilder);
         }
         /// <summary>
