@@ -50,8 +50,7 @@ namespace BraneNix.Lib.Client.Data.Entity
         public virtual MstUser User { get; set; }
         public virtual ICollection<TblTrapHistory> TblTrapHistory { get; set; }
         /// <summary>
-        /// Any exception during conversion is swallowed, and the caller then gets a default
-        /// TrapModel instead of an error.
+        /// Any exception during conversion is passed on to the caller.
         /// </summary>
         public static implicit operator Model.TrapModel(MstTrap Src) {
             try {
@@ -93,8 +92,8 @@ namespace BraneNix.Lib.Client.Data.Entity
                 return newTrap;
             } catch (Exception e) {
                 var s = e.Message;
+                throw;
             }
-            return new Model.TrapModel(); ;
         }
     }
 }
