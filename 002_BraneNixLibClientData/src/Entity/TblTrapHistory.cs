@@ -41,7 +41,7 @@ namespace BraneNix.Lib.Client.Data.Entity
                 LastUpdatedTime = Src.LastUpdatedTime,
                 Lat = Src.Lat,
                 Lng = Src.Lng,
-                PhotoIdList = JsonConvert.DeserializeObject<List<Guid>>(Src.PhotoIdList),
+                PhotoIdList = Src.PhotoIdList == null ? null : JsonConvert.DeserializeObject<List<Guid>>(Src.PhotoIdList),
                 TrapId = Src.TrapId,
                 UserId = Src.UserId,
                 Timestamp = Src.Timestamp,
