@@ -132,7 +132,7 @@ namespace BraneNix.Lib.Client.Data.Extension
                 // Only the date part of the stored EntryDate is compared, so every entry on that
                 // day counts whatever its time. The user and the day come from Model, not from
                 // parameters.
-                result = _db.TblDiarySetTrap.Where(_ => _.UserId == Model.UserId && _.EntryDate.Date == Model.EntryDate)
+                result = _db.TblDiarySetTrap.Where(_ => _.UserId == Model.UserId && _.DeletedTime == null && _.EntryDate.Date == Model.EntryDate)
                     .Count();
             }
 
@@ -326,7 +326,7 @@ namespace BraneNix.Lib.Client.Data.Extension
             string ConnectionString)
         {
             // The two branches build the same query, and the second adds only the action type
-            // filter. Both return every matching row in the same newest-first order.
+            // filter. Both return the requested page of matching rows in the same newest-first order.
             if (ActionType == null)
                 using (var _db = new HgContext(ConnectionString))
                 {
@@ -336,7 +336,7 @@ namespace BraneNix.Lib.Client.Data.Extension
                         .OrderByDescending(_ => _.EntryDate.Date).ThenByDescending(_ => _.CreatedTime);
 
                     var result = new List<DiaryModel>();
-                    qu.ToList().ForEach(d => result.Add(d));
+                    qu.Skip(Skip).Take(Count).ToList().ForEach(d => result.Add(d));
                     return result;
                 }
             else
@@ -352,7 +352,7 @@ namespace BraneNix.Lib.Client.Data.Extension
                     qu = qu.OrderByDescending(_ => _.EntryDate.Date).ThenByDescending(_ => _.CreatedTime);
 
                     var result = new List<DiaryModel>();
-                    qu.ToList().ForEach(d => result.Add(d));
+                    qu.Skip(Skip).Take(Count).ToList().ForEach(d => result.Add(d));
                     return result;
                 }
         }
