@@ -18,8 +18,8 @@ namespace BraneNix.Lib.Client.Data.Extension
     public static class GalleryExtentions
     {
         /// <summary>
-        /// Counts what SearchRecord would return for the same arguments, but the photo count here
-        /// also includes photos already assigned to an entry, so the two can differ.
+        /// Counts what SearchRecord would return for the same arguments; photos already assigned
+        /// to an entry are left out, as in SearchRecord.
         /// </summary>
         public static async Task<int> SearchCount(this GalleryModel Model, Guid UserId, GalleryModel.SearchRecordType Type, DateTime Start, DateTime End, string ConnectionString)
         {
@@ -43,6 +43,7 @@ namespace BraneNix.Lib.Client.Data.Extension
                 {         
                     var nowTotal = await dataBase.TblPhoto.CountAsync(_ => _.UserId == UserId 
                         && _.CreatedTime >= Start && _.CreatedTime < End
+                        && _.IsAssigned == false
                         && _.DeletedTime == null);
                     Total = Total + nowTotal;
                 }
