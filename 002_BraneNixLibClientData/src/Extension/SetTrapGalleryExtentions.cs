@@ -98,7 +98,7 @@ namespace BraneNix.Lib.Client.Data.Extension
                             // column gives an empty list.
                             if (!String.IsNullOrEmpty(setTrapItem.PhotoIdList))
                             {
-                                PhotoIdList = JsonConvert.DeserializeObject<List<Guid>>(setTrapItem.PhotoIdList);
+                                PhotoIdList = JsonConvert.DeserializeObject<List<Guid>>(setTrapItem.PhotoIdList) ?? new List<Guid>();
                             }
                             // An empty GUID is added as a placeholder so that First() below never
                             // throws. The placeholder counts toward the photo count, so zero
@@ -534,7 +534,7 @@ namespace BraneNix.Lib.Client.Data.Extension
                         List<Guid> PhotoIdList = new List<Guid>();
                         if (!String.IsNullOrEmpty(setTrapItem.PhotoIdList))
                         {
-                            PhotoIdList = JsonConvert.DeserializeObject<List<Guid>>(setTrapItem.PhotoIdList);
+                            PhotoIdList = JsonConvert.DeserializeObject<List<Guid>>(setTrapItem.PhotoIdList) ?? new List<Guid>();
                         }
                         // The same placeholder as in SearchList, so HasMultiPhoto follows the same
                         // counting rule.
@@ -574,6 +574,7 @@ namespace BraneNix.Lib.Client.Data.Extension
                             OwnerName = setTrapItem.OwnerName,
                             SenserTime = setTrapItem.SenserTime,
                             SenserId = setTrapItem.SenserId ?? string.Empty,
+                            SenserStatus = setTrapItem.SenserStatus == null ? null : (SenserStatusType)setTrapItem.SenserStatus,
                             SetupLocationName = setTrapItem.SetupLocationName,
                             TrapType = setTrapItem.TrapType == null ? null : (TrapType)setTrapItem.TrapType,
                             WeatherType = setTrapItem.WeatherType == null ? null : (WeatherType)setTrapItem.WeatherType,
