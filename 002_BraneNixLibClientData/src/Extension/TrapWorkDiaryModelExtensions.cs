@@ -365,7 +365,7 @@ namespace BraneNix.Lib.Client.Data.Extension
         public static void Update(this TrapWorkDiaryModel Model, DateTime nowTime, string ConnectionString)
         {
 
-            // nowTime is not used, so all timestamps come from the model as given.
+            // nowTime is written as LastUpdatedTime; the other timestamps come from the model as given.
             try
             {
                 using (var db = new HgContext(ConnectionString))
@@ -374,7 +374,7 @@ namespace BraneNix.Lib.Client.Data.Extension
                 {
 
                     // A fresh detached entity is built, and Update marks every column as modified.
-                    // Any field left out here, such as LastUpdatedTime, is written as its default.
+                    // Any field left out here is written as its default.
                     var item = new TblTrapWorkDiary
                     {
                         UserId = Model.UserId,
@@ -399,6 +399,7 @@ namespace BraneNix.Lib.Client.Data.Extension
 
                         DataTimestamp = Model.DataTimestamp,
                         CreatedTime = Model.CreatedTime,
+                        LastUpdatedTime = nowTime,
                         DeletedTime = Model.DeletedTime
 
                     };
