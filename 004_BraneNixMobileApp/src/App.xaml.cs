@@ -171,7 +171,7 @@ namespace BraneNix.MobileApp
 
                     // This is checked before the network state, so a requested login reset
                     // overrides every other route.
-                    await NavigationService.NavigateAsync("/NavigationPage/Login");
+                    await NavigationService.NavigateAsync("/NavigationPage/Login", ParamResetLogin);
                     return;
                 }
                 #endregion
