@@ -134,10 +134,10 @@ namespace BraneNix.MobileApp.Control
         public DelegateCommand OKTap =>
             _OKTap ?? (_OKTap = new DelegateCommand(() =>
             {
-                // SetResult throws if the task is already completed, so a second tap that lands
-                // before the pop finishes would raise here. The null check covers a tap when the
+                // A second tap that lands before the pop finishes finds the task already completed
+                // and returns without popping again. The null check covers a tap when the
                 // page was pushed without Show.
-                _tcs?.SetResult(true);
+                if (_tcs != null && !_tcs.TrySetResult(true)) return;
                 // The pop is not awaited, so the caller resumes once the result is set, possibly
                 // while the closing animation is still running.
                 _ = PopupNavigation.Instance.PopAsync(true);
@@ -147,7 +147,7 @@ namespace BraneNix.MobileApp.Control
         public DelegateCommand NGTap =>
             _NGTap ?? (_NGTap = new DelegateCommand(() =>
             {
-                _tcs?.SetResult(false);
+                if (_tcs != null && !_tcs.TrySetResult(false)) return;
                 _ = PopupNavigation.Instance.PopAsync(true);
             }));
         /// <summary>
