@@ -97,6 +97,7 @@ namespace BraneNix.MobileApp.Control
                     // dateTime only serves as the out target for TryParse; its initial value is
                     // never shown.
                     DateTime dateTime = DateTime.Now;
+                    Unit.IsVisible = false;
                     switch (value.Type)
                     {
                         case 0:
@@ -110,9 +111,8 @@ namespace BraneNix.MobileApp.Control
                             break;
                         case 3:
                             // For numeric answers the first choice entry is the unit.
-                            // Unit.IsVisible is never reset to false on this path when the list is
-                            // empty, so a unit shown by an earlier section stays visible on a
-                            // reused view.
+                            // The unit is hidden before the switch, so it is shown only when the
+                            // list has an entry.
                             if (value.SelectValue != null && value.SelectValue.Count > 0)
                             {
                                 Unit.Text = value.SelectValue[0];
