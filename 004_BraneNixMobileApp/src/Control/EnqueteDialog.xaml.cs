@@ -103,6 +103,7 @@ namespace BraneNix.MobileApp.Control
                         // One layout holding every item is added after the loop, so an empty
                         // SectionList still adds an empty layout.
                         EnqueteStack.Children.Add(staticItem);
+                        sitem.isError = false;
                     }
                     catch (Exception err)
                     {
@@ -169,6 +170,9 @@ namespace BraneNix.MobileApp.Control
                         // leaves the sections untouched.
                         item.InputSection.AnswerInput = item.AnsText;
                     });
+                    var sitem = (this.BindingContext as DialogArgs);
+                    sitem.isOK = true;
+                    this.DialogNotifier.Complete();
                 }));
             }
         }
