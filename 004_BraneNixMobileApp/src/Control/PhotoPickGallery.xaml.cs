@@ -115,6 +115,9 @@ namespace BraneNix.MobileApp.Control
                     picker.ImagePath = imginfo.FullName;
                 }
 
+                picker.OnChecked += (sender, photoId) => item.Checked = true;
+                picker.OnUnchecked += (sender, photoId) => item.Checked = false;
+
                 this.flex.Children.Add(picker);
             });
         }
