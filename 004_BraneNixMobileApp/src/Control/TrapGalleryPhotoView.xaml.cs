@@ -47,6 +47,12 @@ namespace BraneNix.MobileApp.Control
                 // The property-changed callback calls this setter again; SetValue with an equal
                 // value does not raise another change, so the recursion stops after one pass.
                 SetValue(ImageFilesProperty, value);
+                if (value == null)
+                {
+                    ImageSource = default(ComplexPhotoId);
+                    removeImage.IsVisible = false;
+                    return;
+                }
                 // Throws if PhotoIdList is null; an empty list still yields a source, using
                 // Guid.Empty as the photo id.
                 if (value.PhotoIdList.Any())
