@@ -132,10 +132,10 @@ namespace BraneNix.MobileApp
                 // Webとの通信に時間が必要のため、Sleep
                 for (var i = 1; i <= 10; i++)
                 {
-                    // Blocks the calling thread for up to 10 × 1 s = 10 s, waiting for
+                    // Waits, without blocking the calling thread, for up to 10 × 1 s = 10 s for
                     // DataSyncUtil to set App.IsConnectingUrl; the flag is not cleared first, so a
                     // true value left from an earlier check ends the wait at once.
-                    System.Threading.Thread.Sleep(1000);
+                    await System.Threading.Tasks.Task.Delay(1000);
                     if (App.IsConnectingUrl)
                     {
                         break;
