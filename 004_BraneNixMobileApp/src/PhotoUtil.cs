@@ -90,7 +90,7 @@ namespace BraneNix.MobileApp
             }
 
             // Repeats until TakePhoto returns null (camera closed or unavailable). Exceptions are
-            // swallowed and the loop goes on; ret is never filled, so the result is always empty.
+            // swallowed and the loop goes on; only photos with a valid timestamp are returned.
             while (true)
             {
                 try
@@ -115,6 +115,7 @@ namespace BraneNix.MobileApp
                             Lng = file.Position.Lng,
                             Timestamp = file.Timestamp
                         }.Add(Core);
+                        ret.Add(file);
                     }
                 }
                 catch
@@ -338,6 +339,11 @@ namespace BraneNix.MobileApp
                             InitLocation.Latitude = locate.Latitude;
                             InitLocation.Longitude = locate.Longitude;
                         }
+                    }
+                    else
+                    {
+                        InitLocation.Latitude = pos.Latitude;
+                        InitLocation.Longitude = pos.Longitude;
                     }
 
                     var StoreCameraOptions = new StoreCameraMediaOptions
