@@ -14,10 +14,12 @@ namespace BraneNix.MobileApp.UIHelper
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // A null value passes this check, but the (int) casts below then throw, so only int
-            // values actually convert.
+            // A null value gives the "未承認" label, or null when a parameter is given; other
+            // values must be int.
             if (value == null || value is int)
             {
+                if (value == null)
+                    return string.IsNullOrEmpty((string)parameter) ? "未承認" : null;
                 if (!string.IsNullOrEmpty((string)parameter))
                 {
                     var eKbn = (BonusRequestStatus)System.Enum.ToObject(typeof(BonusRequestStatus), (int)value);
