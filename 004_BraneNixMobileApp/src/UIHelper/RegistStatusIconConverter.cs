@@ -13,10 +13,13 @@ namespace BraneNix.MobileApp.UIHelper
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // As in RegistStatusConverter, a null value gets past this check and the cast below
-            // then throws.
+            // A null value gets past this check and is shown with the default icon.
             if (value == null || value is int)
             {
+                if (value == null)
+                {
+                    return ImageSource.FromResource("BraneNix.MobileApp.Asset.default.png");
+                }
 
                 var eKbn = (BonusRequestStatus)System.Enum.ToObject(typeof(BonusRequestStatus), (int)value);
 
