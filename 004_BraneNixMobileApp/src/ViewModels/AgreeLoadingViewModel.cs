@@ -152,15 +152,11 @@ namespace BraneNix.MobileApp.ViewModels
                 var Message = EX.Message;
             }
             // UnConnectFlg and ButtonFlg, which show the connection-failure state and its buttons,
-            // are raised only if no navigation completed and the user has no valid agreement or
-            // user id. Otherwise the page just stops loading.
+            // are raised whenever no navigation completed. Otherwise the page just stops loading.
             if (AgreeInfoFlg == false)
             {
-                if (UserInInfo.AgreeDateTime == new DateTime(2000, 1, 1) || UserInInfo.UserId == Guid.Empty)
-                {
-                    UnConnectFlg = true;
-                    ButtonFlg = true;
-                }
+                UnConnectFlg = true;
+                ButtonFlg = true;
             }
             LodingFlg = false;
         }
