@@ -102,6 +102,11 @@ namespace BraneNix.Tests
             Assert.IsType<ConfirmNewUserPassword>(h.Page);
             var confirm = h.ViewModel<ConfirmNewUserPasswordViewModel>();
             Assert.Equal("new@example.com", confirm.Form.Email);
+            // Backing out at the prompt of 登録処理を取り消します keeps the registration.
+            h.Answer("キャンセル");
+            h.Tap(confirm.unPost);
+            Assert.IsType<ConfirmNewUserPassword>(h.Page);
+            Assert.NotNull(h.Local.NewUserInInfo);
             h.OnMain(() => { confirm.Form.Password = "N3w-hunter"; confirm.Form.PasswordConfirm = "N3w-hunter"; });
             h.Answer("OK");
             h.Tap(confirm.Post);

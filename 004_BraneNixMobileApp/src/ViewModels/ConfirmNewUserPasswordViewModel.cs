@@ -76,7 +76,10 @@ namespace BraneNix.MobileApp.ViewModels
 
 		private async Task unPostExec()
 		{            
-            await Dialog.DisplayAlertAsync("アラート", "登録処理を取り消します。\r\n本当によろしいですか。", "OK");
+            if (!await Dialog.DisplayAlertAsync("アラート", "登録処理を取り消します。\r\n本当によろしいですか。", "OK", "キャンセル"))
+            {
+                return;
+            }
             var AppData = new DataUtil(Config.DatabaseFilePath);
             AppData.NewUserInInfo = null;
             await Nav.NavigateAsync("/NavigationPage/Login");
