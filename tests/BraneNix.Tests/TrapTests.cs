@@ -170,6 +170,8 @@ namespace BraneNix.Tests
             works = h.ViewModel<WorkDiaryListViewModel>();
             var item = works.WorkDiaryBlockData.Single().WorkDiaryItem;
             Assert.Equal("異常なし", item.Memo);
+            // With no status saved before, the first check starts at the status その他.
+            Assert.Equal(TrapStatusType.Other, item.TrapStatus);
             h.Tap(works.GoDetailCommand, works.WorkDiaryBlockData.Single());
             Assert.Equal(item.DiaryId, h.ViewModel<DiaryPreviewViewModel>().DiaryData.DiaryId);
             EditMemo(h, h.ViewModel<DiaryPreviewViewModel>(), "巡回後メモ");

@@ -1339,7 +1339,7 @@ namespace BraneNix.MobileApp.ViewModels
                                 DataTimestamp = nowtime2,
                                 SetupLocationName = SetupLocationName_Link,
                                 TrapOwnerName = TrapOwnerName,
-                                TrapType = TrapType_BK.Value
+                                TrapType = TrapType_BK ?? TrapType.Other
                             };
                             break;
 
@@ -2372,7 +2372,7 @@ namespace BraneNix.MobileApp.ViewModels
             var animalTypeItem = AnimalTypeList.Where(d => d.Key == AnimalNo).First();
             var disposalItem = CatchDisposalList.Where(d => d.Key == DisposalNo).First();
             var setTrapTypeItem = SetTrapTypeList.Where(d => d.Key == SetTrapTypeNo).First();
-            TrapStatusTypeList.Where(d => d.Key == TrapStatusNo).First();
+            var trapStatusTypeItem = TrapStatusTypeList.Where(d => d.Key == TrapStatusNo).First();
             string Memo = "";
 
             switch (actionType)
@@ -2478,6 +2478,7 @@ namespace BraneNix.MobileApp.ViewModels
                     IsNewtrap = false;
                     ShowSetTrapForm = ShowCatchForm = ShowPatrolForm = ShowDiscoverForm = false;
                     ClearTrapData();
+                    trapTypeItem = trapStatusTypeItem;
                     // When opened from trap-setup selection, the inputs are seeded from the catch
                     // passed in as CatchData instead of saved defaults. A present catch sets the
                     // status to Dangrous.
