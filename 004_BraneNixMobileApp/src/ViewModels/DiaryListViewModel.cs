@@ -1196,7 +1196,7 @@ namespace BraneNix.MobileApp.ViewModels
 
                     var Diaries = (await Search(SelectedActionType.Key, SelectedTimeSplitSpan.Key, Start, End)).ToList();
 
-                    GalleryBlockList.Clear();
+                    await Xamarin.Forms.Device.InvokeOnMainThreadAsync(() => GalleryBlockList.Clear());
 
                     Diaries.ForEach(item =>
                     {
@@ -1222,7 +1222,7 @@ namespace BraneNix.MobileApp.ViewModels
                     }
                     // The property is replaced rather than filled item by item, so the binding is
                     // notified once.
-                    GalleryBlockList = UpGList;
+                    await Xamarin.Forms.Device.InvokeOnMainThreadAsync(() => GalleryBlockList = UpGList);
                 }
             }
             catch
