@@ -37,6 +37,7 @@ namespace BraneNix.MobileApp.ViewModels
         private readonly IUserDialogs AcrDialog;
         private readonly IDialog AiDialog;
         private bool IsInited = false;
+        private Task RefreshTask = Task.CompletedTask;
 
         private bool isNotOperation = false;
         private volatile bool showChild = false;
@@ -124,24 +125,11 @@ namespace BraneNix.MobileApp.ViewModels
                 }
 
                 // Changes made before OnNavigatedTo finishes only store the value. After that,
-                // each change reloads the list and pins. Wait blocks the caller until the pins are
-                // rebuilt. Any error from ShowPins is dropped, and PinChanged still fires.
+                // each change reloads the list and pins without blocking the caller. An error is
+                // shown to the user, and PinChanged still fires.
                 if (IsInited)
                 {
-                    //検索
-                    ShowList();
-                    //ピン表示
-                    Task.Run(async () =>
-                    {
-                        try
-                        {
-                            await ShowPins();
-                        }
-                        catch
-                        {
-                        }
-                    }).Wait();
-                    PinChanged?.Invoke(this, new EventArgs());
+                    RefreshTask = RefreshListAndPins();
                 }
             }
         }
@@ -298,6 +286,7 @@ namespace BraneNix.MobileApp.ViewModels
                     // Resetting the filter to the first entry reloads the list and pins even when
                     // no photo was taken.
                     SelectedActionType = ActionTypeList.First();
+                    await RefreshTask;
 
                     //ピン表示
                     await ShowPins();
@@ -348,6 +337,7 @@ namespace BraneNix.MobileApp.ViewModels
                 using (AcrDialog.Loading(title: "データ取得中...", onCancel: null, cancelText: null, maskType: MaskType.Gradient))
                 {
                     SelectedActionType = ActionTypeList.First();
+                    await RefreshTask;
                 }
             }
             catch
@@ -551,6 +541,11 @@ namespace BraneNix.MobileApp.ViewModels
                     isNotOperation = false;
                     return;
                 }
+                if (item.Gallery?.PhotoIdList == null || !item.Gallery.PhotoIdList.Any())
+                {
+                    isNotOperation = false;
+                    return;
+                }
                 showChild = true;
                 var Ph = new PhotoModel().Get(UserId, item.Gallery.PhotoIdList.First(), dataUtil.ConnectionString);
                 var args = new Control.PhotoPreviewDialog.DialogArgs()
@@ -599,7 +594,7 @@ namespace BraneNix.MobileApp.ViewModels
 
                         case Control.PhotoPreviewDialog.DialogArgs.DialogActionResult.PhotoDelete:
                             Ph.Delete(dataUtil.ConnectionString);
-                            ShowList();
+                            await ShowList();
 
                             await ShowPins();
                             PinChanged?.Invoke(this, new EventArgs());
@@ -688,7 +683,7 @@ namespace BraneNix.MobileApp.ViewModels
             base.OnNavigatedTo(parameters);
 
             //リスト表示
-            ShowList();
+            await ShowList();
 
             //ピン表示
             await ShowPins();
@@ -703,6 +698,7 @@ namespace BraneNix.MobileApp.ViewModels
             {
                 SelectedActionType = ActionTypeList.First(d => d.Key == 0);
             }
+            await RefreshTask;
 
             // The search window never reaches back more than one year before today (JST).
             if (Param.TimeSpanStart < TimeUtil.JstNow().Date.AddYears(-1))
@@ -823,7 +819,22 @@ namespace BraneNix.MobileApp.ViewModels
 
             return retObs;
         }
-        private async void ShowList()
+        private async Task RefreshListAndPins()
+        {
+            try
+            {
+                //検索
+                await ShowList();
+                //ピン表示
+                await ShowPins();
+            }
+            catch
+            {
+                await Dialog.DisplayAlertAsync("エラー", "データ取得時に、エラーが発生しました。", "OK");
+            }
+            PinChanged?.Invoke(this, new EventArgs());
+        }
+        private async Task ShowList()
         {
             ActionType? SelActionType = null;
             var dataUtil = new DataUtil(Config.DatabaseFilePath);
