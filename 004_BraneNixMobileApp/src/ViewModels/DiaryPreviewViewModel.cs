@@ -305,7 +305,7 @@ namespace BraneNix.MobileApp.ViewModels
         {
             get
             {
-                getTrapList();
+                Task.Run(() => getTrapList()).GetAwaiter().GetResult();
                 return _TrapNameList;
             }
         }
