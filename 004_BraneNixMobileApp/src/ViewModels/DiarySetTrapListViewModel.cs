@@ -332,7 +332,7 @@ namespace BraneNix.MobileApp.ViewModels
                 // runs once, from the owner setter, after isInited becomes true.
                 SelectedTrapStatus = TrapStatusList.First();
                 isInited = true; 
-                SelectedTrapOwner = TrapOwnerList.First(); 
+                SelectedTrapOwner = TrapOwnerList != null ? TrapOwnerList.First() : new KeyValuePair<Guid?, string>(); 
             }
             else
             {
@@ -397,8 +397,6 @@ namespace BraneNix.MobileApp.ViewModels
                     }
                     if (!GPSFlg)
                     {
-                        await Dialog.DisplayAlertAsync("アラート", "GPSにアクセスできません\r\n設定を見直してください。", "OK");
-
                         if (PinList.Any())
                         {
                             var Pin = PinList.First();
@@ -409,6 +407,11 @@ namespace BraneNix.MobileApp.ViewModels
                 }).Wait();
             }
             catch { }
+
+            if (!GPSFlg)
+            {
+                _ = Dialog.DisplayAlertAsync("アラート", "GPSにアクセスできません\r\n設定を見直してください。", "OK");
+            }
 
             try
             {
