@@ -380,7 +380,7 @@ namespace BraneNix.MobileApp.ViewModels
             try
             {
                 // Blocks on the GPS lookup with Wait so Region is set before Initialize returns.
-                // Any failure inside, including the alert, is swallowed.
+                // Any failure inside is swallowed. The alert is queued to the UI thread.
                 Task.Run(async () =>
                 {
                     var Sts = await DeviceUtil.GpsDeviceStatus();
@@ -402,7 +402,7 @@ namespace BraneNix.MobileApp.ViewModels
 
                     if (GPSFlg == false)
                     {
-                        await Dialog.DisplayAlertAsync("アラート", "GPSにアクセスできません\r\n設定を見直してください。", "OK");
+                        Device.BeginInvokeOnMainThread(async () => await Dialog.DisplayAlertAsync("アラート", "GPSにアクセスできません\r\n設定を見直してください。", "OK"));
                         if (PinList.Any())
                         {
                             var selectedPin = PinList.First();
@@ -704,10 +704,15 @@ namespace BraneNix.MobileApp.ViewModels
                 var mes = ex.Message;
                 NoTrapLabelText = "データ読込中にエラー：" + mes;
                 IsNoTrap = true;
-
+                TrapOwnerList = new List<KeyValuePair<Guid?, string>>
+                {
+                    new KeyValuePair<Guid?, string>(Guid.Empty, "すべて"),
+                    new KeyValuePair<Guid?, string>(userId, "自分のわな"),
+                };
+                return TrapData;
             }
-            // This also runs after the catch, so a read error message is replaced by the "no data"
-            // text whenever TrapData is still empty.
+            // This runs only after a successful read, and shows the "no data" text whenever
+            // TrapData is empty.
             if (!TrapData.Any())
             {
                 NoTrapLabelText = "「わな設置日誌」の情報はありません。";
