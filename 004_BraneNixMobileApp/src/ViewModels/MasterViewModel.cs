@@ -486,7 +486,17 @@ namespace BraneNix.MobileApp.ViewModels
 
                     // Loads the link texts shown on the links page. The loading dialog covers the
                     // server call.
-                    var infoData = await getAgreeInfoData();
+                    AgreeInfoModel infoData;
+                    try
+                    {
+                        infoData = await getAgreeInfoData();
+                    }
+                    catch
+                    {
+                        await Dialog.DisplayAlertAsync("接続アラート", "サーバーに接続できません。\r\n電波状態の良い場所でお試し下さい。", string.Concat("OK"));
+                        isExec = false;
+                        return;
+                    }
                     NavigationParameters Parameters = new NavigationParameters();
                     Parameters.Add("AgreeInfoData", infoData);
                     await Nav.NavigateAsync("/Master/NavigationPage/Dummy");
@@ -657,7 +667,7 @@ namespace BraneNix.MobileApp.ViewModels
                 AgreeInfoModel infoResult = new AgreeInfoModel();
 
                 var list = await new AccountApi(Config.WebApiBaseUrl, Config.ApiKey).LoadInfoList();
-                list.OrderByDescending(d => d.InfoDateTime).ToList().ForEach(item => 
+                list.OrderBy(d => d.InfoDateTime).ToList().ForEach(item => 
                 {
                     if (item.InfoType == "Link" && item.Version == "Link01")
                     {
@@ -730,7 +740,7 @@ namespace BraneNix.MobileApp.ViewModels
             {
                 AgreeInfoModel infoResult = new AgreeInfoModel();
                 var list = await new AccountApi(Config.WebApiBaseUrl, Config.ApiKey).LoadInfoList();
-                list.OrderByDescending(d => d.InfoDateTime).ToList().ForEach(item =>
+                list.OrderBy(d => d.InfoDateTime).ToList().ForEach(item =>
                 {
                     if(item.InfoType == "New_OrganizRegistration") infoResult.FirstMessage = item.Message;
                     if(item.InfoType == "Update_OrganizRegistration")
