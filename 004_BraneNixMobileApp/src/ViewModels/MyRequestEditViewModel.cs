@@ -488,6 +488,7 @@ namespace BraneNix.MobileApp.ViewModels
                 if (parameters.Count == 0)
                 {
                     await Nav.GoBackAsync();
+                    return;
                 }
 
                 //現場情報リスト
