@@ -196,9 +196,11 @@ namespace BraneNix.MobileApp.ViewModels
 			}
 			else
 			{
-				// Assumes an organization was selected on an earlier visit; if
-				// SelectedOrganization is null this throws.
-				await LoadNotificationListExec(SelectedOrganization.OrganizationId);
+				// Reloads the notices of the organization selected on an earlier visit, if any.
+				if (SelectedOrganization != null)
+				{
+					await LoadNotificationListExec(SelectedOrganization.OrganizationId);
+				}
 			}
 			#region 初期ロードのしたのでIsBusyとはOFFにしておいて子画面での余計な動作をさせないように
 			// InitLoaded stays false when no organization was found or loading failed.
