@@ -298,11 +298,9 @@ namespace BraneNix.MobileApp.ViewModels
                 SelectedPhotoIdList = new List<Guid>();
                 OriginalPhotoIdList.ForEach(item =>
                 {
-                    // SelectedPhotoIdList ends up as the same list object as OriginalPhotoIdList
-                    // whenever the incoming list is non-empty, so taps add to and remove from
-                    // OriginalPhotoIdList as well. With an empty incoming list it stays the fresh
-                    // empty list.
-                    SelectedPhotoIdList = OriginalPhotoIdList;
+                    // SelectedPhotoIdList starts with the same ids as OriginalPhotoIdList but is a
+                    // separate list, so taps do not change OriginalPhotoIdList.
+                    SelectedPhotoIdList.Add(item);
                 });
 
                 this.PropertyChanged += (sender, e) =>
