@@ -32,12 +32,25 @@ namespace BraneNix.MobileApp.ViewModels
             set
             {
                 _QRCode = value;
-                // Any value other than the empty string, null included, starts navigation back.
-                // The setter returns before that navigation finishes.
-                if (_QRCode != "")
+                // A non-empty value starts navigation back once; analysis stays off until the page
+                // is shown again. The setter returns before that navigation finishes.
+                if (!string.IsNullOrEmpty(_QRCode) && IsAnalyzing)
                 {
-                    GoBackExec();
+                    IsAnalyzing = false;
+                    GoBackObserved();
                 }
+            }
+        }
+
+        private async void GoBackObserved()
+        {
+            try
+            {
+                await GoBackExec();
+            }
+            catch (System.Exception)
+            {
+                IsAnalyzing = true;
             }
         }
 
