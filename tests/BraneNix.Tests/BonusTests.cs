@@ -129,8 +129,10 @@ namespace BraneNix.Tests
             Assert.False(Bonus.Find<Label>(page, "ErrLabel").IsVisible);
             Assert.True(Bonus.Find<View>(page, "btnCloseOK").IsVisible);
 
-            h.Tap(vm.RequestSend);
+            // A second tap while the first send is under way sends nothing more.
+            h.OnMain(() => { vm.RequestSend.Execute(); vm.RequestSend.Execute(); });
             Bonus.Close(h, d => ((RequestPassedDialog)d).DialogClose);
+            Assert.DoesNotContain("[Alert] エラー", h.Log.ToString());
             var list = h.ViewModel<MyRequestListViewModel>();
             Assert.NotNull(list);
             var row = Assert.Single(list.ViewList);

@@ -66,6 +66,7 @@ namespace BraneNix.MobileApp.ViewModels
                 // repeated taps keep pushing the 3-second window forward.
                 isOperatTime = DateTime.Now;
                 if (isNotOperation) { return; }
+                isNotOperation = true;
                 // An empty RequestId means a first submission. OnNavigatedTo sets a non-empty
                 // RequestId only when the "RequestId" navigation parameter was passed.
                 if (RequestId == Guid.Empty)
@@ -90,8 +91,9 @@ namespace BraneNix.MobileApp.ViewModels
                 var parameters = new NavigationParameters { };
                 await SendRequestExec(userId);
             }
-            catch
+            catch (Exception ex)
             {
+                await Dialog.DisplayAlertAsync("エラー", ex.Message, "OK");
             }
         }
         private async Task SendRequestExec(Guid userId)
@@ -262,7 +264,7 @@ namespace BraneNix.MobileApp.ViewModels
 
         /// <summary>
         /// Resubmits an existing request identified by RequestId along with the newly collected
-        /// answers. Any failure ends silently, apart from the server error text shown below.
+        /// answers. Server error text and communication exceptions are shown to the user below.
         /// </summary>
         public async Task RequestReSendExec()
         {
@@ -320,6 +322,7 @@ namespace BraneNix.MobileApp.ViewModels
                 catch (Exception ex)
                 {
                     var msg = ex.Message;
+                    await Dialog.DisplayAlertAsync("エラー", msg, "OK");
                     return;
                 }
             }
@@ -403,7 +406,7 @@ namespace BraneNix.MobileApp.ViewModels
                 {
                     var rootOrganization = value.RootOrganization;
 
-                    LoadEnqueteList(value.ResponsibleOrganization
+                    LoadEnqueteListInBackground(value.ResponsibleOrganization
                                     , value.RoutePatternId
                                     , value.TaskBranchNo
                                     , rootOrganization ?? Guid.Empty
@@ -449,6 +452,18 @@ namespace BraneNix.MobileApp.ViewModels
             PickerChanged?.Invoke(this, new EventArgs { });
             LoadingFlg = false;
             return true;
+        }
+        private async void LoadEnqueteListInBackground(Guid OrganizationId, Guid RoutePatternId, int TaskBranchNo, Guid RootOrganization)
+        {
+            try
+            {
+                await LoadEnqueteList(OrganizationId, RoutePatternId, TaskBranchNo, RootOrganization);
+            }
+            catch (Exception ex)
+            {
+                LoadingFlg = false;
+                await Dialog.DisplayAlertAsync("アラート", ex.Message, "OK");
+            }
         }
         #region バインドプロパティ
 
@@ -699,7 +714,7 @@ namespace BraneNix.MobileApp.ViewModels
                             BraneNix.Lib.Client.WebApi.RequestApi client = new BraneNix.Lib.Client.WebApi.RequestApi(Config.WebApiBaseUrl, Config.ApiKey);
 
                             ResendSectionList = await client.ResendGetEnqueteList(UserId, RequestId,false);
-                            // Throws if the server returned null data. The inner catch swallows
+                            // Throws if the server returned null data. The inner catch reports
                             // that, leaving Serial empty.
                             if (ResendSectionList.enqueteData.SectionList.Any())
                             {
@@ -726,6 +741,7 @@ namespace BraneNix.MobileApp.ViewModels
                         }
                         catch (Exception ex)
                         {
+                            await Dialog.DisplayAlertAsync("エラー", "通信中にエラーが発生しました", "OK");
                         }
                     }
                 }
