@@ -6,6 +6,7 @@ namespace BraneNix.MobileApp.Views
     {
         public ConfirmNewUser()
         {
+            InitializeComponent();
         }
     }
 }
