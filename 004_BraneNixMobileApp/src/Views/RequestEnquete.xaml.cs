@@ -126,7 +126,7 @@ namespace BraneNix.MobileApp.Views
                 if(ViewModel.RequestId != Guid.Empty)
                 {
                     ViewModel.EnqueteData = ViewModel.ResendSectionList.enqueteData == null ? new RequestExtentionScheme() : ViewModel.ResendSectionList.enqueteData;
-                    ViewModel.SectionList = ViewModel.ResendSectionList.enqueteData.SectionList == null ? new List<RequestExtentionScheme.Section>() : ViewModel.ResendSectionList.enqueteData.SectionList;
+                    ViewModel.SectionList = ViewModel.EnqueteData.SectionList == null ? new List<RequestExtentionScheme.Section>() : ViewModel.EnqueteData.SectionList;
                     Picker1.IsEnabled = false;
                 }
 
@@ -237,9 +237,9 @@ namespace BraneNix.MobileApp.Views
                 bool Flg = false;
                 EnqList.ForEach((item) =>
                 {
-                    // On edits an answer counts as missing only when AnsText is null or empty.
-                    // Whitespace and the Disabled flag are not looked at here.
-                    if ((string.IsNullOrEmpty(item.AnsText) && (item.InputSection.Required == true)))
+                    // On edits an answer counts as missing when AnsText is null, empty or
+                    // whitespace only, unless the section is disabled.
+                    if ((string.IsNullOrEmpty((item.AnsText ?? "").Trim()) && (item.InputSection.Required == true) && (item.InputSection.Disabled == false)))
                     {
                         Flg = true;
                     }
