@@ -150,11 +150,15 @@ namespace BraneNix.MobileApp.Droid
                 // later resumes with the same Intent do nothing.
                 if (App.reDirectFlg)
                 {
+                    if (directViewParams.Count < 2 || !directViewParams[1].Contains("="))
+                    {
+                        return;
+                    }
                     switch (directViewParams.First().ToLower())
                     {
                         case "reguser":
-                            // Needs a second segment holding "name=value"; a missing segment or
-                            // missing "=" throws here. Only the first pair is passed on.
+                            // Needs a second segment holding "name=value"; links without one are
+                            // ignored above. Only the first pair is passed on.
                             var param1 = directViewParams[1].Split("=");
                             await AppCache.DirectView(new DirectViewRequest
                             {
