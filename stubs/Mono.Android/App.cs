@@ -57,7 +57,7 @@ namespace Android.App
         public static Context Context { get; } = new Application();
     }
 
-    public class AlertDialog
+    public class AlertDialog : IDialogInterface
     {
         private readonly System.Collections.Generic.Dictionary<int, (string Text, EventHandler<DialogClickEventArgs> Handler)> buttons = new();
 
@@ -94,10 +94,23 @@ namespace Android.App
     public class TimePickerDialog : AlertDialog
     {
         private readonly EventHandler<TimeSetEventArgs> callBack;
+        private readonly int hourOfDay;
+        private readonly int minute;
 
         public TimePickerDialog(Context context, EventHandler<TimeSetEventArgs> callBack, int hourOfDay, int minute, bool is24HourView)
         {
             this.callBack = callBack;
+            this.hourOfDay = hourOfDay;
+            this.minute = minute;
+        }
+
+        /// <summary>The dialog's own button handling: the positive button (-1) reports the time shown.</summary>
+        public void OnClick(IDialogInterface dialog, int which)
+        {
+            if (which == -1)
+            {
+                callBack?.Invoke(this, new TimeSetEventArgs(hourOfDay, minute));
+            }
         }
 
         public class TimeSetEventArgs : EventArgs

@@ -65,6 +65,10 @@ namespace Android.Content
         }
     }
 
+    public interface IDialogInterface
+    {
+    }
+
     public class DialogClickEventArgs : EventArgs
     {
         public DialogClickEventArgs(int which)

@@ -77,6 +77,8 @@ namespace BraneNix.MobileApp.Droid
         void OnOk(object sender, Android.Content.DialogClickEventArgs e)
         {
             // Copies Time, which the dialog callback already set from the chosen hour and minute.
+            var dlg = sender as Android.App.TimePickerDialog;
+            dlg?.OnClick(dlg, -1);
             _element.NullableTime = _element.Time;
             _element.Unfocus();
         }
