@@ -531,10 +531,9 @@ namespace BraneNix.MobileApp
         {
             var result = new AgreeInfoModel();
 
-            // Items are visited newest first, so the first New_Registration and
-            // Update_Registration messages seen are later overwritten by older ones; the last,
-            // oldest one wins.
-            inforesult.OrderByDescending(d => d.InfoDateTime).ToList().ForEach(item =>
+            // Items are visited oldest first, so each New_Registration and Update_Registration
+            // message is overwritten by newer ones; the last, newest one wins.
+            inforesult.OrderBy(d => d.InfoDateTime).ToList().ForEach(item =>
             {
                 if (item.InfoType == "New_Registration")
                 {

@@ -212,10 +212,9 @@ namespace BraneNix.MobileApp.ViewModels
                 //利用規約及び個人情報保護方針を取得
                 var Result = new AgreeInfoModel();
                 var InfoList = await new AccountApi(Config.WebApiBaseUrl, Config.ApiKey).LoadInfoList();
-                // Items are visited newest first, so in practice the first item of each type fills
-                // the slot. The date comparisons still keep the newest value regardless of order.
-                // For the message types, the last item visited wins, which is the oldest.
-                InfoList.OrderByDescending(d => d.InfoDateTime).ToList().ForEach(item =>
+                // Items are visited oldest first. The date comparisons keep the newest value in
+                // any order, and for the message types the last item visited, the newest, wins.
+                InfoList.OrderBy(d => d.InfoDateTime).ToList().ForEach(item =>
                 {
                     if (item.InfoType == "New_Registration")
                     {

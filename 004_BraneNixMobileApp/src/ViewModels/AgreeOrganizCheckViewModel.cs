@@ -168,11 +168,11 @@ namespace BraneNix.MobileApp.ViewModels
 				var AgreeInfoDataWork = new AgreeInfoModel();
 
 				(await new AccountApi(Config.WebApiBaseUrl, Config.ApiKey).LoadInfoList())
-					.OrderByDescending(d => d.InfoDateTime).ToList().ForEach(item =>
+					.OrderBy(d => d.InfoDateTime).ToList().ForEach(item =>
 					{
-						// Items arrive newest first, and each match overwrites its slot, so the
-						// oldest matching item per version is the one kept. For example, Link01
-						// dated day 2 then day 1 leaves the day 1 entry.
+						// Items arrive oldest first, and each match overwrites its slot, so the
+						// newest matching item per version is the one kept. For example, Link01
+						// dated day 1 then day 2 leaves the day 2 entry.
 						if (item.InfoType == "Link" && item.Version == "Link01")
 						{
 							// Null Message or LinkMessage becomes an empty string before trimming.
