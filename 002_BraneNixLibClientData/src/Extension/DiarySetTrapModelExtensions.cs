@@ -71,7 +71,7 @@ namespace BraneNix.Lib.Client.Data.Extension
 
                         // PhotoIdList is stored as a JSON array of GUIDs; only the first ID drives
                         // the file names.
-                        var PhotoIds = JsonConvert.DeserializeObject<List<Guid>>(Sql.PhotoIdList);
+                        var PhotoIds = JsonConvert.DeserializeObject<List<Guid>>(Sql.PhotoIdList) ?? new List<Guid>();
                         // With no photos, Guid.Empty is used so file names are still produced for
                         // the entry.
                         if (PhotoIds.Count == 0) PhotoIds.Add(Guid.Empty);
