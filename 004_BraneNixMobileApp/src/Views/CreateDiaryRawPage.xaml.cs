@@ -10,7 +10,7 @@ namespace BraneNix.MobileApp.Views
             // Must run first; BottomButton is null until the XAML is loaded.
             InitializeComponent();
             GalleryBlockListView.GroupHeaderTemplate = CreateDateHeaderTemplate();
-            GalleryBlockListView.ItemTemplate = new DataTemplate(new bh { parentValues = new object[] { GalleryBlockListView, ListStack, this } }.LoadDataTemplate);
+            GalleryBlockListView.ItemTemplate = new DataTemplate(new GalleryItemTemplate { parentValues = new object[] { GalleryBlockListView, ListStack, this } }.LoadDataTemplate);
             // Platform string is lowercased first, so any casing of "iOS" gets the larger bottom
             // padding.
             if (DeviceUtil.GetPlatform().ToLower() == "ios")

@@ -8,7 +8,7 @@ using Xamarin.Forms.Internals;
 namespace BraneNix.MobileApp.Views {
     public partial class DiaryList : ContentPage {
 
-        private sealed partial class bh {
+        private sealed partial class GalleryItemTemplate {
 
             // The template's ancestors, nearest first, up to the page; resources are looked up in
             // them.

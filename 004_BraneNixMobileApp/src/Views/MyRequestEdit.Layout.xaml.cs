@@ -22,7 +22,7 @@ namespace BraneNix.MobileApp.Views
 		/// Loader of the photo carousel's item template. parentValues holds the template and its
 		/// ancestors up to the page; each card is the page's photo template.
 		/// </summary>
-		private sealed class bv
+		private sealed class PhotoCardTemplate
 		{
 			internal object[] parentValues;
 			internal MyRequestEdit root;
@@ -390,7 +390,7 @@ namespace BraneNix.MobileApp.Views
 			};
 
 			// Carousel item template
-			var imageTemplateLoader = new bv { root = this };
+			var imageTemplateLoader = new PhotoCardTemplate { root = this };
 			var imageTemplate = new DataTemplate(imageTemplateLoader.LoadDataTemplate);
 			imageTemplateLoader.parentValues = new object[] { imageTemplate, cv, body, scroll, bodyFrame, bodyPanel, pageGrid, this };
 			cv.SetValue(CardsView.ItemTemplateProperty, imageTemplate);

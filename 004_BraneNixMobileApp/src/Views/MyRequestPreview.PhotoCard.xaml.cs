@@ -5,12 +5,12 @@ namespace BraneNix.MobileApp.Views
 	/// </summary>
 	public partial class MyRequestPreview : global::Xamarin.Forms.ContentPage
 	{
-		private sealed class cb
+		private sealed class PhotoCardTemplate
 		{
 			internal object[] parentValues;
 			internal MyRequestPreview root;
 
-			public cb()
+			public PhotoCardTemplate()
 			{
 			}
 

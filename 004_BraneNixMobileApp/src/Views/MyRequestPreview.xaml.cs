@@ -24,7 +24,7 @@ namespace BraneNix.MobileApp.Views
         public MyRequestPreview()
         {
             InitializeComponent();
-            cv.ItemTemplate = new DataTemplate(new cb { root = this }.LoadDataTemplate);
+            cv.ItemTemplate = new DataTemplate(new PhotoCardTemplate { root = this }.LoadDataTemplate);
             // iOS gets 20 of bottom padding and every other platform 5.
             if(DeviceUtil.GetPlatform().ToLower() == "ios"){
                 this.BottomButton.Padding = new Thickness(0, 0, 0, 20);
