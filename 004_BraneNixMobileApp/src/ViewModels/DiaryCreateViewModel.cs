@@ -2355,7 +2355,7 @@ namespace BraneNix.MobileApp.ViewModels
                 key: (int)AnimalType.Other,
                 value: Constant.AnimalTypeLabel[(int)AnimalType.Other]);
 
-            DiaryData.AnimalTypeEnum = (AnimalType)AnimalType.Other;
+            DiaryData.AnimalTypeEnum = AnimalType.Other;
             DiaryData.AnimalTypeDescription = "";
 
             // 前回入力値による初期値

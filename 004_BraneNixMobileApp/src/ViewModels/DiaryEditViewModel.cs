@@ -840,7 +840,7 @@ namespace BraneNix.MobileApp.ViewModels
                 }
                 catch
                 {
-                    DiaryData.AnimalTypeEnum = (AnimalType)Enum.ToObject(typeof(AnimalType), (int)2000);
+                    DiaryData.AnimalTypeEnum = (AnimalType)Enum.ToObject(typeof(AnimalType), 2000);
                     SetProperty(ref _SelectedDiaryAnimalType, AnimalTypeList.FirstOrDefault(d => d.Key == 2000));
                     DiaryData.AnimalTypeDescription = "";
                 }
@@ -2985,7 +2985,7 @@ namespace BraneNix.MobileApp.ViewModels
                     {
                         SelectedCatchTrapType = CatchTrapTypeList.Where(d => d.Value == Constant.GunTypeLabel.First().Value).First();
                     }
-                    else if ((int)PDiaryData.Catch.ToolType == (int)2000)
+                    else if (PDiaryData.Catch.ToolType == ToolType.Unknown)
                     {
                         SelectedCatchTrapType = Unknown;
                     }
