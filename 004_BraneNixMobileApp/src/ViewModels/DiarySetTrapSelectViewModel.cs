@@ -669,15 +669,16 @@ namespace BraneNix.MobileApp.ViewModels
             ImageManager imageManager = new ImageManager(Config.UserFilePath(userId));
             List<SetTrapGalleryModel> TrapData = new List<SetTrapGalleryModel>();
 
+            var OwnerList = new List<KeyValuePair<Guid?, string>>();
+            // The owner list always starts with "all" and then "my traps", even when no trap
+            // data exists. Callers rely on this because they take TrapOwnerList.First()
+            // without checking for an empty list.
+            OwnerList.Add(new KeyValuePair<Guid?, string>(Guid.Empty, "すべて"));
+            OwnerList.Add(new KeyValuePair<Guid?, string>(userId, "自分のわな"));
+
             try
             {
                 TrapData = new SetTrapGalleryModel().SearchList(userId, RoleInInfo.GroupUserIDList, dataUtil.ConnectionString, imageManager.PhotoDirPath, null).ToList();
-                var OwnerList = new List<KeyValuePair<Guid?, string>>();
-                // The owner list always starts with "all" and then "my traps", even when no trap
-                // data exists. Callers rely on this because they take TrapOwnerList.First()
-                // without checking for an empty list.
-                OwnerList.Add(new KeyValuePair<Guid?, string>(Guid.Empty, "すべて"));
-                OwnerList.Add(new KeyValuePair<Guid?, string>(userId, "自分のわな"));
                 if (TrapData.Any())
                 {
                     var OtherOwnerList = new List<KeyValuePair<Guid?, string>>();
@@ -704,11 +705,7 @@ namespace BraneNix.MobileApp.ViewModels
                 var mes = ex.Message;
                 NoTrapLabelText = "データ読込中にエラー：" + mes;
                 IsNoTrap = true;
-                TrapOwnerList = new List<KeyValuePair<Guid?, string>>
-                {
-                    new KeyValuePair<Guid?, string>(Guid.Empty, "すべて"),
-                    new KeyValuePair<Guid?, string>(userId, "自分のわな"),
-                };
+                TrapOwnerList = OwnerList;
                 return TrapData;
             }
             // This runs only after a successful read, and shows the "no data" text whenever
