@@ -43,7 +43,7 @@ namespace BraneNix.Lib.Client.Model
                 Large = "21";            //おおきい     
 
                 Body = "16";             //本文
-                Header = "96";           //見出し
+                Header = "17";           //見出し
                 Title = "24";            //タイトル
                 Subtitle = "16";         //サブタイトル      
                 Caption = "12";          //キャプション
