@@ -20,7 +20,7 @@ namespace BraneNix.Lib.Client.Model
             {
                 UserId = Src.UserId,
                 Nickname = Src.Nickname,
-                RealName = Src.Nickname,
+                RealName = Src.RealName,
                 Email = Src.Email
             };
         }
