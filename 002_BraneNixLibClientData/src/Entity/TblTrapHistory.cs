@@ -28,9 +28,6 @@ namespace BraneNix.Lib.Client.Data.Entity
         public string SenserId { get; set; }
 
         public virtual MstTrap MstTrap { get; set; }
-        /// <summary>
-        /// The model's IsVisibled is filled from IsLatest, not from the stored IsVisibled.
-        /// </summary>
         public static implicit operator Lib.Client.Model.TrapHistoryModel(TblTrapHistory Src) {
             var item = new Model.TrapHistoryModel() {
                 CreatedTime = Src.CreatedTime,
@@ -45,7 +42,7 @@ namespace BraneNix.Lib.Client.Data.Entity
                 TrapId = Src.TrapId,
                 UserId = Src.UserId,
                 Timestamp = Src.Timestamp,
-                IsVisibled = Src.IsLatest,
+                IsVisibled = Src.IsVisibled,
                 Memo = Src.Memo,
                 SerialNo = Src.SerialNo,
                 TrapEnum = Src.TrapEnum == null ? null : (Core.TrapType?)Enum.ToObject(typeof(Core.TrapType), Src.TrapEnum.Value),
