@@ -223,9 +223,8 @@ namespace BraneNix.Lib.Client.Data.Extension
             int Skip,
             string ConnectionString)
         {
-            // With IsAssigned set, this counts every matching row and ignores Count and Skip. With
-            // IsAssigned null, the paging is applied before counting, so the result is at most
-            // Count.
+            // Both branches count every matching row and ignore Count and Skip, so the result is
+            // the total that paging works from.
             if (IsAssigned != null)
             {
                 var result = 0;
@@ -247,15 +246,11 @@ namespace BraneNix.Lib.Client.Data.Extension
                 var result = 0;
                 using (var entity = new HgContext(ConnectionString))
                 {
-                    // Example: 30 matches with Skip 20 and Count 15 gives 10.
                     result = entity.TblPhoto
                     .Where(_ => _.UserId == UserId
                         && _.Timestamp >= SearchSpanStart
                         && _.Timestamp < SearchSpanEnd
                         && _.DeletedTime == null)
-                    .OrderByDescending(_ => _.Timestamp)
-                    .Skip(Skip)
-                    .Take(Count)
                     .Count();
                     return result;
                 }
