@@ -122,6 +122,8 @@ namespace BraneNix.MobileApp.Control
                         dynamicItem.Children.Add(dynamicEnq);
                     }
                 });
+                // The fields go above the editor and its buttons.
+                Input_02.Children.Insert(0, dynamicItem);
             }
             catch (Exception ex)
             {
@@ -179,6 +181,8 @@ namespace BraneNix.MobileApp.Control
                 // schema.
                 item.InputSection.AnswerInput = item.InputValueText;
             });
+            da.isOK = true;
+            DialogNotifier.Complete();
         }));
 
         DelegateCommand _DialogCloseCancel;
