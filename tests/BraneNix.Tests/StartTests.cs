@@ -69,6 +69,7 @@ namespace BraneNix.Tests
             h.StartApp();
             var terms = h.ViewModel<AgreeCheckViewModel>();
             Assert.False(string.IsNullOrEmpty(terms.AgreeInfoData.LatestMessage[0]));
+            Assert.Equal(new[] { "利用規約", "個人情報保護方針" }, terms.LinkMessage);
 
             h.Tap(terms.LinkUrl1);
             Assert.Contains(terms.AgreeInfoData.LatestURL[0], h.Log.ToString());

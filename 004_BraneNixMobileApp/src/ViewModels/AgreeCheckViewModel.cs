@@ -67,8 +67,8 @@ namespace BraneNix.MobileApp.ViewModels
                 // empty list, so the page shows no link messages.
                 if (AgreeInfoData.FirstAgreeFlg == true)
                 {
-                    Message.Add(AgreeInfoData.FirstLinkMessage??"");
-                    Message.Add(AgreeInfoData.FirstLinkMessage??"");
+                    Message.Add(AgreeInfoData.LatestLinkMessage[0]??"");
+                    Message.Add(AgreeInfoData.LatestLinkMessage[1]??"");
                 }
                 LinkMessage = Message;
             }
