@@ -263,9 +263,7 @@ namespace BraneNix.MobileApp.ViewModels
 
                         await Nav.GoBackAsync(Parame);
                     }
-                    // This is a separate if, not an else-if, so for "MyRequestList" the else
-                    // branch below also runs and GoBackAsync is called a second time.
-                    if (GoBack == "Login")
+                    else if (GoBack == "Login")
                     {
                         //遷移パラメータの更新
                         if (Parame.ContainsKey("DeviceUsageCheck")) Parame.Add("DeviceUsageCheck", "NG");  //デバイス申請チェックNG
@@ -406,9 +404,8 @@ namespace BraneNix.MobileApp.ViewModels
                 var t = ex.Message;
             }
 
-            // This runs outside the try block, so MyRequestData must already be set; if it is
-            // null, the exception escapes this async void method.
-            LocationChenge = LocationIsChenge(MyRequestData.Diary);
+            // This runs outside the try block; with no MyRequestData it counts as unchanged.
+            LocationChenge = LocationIsChenge(MyRequestData?.Diary);
 
             base.OnNavigatedTo(parameters);
             // showChild and isNotOperation are set only here, after loading, so the map and photo
