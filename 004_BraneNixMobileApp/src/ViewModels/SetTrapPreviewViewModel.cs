@@ -597,10 +597,6 @@ namespace BraneNix.MobileApp.ViewModels
                     var myUserId = dataUtil.CurrentLoggedInInfo.UserId;
                     var myimgMan = new ImageManager(Config.UserFilePath(myUserId));
 
-                    // This resets the date before the photo lookup. It stays "---" when no photo
-                    // record is found.
-                    InstallationDate = "---";
-
                     NavigationMode mode = parameters.GetNavigationMode();
 
                     // The buttons are made visible first, then hidden further down if the trap is
@@ -647,6 +643,9 @@ namespace BraneNix.MobileApp.ViewModels
                     if (mode == Prism.Navigation.NavigationMode.New)
                     {
                         IsRemoved = false;
+                        // This resets the date before the photo lookup. It stays "---" when no
+                        // photo record is found.
+                        InstallationDate = "---";
 
                         var cloneData = (SetTrapGalleryModel)parameters["SetTrapGalleryModel"];
                         TrapGallery = new SetTrapGalleryModel().SearchItem(myUserId, cloneData.DiaryId, dataUtil.ConnectionString, myimgMan.PhotoDirPath);
