@@ -75,6 +75,11 @@ namespace BraneNix.Tests
             saved = Diaries.Load(account.UserId, diary.DiaryId);
             Assert.Equal((CatchIntent.RidVermin, (double?)42), (saved.Catch.CatchIntent, saved.Catch.Weight));
             Assert.Equal("有害鳥獣捕獲", h.ViewModel<DiaryPreviewViewModel>().CatchIntent);
+
+            // A photo id without its photo record is passed over: the edit opens with the others.
+            var lost = Diaries.Catch(account.UserId, first, Guid.NewGuid());
+            h.Tap(Diaries.OpenPreview(h, lost).DiaryEdit);
+            Assert.Equal(new[] { first }, h.ViewModel<DiaryEditViewModel>().ImagePathList.Select(p => p.PhotoId));
         }
 
         [Fact]

@@ -3137,7 +3137,7 @@ namespace BraneNix.MobileApp.ViewModels
 
             photoIdList.ForEach(PhotoId =>
             {
-                var tempPhotoData = origPhotoDataList.Where(d => d.PhotoId == PhotoId).First();
+                var tempPhotoData = origPhotoDataList.Where(d => d.PhotoId == PhotoId).FirstOrDefault();
                 if (tempPhotoData != null)
                 {
                     retPhotoDataList.Add(tempPhotoData);
