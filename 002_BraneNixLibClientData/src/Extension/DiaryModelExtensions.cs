@@ -405,9 +405,9 @@ namespace BraneNix.Lib.Client.Data.Extension
             }
             catch (Exception ex)
             {
-                // Any error during the check falls through to true, which means no duplicate was
-                // found.
+                // Any error during the check returns false, so the code is not taken as unique.
                 _ = ex.Message;
+                return false;
             }
 
             return true;
