@@ -221,9 +221,9 @@ namespace BraneNix.Lib.Client.Data.Extension
                 }
                 catch (Exception ex)
                 {
-                    // Any exception ends processing. Placements already added before the failure
-                    // are still sorted and returned.
+                    // Any exception ends processing and goes on to the caller, which shows it.
                     string a = ex.Message;
+                    throw;
                 }
             }
 
